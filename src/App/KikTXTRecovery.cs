@@ -1,0 +1,192 @@
+using RecoveryBLL.Interface;
+using SqliteDAO.Model;
+using SqliteDAO.Model.AppDataModel;
+using SqliteDAO.Utility;
+using System;
+using System.Collections.Generic;
+using ToolsBag.SysLog;
+using ToolsBag.Tool;
+
+namespace RecoveryBLL.RecoveryData.App
+{
+	class KikTXTRecovery : DetailBaseRecovery, IRecoveryTXT
+	{
+		/// <summary>
+		/// Every culture branch, including a null culture, returns the same text, so the culture
+		/// has no effect on the result.
+		/// </summary>
+		public string GetRecoveryItemName()
+		{
+			string result = "";
+			string culture;
+			if ((culture = base.Culture) != null)
+			{
+				if (!(culture == "en-US"))
+				{
+					if (!(culture == "de-DE"))
+					{
+						if (!(culture == "ja-JP"))
+						{
+							if (!(culture == "fr-FR"))
+							{
+								if (culture == "sp-SP")
+								{
+									result = "Message";
+								}
+								else
+								{
+									result = "Message";
+								}
+							}
+							else
+							{
+								result = "Message";
+							}
+						}
+						else
+						{
+							result = "Message";
+						}
+					}
+					else
+					{
+						result = "Message";
+					}
+				}
+				else
+				{
+					result = "Message";
+				}
+			}
+			else
+			{
+				result = "Message";
+			}
+			return result;
+		}
+		/// <summary>
+		/// Always returns the separator line plus the same tab-separated header, whatever the
+		/// culture.
+		/// </summary>
+		public System.Collections.Generic.List<string> CreateTxtFileHeadData()
+		{
+			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+			list.Add("-------------------------------------------------------------------------------------------------------------------");
+			string culture;
+			if ((culture = base.Culture) != null)
+			{
+				if (!(culture == "en-US"))
+				{
+					if (!(culture == "de-DE"))
+					{
+						if (!(culture == "ja-JP"))
+						{
+							if (!(culture == "fr-FR"))
+							{
+								if (culture == "sp-SP")
+								{
+									list.Add("Title\tDate\tContent");
+								}
+								else
+								{
+									list.Add("Title\tDate\tContent");
+								}
+							}
+							else
+							{
+								list.Add("Title\tDate\tContent");
+							}
+						}
+						else
+						{
+							list.Add("Title\tDate\tContent");
+						}
+					}
+					else
+					{
+						list.Add("Title\tDate\tContent");
+					}
+				}
+				else
+				{
+					list.Add("Title\tDate\tContent");
+				}
+			}
+			else
+			{
+				list.Add("Title\tDate\tContent");
+			}
+			return list;
+		}
+		public string GetKikFileName(KikChatModel model)
+		{
+			return ToolsBag.Tool.Tools.CorrectFileName(model.ZNAME);
+		}
+
+		/// <summary>
+		/// MsgModelList is read before the null check on model, so a null model throws
+		/// NullReferenceException instead of returning null.
+		/// </summary>
+		public System.Collections.Generic.List<string> CreateWDataContent(KikChatModel model)
+		{
+			System.Collections.Generic.List<KikMessageModel> kikModelList = model.MsgModelList;
+			if (model == null || kikModelList == null)
+			{
+				LogMessager.WriteInfo("Create Kik Content is Null!");
+				return null;
+			}
+			System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
+			result.Add(model.ZNAME + ":[" + model.ZNAME + "]");
+			result.Add("-------------------------------------------------------------------------------------------------------------------");
+			string item = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
+			
+			result.Add(item);
+			foreach (KikMessageModel kikModel in kikModelList)
+			{
+				string dateText = this.ConvertContent(this.FormatDate((long)kikModel.ZTimeStamp));
+				bool isRead = false;
+				// A ZSender value of 1 is labelled "Read" and every other value is labelled
+				// "Sent".
+				if (kikModel.ZSender == 1)
+				{
+					isRead = true;
+				}
+				string typeText = isRead ? "Read" : "Sent";
+				string msgText = kikModel.MsgText;
+				
+				result.Add(string.Format("{0}\t\t{1}\t\t\t{2}\t\t\t\t\t\t", dateText, typeText, msgText));
+			}
+			return result;
+		}
+		/// <summary>
+		/// Returns an empty string for zero or on any conversion error. The cast to uint drops the
+		/// upper bits of larger values, and the output keeps only the hour, for example "2015-03-07
+		/// 14".
+		/// </summary>
+		private string FormatDate(long date)
+		{
+			string result = "";
+			try
+			{
+				if (date != 0L)
+				{
+					result = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH");
+				}
+			}
+			catch (System.Exception)
+			{
+			}
+			return result;
+		}
+
+		public override string GetFileName(DataBaseModel model)
+		{
+			return null;
+		}
+
+		public override List<string> CreateDataContent(DataBaseModel model)
+		{
+			return null;
+		}
+	}
+}

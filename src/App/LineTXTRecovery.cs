@@ -1,0 +1,140 @@
+namespace RecoveryBLL.RecoveryData.App
+{
+    using RecoveryBLL.Interface;
+    using RecoveryBLL.Utility;
+    using SqliteDAO.Model;
+    using SqliteDAO.Model.AppDataModel;
+    using ToolsBag.Tool;
+    using SysLog = ToolsBag.SysLog;
+    using System;
+    using System.Collections.Generic;
+
+    internal class LineTXTRecovery : DetailBaseRecovery, IRecoveryTXT
+    {
+        public string GetRecoveryItemName()
+        {
+            switch (base.Culture)
+            {
+                case "en-US":
+                    return "Message";
+
+                case "de-DE":
+                    return "Message";
+
+                case "ja-JP":
+                    return "Message";
+
+                case "fr-FR":
+                    return "Message";
+
+                case "sp-SP":
+                    return "Message";
+            }
+            return "Message";
+        }
+
+        public List<string> CreateTxtFileHeadData()
+        {
+            List<string> list = new List<string> {
+                "-------------------------------------------------------------------------------------------------------------------"
+            };
+            switch (base.Culture)
+            {
+                case "en-US":
+                    list.Add("Title\tDate\tContent");
+                    return list;
+
+                case "de-DE":
+                    list.Add("Title\tDate\tContent");
+                    return list;
+
+                case "ja-JP":
+                    list.Add("Title\tDate\tContent");
+                    return list;
+
+                case "fr-FR":
+                    list.Add("Title\tDate\tContent");
+                    return list;
+
+                case "sp-SP":
+                    list.Add("Title\tDate\tContent");
+                    return list;
+            }
+            list.Add("Title\tDate\tContent");
+            return list;
+        }
+
+        public string GetLineFileName(LineChatModel model)
+        {
+            return Tools.CorrectFileName(model.ZNAME);
+        }
+
+        public List<string> CreateWDataContent(LineChatModel model)
+        {
+            List<LineMessageModel> msgModelList = (model == null) ? null : model.MsgModelList;
+            if ((model == null) || (msgModelList == null))
+            {
+                SysLog.LogMessager.WriteInfo("Create Line Content is Null!");
+                return null;
+            }
+            List<string> list1 = new List<string>();
+            list1.Add(model.ZNAME + ":[" + model.ZNAME + "]");
+            list1.Add("-------------------------------------------------------------------------------------------------------------------");
+            string str = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
+            list1.Add(str);
+            foreach (LineMessageModel model2 in msgModelList)
+            {
+                string str2 = this.ConvertContent(this.FormatDate((double) model2.ZTimeStamp));
+                bool flag = false;
+                if ((model2.ZSender > 0) || (model2.ZSendStatus == 0))
+                {
+                    flag = true;
+                }
+                string str3 = flag ? "Read" : "Sent";
+                string msgText = model2.MsgText;
+                list1.Add(string.Format("{0}\t\t{1}\t\t\t{2}\t\t\t\t\t\t", str2, str3, msgText));
+            }
+            return list1;
+        }
+
+        private string FormatDate(double date)
+        {
+            string str = "";
+            try
+            {
+                DateTime time = DateTime.Now;
+                if (date != 0.0)
+                {
+                    if (Math.Abs(date).ToString().Length > 13)
+                    {
+                        int num = date.ToString().Length - 13;
+                        string str2 = "1";
+                        for (int i = 0; i < num; i++)
+                        {
+                            str2 = str2 + "0";
+                        }
+                        double data = date / Convert.ToInt32(str2);
+                        time = SqliteDAO.Utility.CommonTool.TempGetDateTimeFromTimeStamp1970(data);
+                    }
+                    else if ((Math.Abs(date).ToString().Length <= 13) && (Math.Abs(date).ToString().Length > 10))
+                    {
+                        time = SqliteDAO.Utility.CommonTool.TempGetDateTimeFromTimeStamp1970(date);
+                    }
+                    else if (Math.Abs(date).ToString().StartsWith("1"))
+                    {
+                        time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp1970(date);
+                    }
+                    else
+                    {
+                        time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp2001(date);
+                    }
+                }
+                str = time.ToString("yyyy-MM-dd HH");
+            }
+            catch (Exception)
+            {
+            }
+            return str;
+        }
+    }
+}

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using ToolsBag.BackupTools;
+using ToolsBag.Tool;
+using System.Security.Cryptography;
+using ToolsBag.SysLog;
+using System.Data.SQLite;
+
+namespace RecoveryBLL.RecoveryData
+{
+    public abstract class RecoveryDeviceBase
+    {
+        /// <summary>
+        /// merge insert data to database
+        /// </summary>
+        public abstract bool MergeInsertDataToDataBase();
+
+        /// <summary>
+        /// only insert deleted data to database
+        /// </summary>
+        public abstract bool InsertDeletedDataToDataBase();
+
+        /// <summary>
+        /// get unique path
+        /// </summary>
+        protected void GetUniquePath(List<string> uniquePathDict, string filePath, bool isNoteAttach = false)
+        {
+            // Adds the path and, going up one folder at a time, each parent folder not already
+            // listed.
+            uniquePathDict.Add(filePath);
+            if (filePath.Contains('/'))
+            {
+                int addIndex = -1;
+                addIndex = filePath.LastIndexOf('/');
+                if (isNoteAttach)
+                {
+                    filePath = filePath.Substring(0, addIndex);
+                    if (!uniquePathDict.Contains(filePath))
+                    {
+                        GetUniquePath(uniquePathDict, filePath, true);
+                    }
+                }
+                else
+                    if (addIndex > 19)
+                    {
+                        filePath = filePath.Substring(0, addIndex);
+                        if (!uniquePathDict.Contains(filePath))
+                        {
+                            GetUniquePath(uniquePathDict, filePath);
+                        }
+                    }
+            }
+        }
+
+        /// <summary>
+        /// write the Manifest.mbdb file
+        /// </summary>
+        protected void WriteNewBackupItemMbdbFiles(List<MBFileRecord> targetMbFileRecords, string targetBackupItemFolder)
+        {
+            //set mbdbfile path
+            string mbdbFile = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
+
+            // Deletes the numbered Manifest-N.mbdb files in order, stopping at the first missing
+            // number.
+            int index = 1;
+            while (File.Exists(mbdbFile))
+            {
+                string mbdbName = "Manifest-" + index + ".mbdb";
+                mbdbFile = Path.Combine(targetBackupItemFolder, mbdbName);
+                Tools.TryDeleteFile(mbdbFile);
+                index++;
+            }
+
+            string tempMbdbFile = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
+            // The old manifest is passed as a temporary input and the new records go to the free
+            // numbered path.
+            if (!mbdb.WriteMBDB(targetMbFileRecords, tempMbdbFile, mbdbFile))
+            {
+                LogMessager.WriteInfo("write mbdb file failed. path:" + mbdbFile);
+            }
+
+            //remove Manifest-copy.mbdb file
+            string mbdbCopyPath = Path.Combine(targetBackupItemFolder, "Manifest-Copy.mbdb");
+            Tools.TryDeleteFile(mbdbCopyPath);
+            int copyIndex = 1;
+
+            while (File.Exists(mbdbCopyPath))
+            {
+                string mbdbCopyName = "Manifest-copy-" + copyIndex + ".mbdb";
+                mbdbCopyPath = Path.Combine(targetBackupItemFolder, mbdbCopyName);
+                Tools.TryDeleteFile(mbdbCopyPath);
+                copyIndex++;
+            }
+
+            // The old manifest is renamed to the copy name, then the new file takes the name
+            // Manifest.mbdb; if the first move fails, the second is not tried.
+            try
+            {
+                File.Move(tempMbdbFile, mbdbCopyPath);
+                File.Move(mbdbFile, tempMbdbFile);
+
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("move MBFile.mbdb failed, stacktrace:" + ex.StackTrace.ToString() + "\r\n message:" + ex.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Returns the length and SHA-1 of the named file in the backup folder; both stay zero and
+        /// empty if the file is missing or cannot be read.
+        /// </summary>
+        public void UpdateManifestDBFile(string targetBackupPath, string dbKey,out long sizeLength,out byte[] hashStr)
+        {
+            sizeLength = 0;
+            hashStr = new byte[0];
+
+            //get db file path
+            string notePath = Path.Combine(targetBackupPath, dbKey);
+            if (File.Exists(notePath) && File.Exists(notePath))
+            {
+                FileInfo fileInfo = new FileInfo(notePath);
+                long fileLength = fileInfo.Length;
+                sizeLength = fileLength;
+                try
+                {
+                    SHA1CryptoServiceProvider oSHA1Hasher = new SHA1CryptoServiceProvider();
+                    FileStream fs = new FileStream(notePath, FileMode.Open, FileAccess.ReadWrite);
+                    Byte[] tmpHash = new Byte[fileLength];
+                    BinaryReader br = new BinaryReader(fs);
+                    // The whole file is read into memory at once, and the cast to int limits this
+                    // to files under 2 GB.
+                    br.Read(tmpHash, 0, (int)fileLength);
+                    br.Close();
+                    fs.Close();
+                    Byte[] arrBytHashValue = oSHA1Hasher.ComputeHash(tmpHash);
+                    hashStr = arrBytHashValue;
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+        }
+
+
+        /// <summary>
+        /// Refreshes the hash of the named database entry in the backup's manifest, then rewrites
+        /// the manifest even when that entry is not found.
+        /// </summary>
+        protected void UpdateTargetBackupItemMBDBFile(string targetBackupPath, string dbKey)
+        {
+            List<MBFileRecord> fileList = mbdb.ReadMBDB(targetBackupPath);
+            if (fileList != null)
+            {
+                MBFileRecord mbFile = fileList.Find(p => p.key == dbKey);
+                if (mbFile != null)
+                {
+                    string dbPath = Path.Combine(targetBackupPath, dbKey);
+                    if (File.Exists(dbPath))
+                    {
+                        string HashStr = mbdb.UpdateMBDBContentFileInfo(dbPath, mbFile);
+                        mbFile.DataHash = HashStr;
+                    }
+
+                }
+                WriteNewBackupItemMbdbFiles(fileList, targetBackupPath);
+            }
+        }
+
+        /// <summary>
+        /// Opens and closes the database once; any error is only logged, so callers get no result.
+        /// </summary>
+        protected void CheckDBIsOpen(string dbPath)
+        {
+            try
+            {
+
+                if (File.Exists(dbPath))
+                {
+                    using (SQLiteConnection sqlite_conn = new SQLiteConnection("Data Source=" + dbPath + ";Version=3;"))
+                    {
+                        sqlite_conn.Open();
+                        if (System.Data.ConnectionState.Open == sqlite_conn.State)
+                        {
+                            sqlite_conn.Close();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo(ex.ToString());
+            }
+        }
+    }
+
+
+
+
+
+
+}

@@ -1,0 +1,12 @@
+namespace RecoveryBLL.RecoveryData.VoiceMail
+{
+    /// <summary>
+    /// VoiceMail File Recovery
+    /// </summary>
+    class VoiceMailFileRecovery
+    {
+        public VoiceMailFileRecovery()
+        {
+        }
+    }
+}
