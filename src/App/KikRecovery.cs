@@ -170,7 +170,7 @@ namespace RecoveryBLL.RecoveryData.App
 
                 // CurrCount and SuccessCount always move together here, so for attachments they
                 // stay equal unless the loop breaks.
-                RecoveryBase currCount = this;
+                KikRecovery currCount = this;
                 currCount.CurrCount = currCount.CurrCount + 1;
                 RecoveryBase successCount = this;
                 successCount.SuccessCount = successCount.SuccessCount + 1;

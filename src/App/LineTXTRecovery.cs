@@ -136,5 +136,15 @@ namespace RecoveryBLL.RecoveryData.App
             }
             return str;
         }
+
+        public override string GetFileName(DataBaseModel model)
+        {
+            return GetLineFileName(model as LineChatModel);
+        }
+
+        public override List<string> CreateDataContent(DataBaseModel model)
+        {
+            return CreateWDataContent(model as LineChatModel);
+        }
     }
 }

@@ -451,6 +451,16 @@ namespace RecoveryBLL.RecoveryData.App
             this._smsbuilderList.Add("</div>");
             this._smsbuilderList.Add("</body></html>");
         }
+
+        public override string GetFileName(DataBaseModel model)
+        {
+            return GetWFileName(model as ChatSessionModel);
+        }
+
+        public override List<string> CreateDataContent(DataBaseModel model)
+        {
+            return CreateWDataContent(model as ChatSessionModel);
+        }
     }
 
 }

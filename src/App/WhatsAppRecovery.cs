@@ -363,5 +363,14 @@ namespace RecoveryBLL.RecoveryData.App
             }
         }
 
+
+        public override bool StartRecoveryData()
+        {
+            return false;
+        }
+
+        public override void CleanCachesData()
+        {
+        }
     }
 }

@@ -139,5 +139,15 @@ namespace RecoveryBLL.RecoveryData.App
             }
             return dateTime;
         }
+
+        public override string GetFileName(DataBaseModel model)
+        {
+            return GetWFileName(model as ChatSessionModel);
+        }
+
+        public override List<string> CreateDataContent(DataBaseModel model)
+        {
+            return CreateWDataContent(model as ChatSessionModel);
+        }
     }
 }

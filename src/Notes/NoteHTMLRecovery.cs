@@ -273,6 +273,11 @@ namespace RecoveryBLL.RecoveryData.Notes
             return fileName;
         }
 
+        public string GetRecoveryItemName()
+        {
+            return "Notes";
+        }
+
         #endregion
     }
 }

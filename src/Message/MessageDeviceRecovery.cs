@@ -1,0 +1,24 @@
+using System;
+using SqliteDAO.DeviceData;
+
+namespace RecoveryBLL.RecoveryData.Message
+{
+    class MessageDeviceRecovery : RecoveryDeviceBase
+    {
+        private const string Issue = "Merge into a backup: contacts and messages";
+
+        public MessageDeviceRecovery(SMSDataDAL dataDal, string sourceBackupPath, string currentBackupPath)
+        {
+        }
+
+        public override bool MergeInsertDataToDataBase()
+        {
+            throw new NotImplementedException(Issue);
+        }
+
+        public override bool InsertDeletedDataToDataBase()
+        {
+            throw new NotImplementedException(Issue);
+        }
+    }
+}

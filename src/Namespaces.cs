@@ -1,0 +1,8 @@
+// Namespaces that the first commit's files import and that hold nothing they use.
+namespace RecoveryBLL.Model { }
+namespace RecoveryBLL.Utility.GeneratorReport { }
+namespace SqliteDAO.Model.DeviceModel { }
+namespace SqliteDAO.ManifestData { }
+namespace SqliteDAO.CallBackEvents { }
+namespace ToolsBag.EnumHelper { }
+namespace ToolsBag.RecoveryResult { }

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using SqliteDAO.Model;
+
+namespace SqliteDAO.DeviceData
+{
+    public class ContactDataDAL : AbstractData
+    {
+        public List<ContactModel> ContactItemList { get; set; }
+        public List<ContactModel> ContactDelItemList { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using SqliteDAO.Model;
+
+namespace SqliteDAO.DeviceData
+{
+    public class SMSDataDAL : AbstractData
+    {
+        public List<SMSChatModel> SMSItemList { get; set; }
+    }
+}
