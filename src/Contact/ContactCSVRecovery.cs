@@ -65,9 +65,8 @@ namespace RecoveryBLL.RecoveryData.Contact
             // Zero marks a missing birthday, and that column is left empty.
             if (conModel.BirthDay != 0)
             {
-                // The ToString("MM-dd-yyyy") call assumes BirthDay is a date-like type that takes
-                // a format string.
-                sb.Append(CovertSpecialChar(conModel.BirthDay.ToString("MM-dd-yyyy")));
+                // BirthDay is in seconds since 2001-01-01, as the address book stores it.
+                sb.Append(CovertSpecialChar(SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp2001(conModel.BirthDay).ToString("MM-dd-yyyy")));
             }
             sb.Append(",");
             // When there is no detail list, no separators are written for the detail columns. The

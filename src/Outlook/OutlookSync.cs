@@ -160,13 +160,13 @@ namespace RecoveryBLL.RecoveryData.Outlook
                                 _model.Email1DisplayName = _detail.Value;
                             }
                             break;
-                        case "Url":
+                        case "WebSite":
                             if (_detail.Label=="homepage")
                             {
                                 _model.WebPage = _detail.Value;
                             }
                             break;
-                        case "Relation":
+                        case "RelatedName":
                             if (_detail.Label == "mother"
                                 || _detail.Label == "father"
                                 || _detail.Label == "parent"
