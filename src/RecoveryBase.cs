@@ -1,6 +1,7 @@
 using RecoveryBLL.Utility;
 using SqliteDAO.DeviceData;
 using System;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace RecoveryBLL.RecoveryData
@@ -96,6 +97,46 @@ namespace RecoveryBLL.RecoveryData
             {
                 RecoveryProgressEvent(progress);
             }
+        }
+
+        /// <summary>
+        /// Writes the lines of every item into one file of the current export folder: page turns
+        /// the items' lines into the file's lines. A full disk raises OnDiskSpaceException.
+        /// </summary>
+        protected bool SaveItemsToOneFile<T>(List<T> items, Func<T, IEnumerable<string>> itemLines,
+            Func<List<string>, List<string>> page, string fileName, string extension)
+        {
+            List<string> lines = new List<string>();
+            int count = 0;
+            foreach (T item in items)
+            {
+                CheckSuspendThread();
+                if (IsSkip)
+                {
+                    break;
+                }
+                IEnumerable<string> itemData = itemLines(item);
+                if (itemData != null)
+                {
+                    lines.AddRange(itemData);
+                }
+                count++;
+                CurrCount++;
+                OnRecoveryCountProgress();
+            }
+            string savePath = RecoveryCaches.CreateInstence().CommonSaveFilePath(fileName, extension, true);
+            int ret = string.IsNullOrEmpty(savePath) ? -10 : RecoveryHelp.CommonSaveDataToFile(savePath, page(lines));
+            if (ret == 0)
+            {
+                SuccessCount += count;
+            }
+            else if (ret == -39)
+            {
+                IsSkip = true;
+                OnDiskSpaceException();
+            }
+            FailureCount = Convert.ToInt32(TotalCount) - SuccessCount;
+            return true;
         }
 
         public void OnDiskSpaceException()

@@ -8,6 +8,7 @@ namespace SqliteDAO.DeviceData
     {
         public List<BookmarkModel> AddBookmarkItemList { get; set; }
         public List<BookmarkModel> BookmarkDelItemList { get; set; }
+        public List<SafariHistoryModel> SafariHistoryList { get; set; }
 
         public void InsertRecoverData(List<BookmarkModel> recoverList)
         {

@@ -10,6 +10,7 @@ namespace SqliteDAO.Model
 
     public class SafariHistoryModel : DataBaseModel
     {
+        public bool IsSelected { get; set; }
         public string Title { get; set; }
         public string RedirectDistinationUrl { get; set; }
     }
