@@ -161,13 +161,13 @@ namespace RecoveryBLL.RecoveryData.App
 
 		private int TryCopyFileFromDevice(string sourcePath, string targetPath)
 		{
-			int error_code = (int)ErrorCode.ERROR_SUCCESS;
+			int error_code = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
 			if (iphone == null)
 			{
 				return (int)ErrorCode.ERROR_REQUEST_INVALID_DEVICE;
 			}
-			// A path missing on the device returns ERROR_SUCCESS with nothing copied, and the
-			// caller counts it as a success.
+			// A path missing on the device returns ERROR_COPY_FILE_FAILED, and the caller counts it
+			// as a failure.
 			if (iphone.ItemExists(sourcePath))
 			{
 				try

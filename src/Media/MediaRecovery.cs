@@ -332,8 +332,8 @@ namespace RecoveryBLL.RecoveryData.Media
         }
 
         /// <summary>
-        /// Returns 0 on success or when the source doesn't exist on the device. It returns -1 for a
-        /// null device, -39 when the disk is full (HResult 112) and -10 for any other copy failure.
+        /// Returns 0 on success. It returns -1 for a null device, -39 when the disk is full
+        /// (HResult 112) and -10 for a source missing on the device or any other copy failure.
         /// </summary>
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
@@ -391,6 +391,10 @@ namespace RecoveryBLL.RecoveryData.Media
                     LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
                     LogMessager.WriteInfo("Message:" + ex.Message);
                 }
+            }
+            else
+            {
+                result = -10;
             }
             return result;
         }

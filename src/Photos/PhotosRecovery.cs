@@ -420,12 +420,12 @@ namespace RecoveryBLL.RecoveryData.Photos
         }
 
         /// <summary>
-        /// Returns 0 on success, -1 with no device, -10 on other errors and -39 when the disk is
-        /// full; a source missing on the device also returns 0.
+        /// Returns 0 on success, -1 with no device, -10 on other errors, including a source missing
+        /// on the device, and -39 when the disk is full.
         /// </summary>
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
-            int ret = 0;
+            int ret = -10;
             if (iphone == null)
             {
                 return -1;
@@ -481,7 +481,7 @@ namespace RecoveryBLL.RecoveryData.Photos
         /// </summary>
         private int TryCopyFileFromDeviceHoldCreateTime(iPhone iphone, string sourcePath, string targetPath, DateTime createTime)
         {
-            int ret = 0;
+            int ret = -10;
             if (iphone == null)
             {
                 return -1;

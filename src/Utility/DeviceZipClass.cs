@@ -1,8 +1,13 @@
 using System;
+using System.IO;
 using DeviceConnector;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace RecoveryBLL.Utility
 {
+    /// <summary>
+    /// Zips a folder of the phone, such as a book kept as a folder.
+    /// </summary>
     public class DeviceZipClass
     {
         private iPhone _iphone;
@@ -12,9 +17,25 @@ namespace RecoveryBLL.Utility
             _iphone = iphone;
         }
 
+        /// <summary>
+        /// Copies the folder off the phone into a temporary folder and zips it into zipFilePath.
+        /// An IOException, as a full disk, reaches the caller.
+        /// </summary>
         public void CompressDeviceFolderFiles(string deviceFolderPath, string zipFilePath)
         {
-            throw new NotImplementedException("Files from a backup and from the device: photos, media, app files, HEIC");
+            string tempFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                _iphone.CopyDirectoryFromDevice(deviceFolderPath, tempFolder);
+                new FastZip().CreateZip(zipFilePath, tempFolder, true, null);
+            }
+            finally
+            {
+                if (Directory.Exists(tempFolder))
+                {
+                    Directory.Delete(tempFolder, true);
+                }
+            }
         }
     }
 }
