@@ -1,7 +1,14 @@
 namespace ToolsBag.BackupTools
 {
     /// <summary>
-    /// One file of a backup's Manifest.mbdb.
+    /// One file of a backup's Manifest.mbdb (or a row of Manifest.db). Each string of the format
+    /// is a 2-byte big-endian length and its bytes, 0xFFFF for none: Domain, Path, the link
+    /// target (LinkByte0/1 its length bytes, LinkBytes), the data hash (data, and DataHash in hex)
+    /// and the encryption key (AlwaysByte0/1 its length bytes, AlwaysBytes). Then Mode, inode,
+    /// UserId, GroupId, the three times (aTime, bTime, cTime as read, aTimeSpan, bTimeSpan,
+    /// cTimeSpan as seconds), FileLength, flag (the protection class), the property count
+    /// (propertybyte, PropertyCount) and Properties, the raw name and value strings. key is the
+    /// SHA-1 of "Domain-Path", the file's name in the backup; fileByte is its Manifest.db plist.
     /// </summary>
     public class MBFileRecord
     {
@@ -17,6 +24,7 @@ namespace ToolsBag.BackupTools
         public byte[] AlwaysBytes;
         public byte LinkByte0;
         public byte LinkByte1;
+        public byte[] LinkBytes;
         public byte propertybyte;
         public object Properties;
         public int PropertyCount;
