@@ -1,24 +1,16 @@
-using System;
+using RecoveryBLL.RecoveryData.Calendar;
 using SqliteDAO.DeviceData;
 
 namespace RecoveryBLL.RecoveryData.Reminder
 {
-    class ReminderDeviceRecovery : RecoveryDeviceBase
+    /// <summary>
+    /// Merges reminders into the current backup's Calendar.sqlitedb, as the calendar does.
+    /// </summary>
+    class ReminderDeviceRecovery : CalendarDeviceRecovery
     {
-        private const string Issue = "Merge into a backup: call history, calendar, reminders, bookmarks and voicemail";
-
         public ReminderDeviceRecovery(ReminderDataDAL dataDal, string sourceBackupPath, string currentBackupPath)
+            : base(dataDal, sourceBackupPath, currentBackupPath)
         {
-        }
-
-        public override bool MergeInsertDataToDataBase()
-        {
-            throw new NotImplementedException(Issue);
-        }
-
-        public override bool InsertDeletedDataToDataBase()
-        {
-            throw new NotImplementedException(Issue);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SqliteDAO.Model;
 
 namespace SqliteDAO.DeviceData
@@ -10,14 +11,28 @@ namespace SqliteDAO.DeviceData
         public List<BookmarkModel> BookmarkDelItemList { get; set; }
         public List<SafariHistoryModel> SafariHistoryList { get; set; }
 
+        public BookmarkDataDAL()
+        {
+        }
+
+        public BookmarkDataDAL(string currentBackupPath)
+            : base(currentBackupPath, "HomeDomain", "Library/Safari/Bookmarks.db")
+        {
+        }
+
         public void InsertRecoverData(List<BookmarkModel> recoverList)
         {
-            throw new NotImplementedException(MergeIssue);
+            InsertRecoverRows("bookmarks", "id", "external_uuid", recoverList.Select(b => b.RowId));
         }
 
         public void InsertRecovertDeletedData(List<BookmarkModel> deletedList)
         {
-            throw new NotImplementedException(MergeIssue);
+            InsertDeletedRows("bookmarks", deletedList, bookmark => new Dictionary<string, object>
+            {
+                { "title", bookmark.Title },
+                { "url", bookmark.Url },
+                { "external_uuid", Guid.NewGuid().ToString().ToUpper() },
+            });
         }
     }
 }

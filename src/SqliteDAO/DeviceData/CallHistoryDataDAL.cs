@@ -11,14 +11,31 @@ namespace SqliteDAO.DeviceData
 
         public string callContactDBKeyName;
 
+        public CallHistoryDataDAL()
+        {
+        }
+
+        public CallHistoryDataDAL(string currentBackupPath)
+            : base(currentBackupPath, "HomeDomain", "Library/CallHistoryDB/CallHistory.storedata")
+        {
+            callContactDBKeyName = CreateManifestFileKey("HomeDomain-Library/AddressBook/AddressBook.sqlitedb");
+        }
+
         public void InsertRecoverData(List<int> rowIdList)
         {
-            throw new NotImplementedException(MergeIssue);
+            InsertRecoverRows("ZCALLRECORD", "Z_PK", "ZUNIQUE_ID", rowIdList);
         }
 
         public void InsertRecovertDeletedData(List<CallHistoryModel> deletedList)
         {
-            throw new NotImplementedException(MergeIssue);
+            InsertDeletedRows("ZCALLRECORD", deletedList, call => new Dictionary<string, object>
+            {
+                { "ZADDRESS", call.Address },
+                { "ZNAME", call.Name },
+                { "ZDATE", call.Date },
+                { "ZDURATION", call.Duration },
+                { "ZUNIQUE_ID", Guid.NewGuid().ToString().ToUpper() },
+            });
         }
     }
 }

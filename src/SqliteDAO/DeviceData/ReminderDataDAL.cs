@@ -3,9 +3,30 @@ using SqliteDAO.Model;
 
 namespace SqliteDAO.DeviceData
 {
-    public class ReminderDataDAL : AbstractData
+    /// <summary>
+    /// The reminders of Calendar.sqlitedb: its lists are the calendar layer's.
+    /// </summary>
+    public class ReminderDataDAL : CalendarDataDAL
     {
-        public List<CalendarModel> ReminderItemList { get; set; }
-        public List<CalendarModel> ReminderDelItemList { get; set; }
+        public List<CalendarModel> ReminderItemList
+        {
+            get { return AddCalendarItemList; }
+            set { AddCalendarItemList = value; }
+        }
+
+        public List<CalendarModel> ReminderDelItemList
+        {
+            get { return CalendarDelItemList; }
+            set { CalendarDelItemList = value; }
+        }
+
+        public ReminderDataDAL()
+        {
+        }
+
+        public ReminderDataDAL(string currentBackupPath)
+            : base(currentBackupPath)
+        {
+        }
     }
 }

@@ -4,6 +4,7 @@ namespace SqliteDAO.Model
     {
         public bool IsSelected { get; set; }
         public bool IsDeleteData { get; set; }
+        public int RowId { get; set; }
         public string Title { get; set; }
         public string Url { get; set; }
     }

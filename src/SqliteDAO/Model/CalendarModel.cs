@@ -17,5 +17,10 @@ namespace SqliteDAO.Model
         public string CreationDateText { get; set; }
         public string StartTimeText { get; set; }
         public string EndTimeText { get; set; }
+        /// <summary>
+        /// Seconds since 2001-01-01.
+        /// </summary>
+        public double StartDate { get; set; }
+        public double EndDate { get; set; }
     }
 }

@@ -10,5 +10,10 @@ namespace SqliteDAO.Model
         public string CallingType { get; set; }
         public string DateText { get; set; }
         public string DurationText { get; set; }
+        /// <summary>
+        /// Seconds since 2001-01-01, and seconds.
+        /// </summary>
+        public double Date { get; set; }
+        public double Duration { get; set; }
     }
 }

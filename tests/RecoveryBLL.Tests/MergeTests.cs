@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.RecoveryData.Bookmark;
+using RecoveryBLL.RecoveryData.CallHistory;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using ToolsBag.BackupTools;
+using Xunit;
+
+namespace RecoveryBLL.Tests
+{
+    public class MergeTests
+    {
+        private const string Calls = "Library/CallHistoryDB/CallHistory.storedata";
+        private const string CallTable = "CREATE TABLE ZCALLRECORD (Z_PK INTEGER PRIMARY KEY, ZADDRESS TEXT, ZNAME TEXT, ZDATE REAL, ZDURATION REAL, ZUNIQUE_ID TEXT)";
+        private const string Calendar = "Library/Calendar/Calendar.sqlitedb";
+        private const string CalendarTable = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, summary TEXT, description TEXT, location TEXT, url TEXT, all_day INTEGER, start_date REAL, end_date REAL, entity_type INTEGER, unique_identifier TEXT)";
+
+        [Fact]
+        public void CallHistory_CTDeviceOnMbdbBackups_CopiesNewRowsCountsRepeatsAndUpdatesTheManifest()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Calls, CallTable,
+                "INSERT INTO ZCALLRECORD VALUES (1, '555-1', 'Ann', 600000000, 65, 'u1')",
+                "INSERT INTO ZCALLRECORD VALUES (2, '555-2', 'Bob', 600000100, 10, 'u2')").Build();
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", Calls, CallTable, "INSERT INTO ZCALLRECORD VALUES (7, '555-2', 'Bob', 600000100, 10, 'u2')").Build();
+            var dal = new CallHistoryDataDAL(current.Path)
+            {
+                AddCallHistoryItems = new List<CallHistoryModel> { new CallHistoryModel { RowId = 1, IsSelected = true }, new CallHistoryModel { RowId = 2, IsSelected = true } },
+            };
+            var recovery = new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path };
+
+            Assert.True(recovery.StartRecoveryData());
+
+            string db = current.FilePath("HomeDomain", Calls);
+            Assert.Equal(new object[] { "u2", "u1" }, BackupBuilder.Rows(db, "SELECT ZUNIQUE_ID FROM ZCALLRECORD ORDER BY Z_PK").Select(r => r[0]));
+            Assert.Equal(8L, BackupBuilder.Rows(db, "SELECT Z_PK FROM ZCALLRECORD WHERE ZUNIQUE_ID = 'u1'").Single()[0]);
+            Assert.Equal((1, 1, 2), (dal.SuccessCount, dal.RepeatCount, recovery.SuccessCount));
+            MBFileRecord entry = mbdb.ReadMBDB(current.Path).Single(r => r.Path == Calls);
+            Assert.Equal(new FileInfo(db).Length, entry.FileLength);
+            Assert.True(File.Exists(Path.Combine(current.Path, "Manifest-Copy.mbdb")));
+        }
+
+        [Fact]
+        public void CallHistory_SourceWithoutTheDatabase_LeavesTheCurrentRows()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            string source = new BackupBuilder(folder, "source", false).Build();
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", Calls, CallTable, "INSERT INTO ZCALLRECORD VALUES (7, '555-2', 'Bob', 0, 0, 'u2')").Build();
+            var dal = new CallHistoryDataDAL(current.Path) { AddCallHistoryItems = new List<CallHistoryModel> { new CallHistoryModel { RowId = 1, IsSelected = true } } };
+
+            Assert.True(new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            Assert.Single(BackupBuilder.Rows(current.FilePath("HomeDomain", Calls), "SELECT * FROM ZCALLRECORD"));
+            Assert.Equal(0, dal.SuccessCount);
+        }
+
+        [Fact]
+        public void Calendar_CTDeviceOnManifestDbBackups_CopiesTheEventAndUpdatesItsSize()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(12, 12);
+            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", Calendar, CalendarTable,
+                "INSERT INTO CalendarItem VALUES (4, 'Dentist', 'check-up', 'Main St', NULL, 0, 600000000, 600003600, 2, 'c4')").Build();
+            var current = new BackupBuilder(folder, "current", true);
+            current.Database("HomeDomain", Calendar, CalendarTable, "INSERT INTO CalendarItem VALUES (1, 'Standup', NULL, NULL, NULL, 0, 0, 0, 2, 'c1')").Build();
+            var dal = new CalendarDataDAL(current.Path) { AddCalendarItemList = new List<CalendarModel> { new CalendarModel { RowID = 4, IsSelected = true } } };
+
+            Assert.True(new CalendarRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            string db = current.FilePath("HomeDomain", Calendar);
+            Assert.Equal(new object[] { "Standup", "Dentist" }, BackupBuilder.Rows(db, "SELECT summary FROM CalendarItem ORDER BY ROWID").Select(r => r[0]));
+            MBFileRecord entry = dal.CreateManifestMBDBObject(current.Path, "HomeDomain").Single(r => r.Path == Calendar);
+            Assert.Equal(new FileInfo(db).Length, entry.FileLength);
+        }
+
+        [Fact]
+        public void Reminder_DDTDevice_InsertsTheSelectedDeletedReminders()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(12, 12);
+            var current = new BackupBuilder(folder, "current", true);
+            current.Database("HomeDomain", Calendar, CalendarTable).Build();
+            var dal = new ReminderDataDAL(current.Path)
+            {
+                ReminderDelItemList = new List<CalendarModel>
+                {
+                    new CalendarModel { Summary = "Pay rent", IsReminder = true, IsSelected = true, StartDate = 600000000 },
+                    new CalendarModel { Summary = "Skip", IsReminder = true },
+                },
+            };
+            var recovery = new ReminderRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current.Path };
+
+            Assert.True(recovery.StartRecoveryData());
+
+            object[] row = BackupBuilder.Rows(current.FilePath("HomeDomain", Calendar), "SELECT summary, entity_type, start_date FROM CalendarItem").Single();
+            Assert.Equal(new object[] { "Pay rent", 3L, 600000000.0 }, row);
+            Assert.Equal(1, recovery.SuccessCount);
+        }
+
+        [Fact]
+        public void Bookmark_CTDeviceMergesAndDDTDeviceInsertsDeletedBookmarks()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            const string bookmarks = "Library/Safari/Bookmarks.db";
+            const string table = "CREATE TABLE bookmarks (id INTEGER PRIMARY KEY, title TEXT, url TEXT, external_uuid TEXT)";
+            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", bookmarks, table,
+                "INSERT INTO bookmarks VALUES (3, 'News', 'https://news.example/', 'b3')").Build();
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", bookmarks, table).Build();
+            var dal = new BookmarkDataDAL(current.Path) { AddBookmarkItemList = new List<BookmarkModel> { new BookmarkModel { RowId = 3, IsSelected = true } } };
+
+            Assert.True(new BookmarkRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+            var deleted = new BookmarkDataDAL(current.Path) { BookmarkDelItemList = new List<BookmarkModel> { new BookmarkModel { Title = "Old", Url = "https://old.example/", IsSelected = true } } };
+            Assert.True(new BookmarkRecovery(deleted, RecoveryFormat.DDTDevice) { CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            Assert.Equal(new[] { "News", "Old" }, BackupBuilder.Rows(current.FilePath("HomeDomain", bookmarks), "SELECT title FROM bookmarks ORDER BY id").Select(r => (string)r[0]));
+            Assert.Equal(1, deleted.DelSuccessCount);
+        }
+
+        [Fact]
+        public void VoiceMail_CTDevice_CopiesTheAudioUnderItsNewRowId()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            const string voicemail = "Library/Voicemail/voicemail.db";
+            const string table = "CREATE TABLE voicemail (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, remote_uid INTEGER, sender TEXT)";
+            string source = new BackupBuilder(folder, "source", false)
+                .Database("HomeDomain", voicemail, table, "INSERT INTO voicemail VALUES (3, 103, '555-3')")
+                .File("HomeDomain", "Library/Voicemail/3.amr", new byte[] { 35, 33, 65, 77, 82 }).Build();
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", voicemail, table, "INSERT INTO voicemail VALUES (7, 107, '555-7')").Build();
+            var dal = new VoiceMailDataDAL(current.Path) { AddVoiceMailItems = new List<VoiceMailModel> { new VoiceMailModel { RowId = 3, IsSelected = true } } };
+
+            Assert.True(new VoiceMailRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            Assert.Equal(8L, BackupBuilder.Rows(current.FilePath("HomeDomain", voicemail), "SELECT ROWID FROM voicemail WHERE remote_uid = 103").Single()[0]);
+            Assert.Equal(new byte[] { 35, 33, 65, 77, 82 }, File.ReadAllBytes(current.FilePath("HomeDomain", "Library/Voicemail/8.amr")));
+            Assert.Contains(mbdb.ReadMBDB(current.Path), r => r.Path == "Library/Voicemail/8.amr" && r.FileLength == 5);
+        }
+    }
+}
