@@ -7,6 +7,7 @@ using ToolsBag.Tool;
 using System.Security.Cryptography;
 using ToolsBag.SysLog;
 using System.Data.SQLite;
+using SqliteDAO.DeviceData;
 
 namespace RecoveryBLL.RecoveryData
 {
@@ -168,6 +169,30 @@ namespace RecoveryBLL.RecoveryData
 
                 }
                 WriteNewBackupItemMbdbFiles(fileList, targetBackupPath);
+            }
+        }
+
+        /// <summary>
+        /// Copies the data layer's working copy over the current backup's database and writes its
+        /// new size and hash into the current backup's manifest.
+        /// </summary>
+        protected void UpdateCurrentBackupDatabase(AbstractData dataDal, string currentBackupPath)
+        {
+            string dbFilePath = AbstractData.BackupFilePath(currentBackupPath, dataDal.dbKeyName, dataDal.isOverTenVersion);
+            if (File.Exists(dataDal.dbPath) && Tools.TryDeleteFile(dbFilePath))
+            {
+                File.Copy(dataDal.dbPath, dbFilePath);
+            }
+            if (dataDal.isOverTenVersion)
+            {
+                long size;
+                byte[] hash;
+                UpdateManifestDBFile(Path.GetDirectoryName(dbFilePath), dataDal.dbKeyName, out size, out hash);
+                dataDal.UpdateManifestDB(currentBackupPath, dataDal.dbKeyName, size, hash);
+            }
+            else
+            {
+                UpdateTargetBackupItemMBDBFile(currentBackupPath, dataDal.dbKeyName);
             }
         }
 

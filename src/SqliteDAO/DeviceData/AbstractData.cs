@@ -124,8 +124,6 @@ namespace SqliteDAO.DeviceData
             IEnumerable<long> keys)
         {
             Dictionary<long, long> newKeys = new Dictionary<long, long>();
-            List<string> columns = SharedColumns(connection, table).FindAll(c => c != keyColumn);
-            string columnList = string.Join(", ", columns.Select(c => "\"" + c + "\""));
             foreach (long key in keys)
             {
                 object identity = Execute(connection, string.Format("SELECT \"{0}\" FROM src.\"{1}\" WHERE \"{2}\" = @p0", identityColumn, table, keyColumn), key);
@@ -138,9 +136,58 @@ namespace SqliteDAO.DeviceData
                     RepeatCount++;
                     continue;
                 }
-                Execute(connection, string.Format("INSERT INTO main.\"{0}\" ({1}) SELECT {1} FROM src.\"{0}\" WHERE \"{2}\" = @p0", table, columnList, keyColumn), key);
-                newKeys[key] = connection.LastInsertRowId;
+                newKeys[key] = CopyRow(connection, table, keyColumn, key);
                 SuccessCount++;
+            }
+            return newKeys;
+        }
+
+        /// <summary>
+        /// Copies one row of the source's table into the working copy; gives its new key.
+        /// </summary>
+        protected long CopyRow(SQLiteConnection connection, string table, string keyColumn, long key)
+        {
+            string columnList = string.Join(", ", SharedColumns(connection, table).FindAll(c => c != keyColumn).Select(c => "\"" + c + "\""));
+            Execute(connection, string.Format("INSERT INTO main.\"{0}\" ({1}) SELECT {1} FROM src.\"{0}\" WHERE \"{2}\" = @p0", table, columnList, keyColumn), key);
+            return connection.LastInsertRowId;
+        }
+
+        /// <summary>
+        /// The key of the working copy's row whose match columns hold the values of the source's
+        /// row, which is copied when there is none.
+        /// </summary>
+        protected long FindOrCopyRow(SQLiteConnection connection, string table, string keyColumn, long sourceKey, params string[] matchColumns)
+        {
+            object[] values = matchColumns.Select(c => Execute(connection, string.Format("SELECT \"{0}\" FROM src.\"{1}\" WHERE \"{2}\" = @p0", c, table, keyColumn), sourceKey)).ToArray();
+            string where = string.Join(" AND ", matchColumns.Select((c, i) => string.Format("\"{0}\" = @p{1}", c, i)));
+            object existing = Execute(connection, string.Format("SELECT \"{0}\" FROM main.\"{1}\" WHERE {2}", keyColumn, table, where), values);
+            return existing != null ? Convert.ToInt64(existing) : CopyRow(connection, table, keyColumn, sourceKey);
+        }
+
+        /// <summary>
+        /// Copies the rows of a child table that point at a copied row, pointing them at its new
+        /// key; gives their new keys.
+        /// </summary>
+        protected List<long> CopyChildRows(SQLiteConnection connection, string table, string keyColumn, string parentColumn, long oldParent, long newParent)
+        {
+            List<long> sourceKeys = new List<long>();
+            using (SQLiteCommand command = new SQLiteCommand(string.Format("SELECT \"{0}\" FROM src.\"{1}\" WHERE \"{2}\" = @p0", keyColumn, table, parentColumn), connection))
+            {
+                command.Parameters.AddWithValue("@p0", oldParent);
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        sourceKeys.Add(reader.GetInt64(0));
+                    }
+                }
+            }
+            List<long> newKeys = new List<long>();
+            foreach (long key in sourceKeys)
+            {
+                long newKey = CopyRow(connection, table, keyColumn, key);
+                Execute(connection, string.Format("UPDATE main.\"{0}\" SET \"{1}\" = @p0 WHERE \"{2}\" = @p1", table, parentColumn, keyColumn), newParent, newKey);
+                newKeys.Add(newKey);
             }
             return newKeys;
         }
@@ -157,30 +204,38 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
-        /// Copies the rows with the given keys (see CopyRows) in one transaction.
+        /// Copies the rows with the given keys (see CopyRows), and then their child rows, in one
+        /// transaction.
         /// </summary>
-        protected Dictionary<long, long> InsertRecoverRows(string table, string keyColumn, string identityColumn, IEnumerable<int> keys)
+        protected Dictionary<long, long> InsertRecoverRows(string table, string keyColumn, string identityColumn, IEnumerable<int> keys,
+            Action<SQLiteConnection, long, long> copyChildren = null)
         {
             using (SQLiteConnection connection = OpenWorkingCopy())
             using (SQLiteTransaction transaction = connection.BeginTransaction())
             {
                 Dictionary<long, long> newKeys = CopyRows(connection, table, keyColumn, identityColumn, keys.Select(k => (long)k));
+                foreach (KeyValuePair<long, long> newKey in newKeys)
+                {
+                    copyChildren?.Invoke(connection, newKey.Key, newKey.Value);
+                }
                 transaction.Commit();
                 return newKeys;
             }
         }
 
         /// <summary>
-        /// Inserts a row for each deleted item in one transaction.
+        /// Inserts a row for each deleted item, and its child rows, in one transaction.
         /// </summary>
-        protected void InsertDeletedRows<T>(string table, List<T> deletedList, Func<T, Dictionary<string, object>> valuesOf)
+        protected void InsertDeletedRows<T>(string table, List<T> deletedList, Func<T, Dictionary<string, object>> valuesOf,
+            Action<SQLiteConnection, T, long> insertChildren = null)
         {
             using (SQLiteConnection connection = OpenDatabase(dbPath))
             using (SQLiteTransaction transaction = connection.BeginTransaction())
             {
                 foreach (T item in deletedList)
                 {
-                    InsertRow(connection, table, valuesOf(item));
+                    long key = InsertRow(connection, table, valuesOf(item));
+                    insertChildren?.Invoke(connection, item, key);
                     DelSuccessCount++;
                 }
                 transaction.Commit();

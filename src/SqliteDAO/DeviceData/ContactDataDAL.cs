@@ -1,11 +1,95 @@
+using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
 using SqliteDAO.Model;
 
 namespace SqliteDAO.DeviceData
 {
+    /// <summary>
+    /// AddressBook.sqlitedb: a person of ABPerson with its phones, emails and other values in
+    /// ABMultiValue, whose labels are rows of ABMultiValueLabel.
+    /// </summary>
     public class ContactDataDAL : AbstractData
     {
+        /// <summary>
+        /// The ABMultiValue property of each kind of value that is a plain text.
+        /// </summary>
+        private static readonly Dictionary<ContactContentType, int> Properties = new Dictionary<ContactContentType, int>
+        {
+            { ContactContentType.Phone, 3 },
+            { ContactContentType.Email, 4 },
+            { ContactContentType.Date, 12 },
+            { ContactContentType.WebSite, 22 },
+            { ContactContentType.RelatedName, 23 },
+        };
+
         public List<ContactModel> ContactItemList { get; set; }
         public List<ContactModel> ContactDelItemList { get; set; }
+
+        public ContactDataDAL()
+        {
+        }
+
+        public ContactDataDAL(string currentBackupPath)
+            : base(currentBackupPath, "HomeDomain", "Library/AddressBook/AddressBook.sqlitedb")
+        {
+        }
+
+        public void InsertRecoverData(List<int> rowIdList)
+        {
+            InsertRecoverRows("ABPerson", "ROWID", "guid", rowIdList, (connection, oldPerson, newPerson) =>
+            {
+                foreach (long value in CopyChildRows(connection, "ABMultiValue", "UID", "record_id", oldPerson, newPerson))
+                {
+                    object label = Execute(connection, "SELECT l.value FROM src.ABMultiValueLabel l, main.ABMultiValue v WHERE v.UID = @p0 AND l.ROWID = v.label", value);
+                    Execute(connection, "UPDATE main.ABMultiValue SET label = @p0 WHERE UID = @p1", LabelId(connection, label as string), value);
+                }
+            });
+        }
+
+        public void InsertRecovertDeletedData(List<ContactModel> deletedList)
+        {
+            InsertDeletedRows("ABPerson", deletedList, contact => new Dictionary<string, object>
+            {
+                { "First", contact.FirstName },
+                { "Last", contact.LastName },
+                { "Middle", contact.MiddleName },
+                { "Nickname", contact.NickName },
+                { "Organization", contact.Company },
+                { "Department", contact.Department },
+                { "JobTitle", contact.JobTitle },
+                { "Note", contact.Note },
+                { "Birthday", contact.BirthDay != 0 ? (object)contact.BirthDay : null },
+                { "guid", Guid.NewGuid().ToString().ToUpper() },
+            }, (connection, contact, person) =>
+            {
+                foreach (ContactDetailModel detail in contact.ContactDetailList ?? new List<ContactDetailModel>())
+                {
+                    if (Properties.ContainsKey(detail.ContentType))
+                    {
+                        InsertRow(connection, "ABMultiValue", new Dictionary<string, object>
+                        {
+                            { "record_id", person },
+                            { "property", Properties[detail.ContentType] },
+                            { "label", LabelId(connection, detail.Label) },
+                            { "value", detail.ContentType == ContactContentType.Date ? (detail.Date.ToUniversalTime() - new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString() : detail.Value },
+                        });
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The working copy's row of the label, added when it has none.
+        /// </summary>
+        private long? LabelId(SQLiteConnection connection, string label)
+        {
+            if (label == null)
+            {
+                return null;
+            }
+            object id = Execute(connection, "SELECT ROWID FROM main.ABMultiValueLabel WHERE value = @p0", label);
+            return id != null ? Convert.ToInt64(id) : InsertRow(connection, "ABMultiValueLabel", new Dictionary<string, object> { { "value", label } });
+        }
     }
 }

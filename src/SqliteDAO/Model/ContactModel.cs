@@ -9,6 +9,7 @@ namespace SqliteDAO.Model
     public class ContactModel : DataBaseModel
     {
         public bool IsSelected { get; set; }
+        public int RowId { get; set; }
         public string ContactName { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }

@@ -22,6 +22,8 @@ namespace SqliteDAO.Model
     public class MessageModel
     {
         public bool IsSelected { get; set; }
+        public bool IsDeleteData { get; set; }
+        public int RowId { get; set; }
         public List<AttachmentModel> AttachmentList { get; set; }
         public long MsgDate { get; set; }
         public string MsgDateText { get; set; }

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using RecoveryBLL.RecoveryData;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using Xunit;
+
+namespace RecoveryBLL.Tests
+{
+    public class ContactMessageMergeTests
+    {
+        private const string AddressBook = "Library/AddressBook/AddressBook.sqlitedb";
+        private static readonly string[] AddressBookTables =
+        {
+            "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, First TEXT, Last TEXT, Middle TEXT, Nickname TEXT, Organization TEXT, Department TEXT, JobTitle TEXT, Note TEXT, Birthday TEXT, guid TEXT)",
+            "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT)",
+            "CREATE TABLE ABMultiValueLabel (value TEXT)",
+        };
+        private const string Sms = "Library/SMS/sms.db";
+        private static readonly string[] SmsTables =
+        {
+            "CREATE TABLE message (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, text TEXT, date INTEGER, is_from_me INTEGER, is_read INTEGER, service TEXT, handle_id INTEGER)",
+            "CREATE TABLE handle (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
+            "CREATE TABLE chat (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT, service_name TEXT)",
+            "CREATE TABLE chat_message_join (chat_id INTEGER, message_id INTEGER)",
+            "CREATE TABLE chat_handle_join (chat_id INTEGER, handle_id INTEGER)",
+        };
+
+        private static string[] With(string[] tables, params string[] rows)
+        {
+            return tables.Concat(rows).ToArray();
+        }
+
+        [Fact]
+        public void Contact_CTDeviceCopiesThePersonWithItsValuesAndCountsRepeats()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(12, 12);
+            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", AddressBook, With(AddressBookTables,
+                "INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (1, 'work'), (2, 'mobile')",
+                "INSERT INTO ABPerson (ROWID, First, Last, guid) VALUES (1, 'Ann', 'Lee', 'g1'), (2, 'Bob', 'Ray', 'g2')",
+                "INSERT INTO ABMultiValue VALUES (10, 1, 3, 0, 2, '555-1'), (11, 1, 4, 1, 1, 'ann@example.com')")).Build();
+            var current = new BackupBuilder(folder, "current", true);
+            current.Database("HomeDomain", AddressBook, With(AddressBookTables,
+                "INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (1, 'mobile')",
+                "INSERT INTO ABPerson (ROWID, First, Last, guid) VALUES (5, 'Bob', 'Ray', 'g2')")).Build();
+            var dal = new ContactDataDAL(current.Path)
+            {
+                ContactItemList = new List<ContactModel> { new ContactModel { RowId = 1, IsSelected = true }, new ContactModel { RowId = 2, IsSelected = true } },
+            };
+            var recovery = new ContactRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path };
+
+            Assert.True(recovery.StartRecoveryData());
+
+            string db = current.FilePath("HomeDomain", AddressBook);
+            Assert.Equal(new object[] { "Bob", "Ann" }, BackupBuilder.Rows(db, "SELECT First FROM ABPerson ORDER BY ROWID").Select(r => r[0]));
+            var values = BackupBuilder.Rows(db, "SELECT v.property, l.value, v.value FROM ABMultiValue v JOIN ABPerson p ON p.ROWID = v.record_id LEFT JOIN ABMultiValueLabel l ON l.ROWID = v.label WHERE p.guid = 'g1' ORDER BY v.property");
+            Assert.Equal(new[] { "3 mobile 555-1", "4 work ann@example.com" }, values.Select(r => string.Join(" ", r)));
+            Assert.Equal((1, 1, 2), (dal.SuccessCount, dal.RepeatCount, recovery.SuccessCount));
+            Assert.Equal(new FileInfo(db).Length, dal.CreateManifestMBDBObject(current.Path, "HomeDomain").Single(r => r.Path == AddressBook).FileLength);
+        }
+
+        [Fact]
+        public void Contact_DDTDeviceInsertsTheDeletedContactWithItsPhones()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", AddressBook, AddressBookTables).Build();
+            var dal = new ContactDataDAL(current.Path)
+            {
+                ContactDelItemList = new List<ContactModel>
+                {
+                    new ContactModel { IsSelected = true, FirstName = "Cy", Company = "Acme", ContactDetailList = new List<ContactDetailModel>
+                    {
+                        new ContactDetailModel { ContentType = ContactContentType.Phone, Label = "home", Value = "555-9" },
+                    } },
+                },
+            };
+
+            Assert.True(new ContactRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            string db = current.FilePath("HomeDomain", AddressBook);
+            Assert.Equal(new object[] { "Cy", "Acme" }, BackupBuilder.Rows(db, "SELECT First, Organization FROM ABPerson").Single());
+            Assert.Equal(new object[] { 3L, "home", "555-9" }, BackupBuilder.Rows(db, "SELECT v.property, l.value, v.value FROM ABMultiValue v JOIN ABMultiValueLabel l ON l.ROWID = v.label").Single());
+            Assert.Equal(1, dal.DelSuccessCount);
+        }
+
+        [Fact]
+        public void Sms_CTDeviceCopiesTheMessageReusingTheCurrentHandle()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Sms, With(SmsTables,
+                "INSERT INTO handle VALUES (4, '+1555', 'SMS')",
+                "INSERT INTO chat VALUES (2, 'SMS;-;+1555', '+1555', 'SMS')",
+                "INSERT INTO message VALUES (9, 'm9', 'hello', 600000000, 0, 1, 'SMS', 4), (10, 'm10', 'again', 600000100, 1, 1, 'SMS', 4)",
+                "INSERT INTO chat_message_join VALUES (2, 9), (2, 10)")).Build();
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database("HomeDomain", Sms, With(SmsTables,
+                "INSERT INTO handle VALUES (1, '+1555', 'SMS')",
+                "INSERT INTO message VALUES (3, 'm10', 'again', 600000100, 1, 1, 'SMS', 1)")).Build();
+            var chat = new SMSChatModel { IsSelected = true, MsgModelList = new List<MessageModel>
+            {
+                new MessageModel { RowId = 9, IsSelected = true }, new MessageModel { RowId = 10, IsSelected = true },
+            } };
+            var dal = new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { chat } };
+
+            Assert.True(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            string db = current.FilePath("HomeDomain", Sms);
+            Assert.Equal(new object[] { "hello", 1L, "SMS;-;+1555" }, BackupBuilder.Rows(db,
+                "SELECT m.text, m.handle_id, c.guid FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id WHERE m.guid = 'm9'").Single());
+            Assert.Single(BackupBuilder.Rows(db, "SELECT * FROM handle"));
+            Assert.Equal(2, BackupBuilder.Rows(db, "SELECT * FROM message").Count);
+            Assert.Equal((1, 1), (dal.SuccessCount, dal.RepeatCount));
+        }
+
+        [Fact]
+        public void Sms_DDTDeviceInsertsTheDeletedMessageInItsChat()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(12, 12);
+            var current = new BackupBuilder(folder, "current", true);
+            current.Database("HomeDomain", Sms, SmsTables).Build();
+            var chat = new SMSChatModel { IsSelected = true, ChatIdentifier = "+1777", HandleService = "iMessage", MsgModelList = new List<MessageModel>
+            {
+                new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "gone but back", MsgDate = 600000000, IsSent = 1 },
+                new MessageModel { IsSelected = true, MsgText = "not deleted" },
+            } };
+            var dal = new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { chat } };
+
+            Assert.True(new SMSRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current.Path }.StartRecoveryData());
+
+            Assert.Equal(new object[] { "gone but back", 1L, "+1777", "iMessage;-;+1777" }, BackupBuilder.Rows(current.FilePath("HomeDomain", Sms),
+                "SELECT m.text, m.is_from_me, h.id, c.guid FROM message m JOIN handle h ON h.ROWID = m.handle_id JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id").Single());
+            Assert.Equal(1, dal.DelSuccessCount);
+        }
+
+        [Fact]
+        public void MissingBackupPaths_ReturnFalse()
+        {
+            Assert.False(new ContactRecovery(new ContactDataDAL(), RecoveryFormat.CTDevice) { CurrentBackupPath = "/tmp" }.StartRecoveryData());
+            Assert.False(new ContactRecovery(new ContactDataDAL(), RecoveryFormat.DDTDevice) { SourceBackupPath = "/tmp" }.StartRecoveryData());
+            Assert.False(new SMSRecovery(new SMSDataDAL(), RecoveryFormat.CTDevice) { SourceBackupPath = "/tmp" }.StartRecoveryData());
+            Assert.False(new SMSRecovery(new SMSDataDAL(), RecoveryFormat.DDTDevice).StartRecoveryData());
+        }
+    }
+}
