@@ -258,7 +258,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
                     if (infoHelp.BackupiOSVersion.Major >= 10)
                     {
                         string subPath = _dataDal.dbKeyName.Substring(0, 2);
-                        targetDBPath = Path.Combine(_currentBackupPath, subPath);
+                        targetDBPath = Path.Combine(_sourceBackupPath, subPath);
                     }
                     else
                     {

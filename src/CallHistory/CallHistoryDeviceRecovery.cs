@@ -243,7 +243,7 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     if (infoHelper.BackupiOSVersion.Major >= 10)
                     {
                         string temp = this._dataDal.dbKeyName.Substring(0, 2);
-                        sourceItemPath = Path.Combine(this._currentBackupPath, temp);
+                        sourceItemPath = Path.Combine(this._sourceBackupPath, temp);
                     }
                     else
                     {
@@ -259,8 +259,8 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                         long dbFileSize;
                         byte[] checkSum;
                         UpdateManifestDBFile(sourceItemPath, this._dataDal.dbKeyName, out dbFileSize, out checkSum);
-                        // For the 10+ layout, the size and checksum of the file in the current
-                        // backup are written into the source backup's manifest.
+                        // For the 10+ layout, the size and checksum of the source backup's file
+                        // are written into the source backup's manifest.
                         this._dataDal.UpdateManifestDB(this._sourceBackupPath, this._dataDal.dbKeyName, dbFileSize, checkSum);
 
                         //update source manifest.
@@ -268,7 +268,7 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                         byte[] sourceCheckSum;
                         string temp2 = this._dataDal.callContactDBKeyName.Substring(0, 2);
                         // The contact database entry is hashed from the source backup's subfolder,
-                        // unlike the call database above, which is hashed from the current backup.
+                        // as the call database above is.
                         string sourceItemPath2 = Path.Combine(this._sourceBackupPath, temp2);
                         UpdateManifestDBFile(sourceItemPath2, this._dataDal.callContactDBKeyName, out sourceDBFile,
                             out sourceCheckSum);

@@ -8,8 +8,8 @@ using ToolsBag.Tool;
 namespace RecoveryBLL.RecoveryData.Contact
 {
     /// <summary>
-    /// Merges the selected contacts of a source backup into the current backup's address book, or
-    /// inserts the selected deleted contacts there.
+    /// Merges the selected contacts of a source backup, with the selected deleted contacts, into the
+    /// current backup's address book, or inserts only the selected deleted contacts there.
     /// </summary>
     class ContactDeviceRecovery : RecoveryDeviceBase
     {
@@ -37,6 +37,7 @@ namespace RecoveryBLL.RecoveryData.Contact
                 List<ContactModel> list = (_dataDal.ContactItemList ?? new List<ContactModel>()).FindAll(n => n.IsSelected);
                 LogMessager.WriteInfo("Ready common data insert to contact count:" + list.Count);
                 _dataDal.InsertRecoverData(list.ConvertAll(n => n.RowId));
+                InsertDeleted();
             }
             catch (Exception ex)
             {
@@ -44,6 +45,13 @@ namespace RecoveryBLL.RecoveryData.Contact
             }
             UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
             return true;
+        }
+
+        private void InsertDeleted()
+        {
+            List<ContactModel> list = (_dataDal.ContactDelItemList ?? new List<ContactModel>()).FindAll(n => n.IsSelected);
+            LogMessager.WriteInfo("Ready deleted data insert to contact count:" + list.Count);
+            _dataDal.InsertRecovertDeletedData(list);
         }
 
         public override bool InsertDeletedDataToDataBase()
@@ -55,9 +63,7 @@ namespace RecoveryBLL.RecoveryData.Contact
             }
             try
             {
-                List<ContactModel> list = (_dataDal.ContactDelItemList ?? new List<ContactModel>()).FindAll(n => n.IsSelected);
-                LogMessager.WriteInfo("Ready deleted data insert to contact count:" + list.Count);
-                _dataDal.InsertRecovertDeletedData(list);
+                InsertDeleted();
             }
             catch (Exception ex)
             {

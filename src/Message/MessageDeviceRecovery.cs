@@ -9,8 +9,8 @@ using ToolsBag.Tool;
 namespace RecoveryBLL.RecoveryData.Message
 {
     /// <summary>
-    /// Merges the selected messages of a source backup into the current backup's sms.db, or
-    /// inserts the selected deleted messages there.
+    /// Merges the selected messages of a source backup, with the selected deleted messages, into the
+    /// current backup's sms.db, or inserts only the selected deleted messages there.
     /// </summary>
     class MessageDeviceRecovery : RecoveryDeviceBase
     {
@@ -43,6 +43,7 @@ namespace RecoveryBLL.RecoveryData.Message
                 List<int> list = SelectedChats().SelectMany(c => c.MsgModelList).Where(m => m.IsSelected && !m.IsDeleteData).Select(m => m.RowId).ToList();
                 LogMessager.WriteInfo("Ready common data insert to message count:" + list.Count);
                 _dataDal.InsertRecoverData(list);
+                _dataDal.InsertRecovertDeletedData(SelectedChats());
             }
             catch (Exception ex)
             {

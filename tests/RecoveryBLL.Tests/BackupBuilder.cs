@@ -46,12 +46,12 @@ namespace RecoveryBLL.Tests
             string path = FilePath(domain, relativePath);
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             System.IO.File.WriteAllBytes(path, content);
-            return Index(domain, relativePath, 0x81A4, content.Length);
+            return Index(domain, relativePath, 0x81A4, content.Length, System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(content)).ToLower());
         }
 
-        public BackupBuilder Index(string domain, string relativePath, int mode, long length = 0)
+        public BackupBuilder Index(string domain, string relativePath, int mode, long length = 0, string hash = null)
         {
-            _records.Add(new MBFileRecord { Domain = domain, Path = relativePath, key = Keys.CreateManifestFileKey(domain + "-" + relativePath), Mode = mode, FileLength = length, UserId = 501, GroupId = 501 });
+            _records.Add(new MBFileRecord { Domain = domain, Path = relativePath, key = Keys.CreateManifestFileKey(domain + "-" + relativePath), Mode = mode, FileLength = length, DataHash = hash, UserId = 501, GroupId = 501 });
             return this;
         }
 

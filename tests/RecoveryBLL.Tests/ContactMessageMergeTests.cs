@@ -17,11 +17,13 @@ namespace RecoveryBLL.Tests
             "CREATE TABLE ABPerson (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, First TEXT, Last TEXT, Middle TEXT, Nickname TEXT, Organization TEXT, Department TEXT, JobTitle TEXT, Note TEXT, Birthday TEXT, guid TEXT)",
             "CREATE TABLE ABMultiValue (UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT)",
             "CREATE TABLE ABMultiValueLabel (value TEXT)",
+            "CREATE TABLE ABMultiValueEntry (parent_id INTEGER, key INTEGER, value TEXT, UNIQUE(parent_id, key))",
+            "CREATE TABLE ABMultiValueEntryKey (value TEXT, UNIQUE(value))",
         };
         private const string Sms = "Library/SMS/sms.db";
         private static readonly string[] SmsTables =
         {
-            "CREATE TABLE message (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, text TEXT, date INTEGER, is_from_me INTEGER, is_read INTEGER, service TEXT, handle_id INTEGER)",
+            "CREATE TABLE message (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, text TEXT, date INTEGER, date_read INTEGER, date_delivered INTEGER, is_from_me INTEGER, is_read INTEGER, service TEXT, handle_id INTEGER)",
             "CREATE TABLE handle (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
             "CREATE TABLE chat (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT, service_name TEXT)",
             "CREATE TABLE chat_message_join (chat_id INTEGER, message_id INTEGER)",
@@ -34,31 +36,37 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void Contact_CTDeviceCopiesThePersonWithItsValuesAndCountsRepeats()
+        public void Contact_CTDeviceCopiesThePersonWithItsValuesCountsRepeatsAndInsertsTheDeletedOnes()
         {
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(12, 12);
             string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", AddressBook, With(AddressBookTables,
                 "INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (1, 'work'), (2, 'mobile')",
                 "INSERT INTO ABPerson (ROWID, First, Last, guid) VALUES (1, 'Ann', 'Lee', 'g1'), (2, 'Bob', 'Ray', 'g2')",
-                "INSERT INTO ABMultiValue VALUES (10, 1, 3, 0, 2, '555-1'), (11, 1, 4, 1, 1, 'ann@example.com')")).Build();
+                "INSERT INTO ABMultiValue VALUES (10, 1, 3, 0, 2, '555-1'), (11, 1, 4, 1, 1, 'ann@example.com'), (12, 1, 5, 2, 1, NULL)",
+                "INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (1, 'Street'), (2, 'City')",
+                "INSERT INTO ABMultiValueEntry VALUES (12, 1, '1 Main St'), (12, 2, 'Springfield')")).Build();
             var current = new BackupBuilder(folder, "current", true);
             current.Database("HomeDomain", AddressBook, With(AddressBookTables,
                 "INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (1, 'mobile')",
+                "INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (1, 'City')",
                 "INSERT INTO ABPerson (ROWID, First, Last, guid) VALUES (5, 'Bob', 'Ray', 'g2')")).Build();
             var dal = new ContactDataDAL(current.Path)
             {
                 ContactItemList = new List<ContactModel> { new ContactModel { RowId = 1, IsSelected = true }, new ContactModel { RowId = 2, IsSelected = true } },
+                ContactDelItemList = new List<ContactModel> { new ContactModel { IsSelected = true, FirstName = "Cy" } },
             };
             var recovery = new ContactRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path };
 
             Assert.True(recovery.StartRecoveryData());
 
             string db = current.FilePath("HomeDomain", AddressBook);
-            Assert.Equal(new object[] { "Bob", "Ann" }, BackupBuilder.Rows(db, "SELECT First FROM ABPerson ORDER BY ROWID").Select(r => r[0]));
+            Assert.Equal(new object[] { "Bob", "Ann", "Cy" }, BackupBuilder.Rows(db, "SELECT First FROM ABPerson ORDER BY ROWID").Select(r => r[0]));
             var values = BackupBuilder.Rows(db, "SELECT v.property, l.value, v.value FROM ABMultiValue v JOIN ABPerson p ON p.ROWID = v.record_id LEFT JOIN ABMultiValueLabel l ON l.ROWID = v.label WHERE p.guid = 'g1' ORDER BY v.property");
-            Assert.Equal(new[] { "3 mobile 555-1", "4 work ann@example.com" }, values.Select(r => string.Join(" ", r)));
-            Assert.Equal((1, 1, 2), (dal.SuccessCount, dal.RepeatCount, recovery.SuccessCount));
+            Assert.Equal(new[] { "3 mobile 555-1", "4 work ann@example.com", "5 work " }, values.Select(r => string.Join(" ", r)));
+            var parts = BackupBuilder.Rows(db, "SELECT k.value, e.value FROM ABMultiValueEntry e JOIN ABMultiValueEntryKey k ON k.ROWID = e.key JOIN ABMultiValue v ON v.UID = e.parent_id WHERE v.property = 5 ORDER BY k.value");
+            Assert.Equal(new[] { "City Springfield", "Street 1 Main St" }, parts.Select(r => string.Join(" ", r)));
+            Assert.Equal((1, 1, 1, 3), (dal.SuccessCount, dal.RepeatCount, dal.DelSuccessCount, recovery.SuccessCount));
             Assert.Equal(new FileInfo(db).Length, dal.CreateManifestMBDBObject(current.Path, "HomeDomain").Single(r => r.Path == AddressBook).FileLength);
         }
 
@@ -89,33 +97,34 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void Sms_CTDeviceCopiesTheMessageReusingTheCurrentHandle()
+        public void Sms_CTDeviceCopiesTheMessageReusingTheCurrentHandleAndInsertsTheDeletedOne()
         {
             using var folder = new TestFolder();
-            BackupBuilder.SetVersions(9, 9);
+            BackupBuilder.SetVersions(9, 12);
             string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Sms, With(SmsTables,
                 "INSERT INTO handle VALUES (4, '+1555', 'SMS')",
                 "INSERT INTO chat VALUES (2, 'SMS;-;+1555', '+1555', 'SMS')",
-                "INSERT INTO message VALUES (9, 'm9', 'hello', 600000000, 0, 1, 'SMS', 4), (10, 'm10', 'again', 600000100, 1, 1, 'SMS', 4)",
+                "INSERT INTO message VALUES (9, 'm9', 'hello', 600000000, 600000050, NULL, 0, 1, 'SMS', 4), (10, 'm10', 'again', 600000100, 0, 0, 1, 1, 'SMS', 4)",
                 "INSERT INTO chat_message_join VALUES (2, 9), (2, 10)")).Build();
-            var current = new BackupBuilder(folder, "current", false);
+            var current = new BackupBuilder(folder, "current", true);
             current.Database("HomeDomain", Sms, With(SmsTables,
                 "INSERT INTO handle VALUES (1, '+1555', 'SMS')",
-                "INSERT INTO message VALUES (3, 'm10', 'again', 600000100, 1, 1, 'SMS', 1)")).Build();
-            var chat = new SMSChatModel { IsSelected = true, MsgModelList = new List<MessageModel>
+                "INSERT INTO message VALUES (3, 'm10', 'again', 600000100000000000, 0, 0, 1, 1, 'SMS', 1)")).Build();
+            var chat = new SMSChatModel { IsSelected = true, ChatIdentifier = "+1555", HandleService = "SMS", MsgModelList = new List<MessageModel>
             {
                 new MessageModel { RowId = 9, IsSelected = true }, new MessageModel { RowId = 10, IsSelected = true },
+                new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "deleted", MsgDate = 600000200 },
             } };
             var dal = new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { chat } };
 
             Assert.True(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
 
             string db = current.FilePath("HomeDomain", Sms);
-            Assert.Equal(new object[] { "hello", 1L, "SMS;-;+1555" }, BackupBuilder.Rows(db,
-                "SELECT m.text, m.handle_id, c.guid FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id WHERE m.guid = 'm9'").Single());
+            var messages = BackupBuilder.Rows(db, "SELECT m.text, m.handle_id, c.guid, m.date, m.date_read FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id ORDER BY m.ROWID");
+            Assert.Equal(new[] { "hello 1 SMS;-;+1555 600000000000000000 600000050000000000", "deleted 1 SMS;-;+1555 600000200000000000 " }, messages.Select(r => string.Join(" ", r)));
             Assert.Single(BackupBuilder.Rows(db, "SELECT * FROM handle"));
-            Assert.Equal(2, BackupBuilder.Rows(db, "SELECT * FROM message").Count);
-            Assert.Equal((1, 1), (dal.SuccessCount, dal.RepeatCount));
+            Assert.Equal(3, BackupBuilder.Rows(db, "SELECT * FROM message").Count);
+            Assert.Equal((1, 1, 1), (dal.SuccessCount, dal.RepeatCount, dal.DelSuccessCount));
         }
 
         [Fact]

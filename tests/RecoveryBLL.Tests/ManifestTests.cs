@@ -98,6 +98,7 @@ namespace RecoveryBLL.Tests
             string backup = Path.Combine(folder.Root, "backup");
             Directory.CreateDirectory(backup);
             Assert.Null(mbdb.ReadMBDB(backup));
+            Assert.Null(new NoteDataDAL().CreateManifestMBDBObject(backup, "HomeDomain"));
 
             folder.File("backup/Manifest.mbdb", "bplist00 is not an mbdb file");
             new DeviceClass().Update(backup, "anykey");

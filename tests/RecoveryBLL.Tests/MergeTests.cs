@@ -16,17 +16,31 @@ namespace RecoveryBLL.Tests
         private const string Calls = "Library/CallHistoryDB/CallHistory.storedata";
         private const string CallTable = "CREATE TABLE ZCALLRECORD (Z_PK INTEGER PRIMARY KEY, ZADDRESS TEXT, ZNAME TEXT, ZDATE REAL, ZDURATION REAL, ZUNIQUE_ID TEXT)";
         private const string Calendar = "Library/Calendar/Calendar.sqlitedb";
-        private const string CalendarTable = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, summary TEXT, description TEXT, location TEXT, url TEXT, all_day INTEGER, start_date REAL, end_date REAL, entity_type INTEGER, unique_identifier TEXT)";
+        private const string CalendarTable = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, summary TEXT, description TEXT, location_id INTEGER, url TEXT, all_day INTEGER, start_date REAL, end_date REAL, entity_type INTEGER, unique_identifier TEXT)";
+        private const string LocationTable = "CREATE TABLE Location (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, title TEXT)";
 
-        [Fact]
-        public void CallHistory_CTDeviceOnMbdbBackups_CopiesNewRowsCountsRepeatsAndUpdatesTheManifest()
+        /// <summary>
+        /// The manifest's entry of the file holds the file's size and digest.
+        /// </summary>
+        private static void AssertEntryOf(List<MBFileRecord> manifest, string relativePath, string file)
+        {
+            byte[] content = File.ReadAllBytes(file);
+            MBFileRecord entry = manifest.Single(r => r.Path == relativePath);
+            Assert.Equal((content.LongLength, System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(content)).ToLower()), (entry.FileLength, entry.DataHash));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CallHistory_CTDevice_CopiesNewRowsCountsRepeatsAndUpdatesTheManifests(bool overTen)
         {
             using var folder = new TestFolder();
-            BackupBuilder.SetVersions(9, 9);
-            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Calls, CallTable,
+            BackupBuilder.SetVersions(overTen ? 12 : 9, overTen ? 12 : 9);
+            var sourceBuilder = new BackupBuilder(folder, "source", overTen);
+            string source = sourceBuilder.Database("HomeDomain", Calls, CallTable,
                 "INSERT INTO ZCALLRECORD VALUES (1, '555-1', 'Ann', 600000000, 65, 'u1')",
                 "INSERT INTO ZCALLRECORD VALUES (2, '555-2', 'Bob', 600000100, 10, 'u2')").Build();
-            var current = new BackupBuilder(folder, "current", false);
+            var current = new BackupBuilder(folder, "current", overTen);
             current.Database("HomeDomain", Calls, CallTable, "INSERT INTO ZCALLRECORD VALUES (7, '555-2', 'Bob', 600000100, 10, 'u2')").Build();
             var dal = new CallHistoryDataDAL(current.Path)
             {
@@ -40,9 +54,10 @@ namespace RecoveryBLL.Tests
             Assert.Equal(new object[] { "u2", "u1" }, BackupBuilder.Rows(db, "SELECT ZUNIQUE_ID FROM ZCALLRECORD ORDER BY Z_PK").Select(r => r[0]));
             Assert.Equal(8L, BackupBuilder.Rows(db, "SELECT Z_PK FROM ZCALLRECORD WHERE ZUNIQUE_ID = 'u1'").Single()[0]);
             Assert.Equal((1, 1, 2), (dal.SuccessCount, dal.RepeatCount, recovery.SuccessCount));
-            MBFileRecord entry = mbdb.ReadMBDB(current.Path).Single(r => r.Path == Calls);
-            Assert.Equal(new FileInfo(db).Length, entry.FileLength);
-            Assert.True(File.Exists(Path.Combine(current.Path, "Manifest-Copy.mbdb")));
+            System.Func<string, List<MBFileRecord>> manifest = backup => overTen ? dal.CreateManifestMBDBObject(backup, "HomeDomain") : mbdb.ReadMBDB(backup);
+            Assert.Equal(new FileInfo(db).Length, manifest(current.Path).Single(r => r.Path == Calls).FileLength);
+            AssertEntryOf(manifest(source), Calls, sourceBuilder.FilePath("HomeDomain", Calls));
+            Assert.Equal(!overTen, File.Exists(Path.Combine(current.Path, "Manifest-Copy.mbdb")));
         }
 
         [Fact]
@@ -62,22 +77,23 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void Calendar_CTDeviceOnManifestDbBackups_CopiesTheEventAndUpdatesItsSize()
+        public void Calendar_CTDeviceOnManifestDbBackups_CopiesTheEventWithItsLocationAndUpdatesTheManifests()
         {
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(12, 12);
-            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", Calendar, CalendarTable,
-                "INSERT INTO CalendarItem VALUES (4, 'Dentist', 'check-up', 'Main St', NULL, 0, 600000000, 600003600, 2, 'c4')").Build();
+            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (3, 'Main St')",
+                "INSERT INTO CalendarItem VALUES (4, 'Dentist', 'check-up', 3, NULL, 0, 600000000, 600003600, 2, 'c4')").Build();
             var current = new BackupBuilder(folder, "current", true);
-            current.Database("HomeDomain", Calendar, CalendarTable, "INSERT INTO CalendarItem VALUES (1, 'Standup', NULL, NULL, NULL, 0, 0, 0, 2, 'c1')").Build();
+            current.Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (1, 'Office')",
+                "INSERT INTO CalendarItem VALUES (1, 'Standup', NULL, 1, NULL, 0, 0, 0, 2, 'c1')").Build();
             var dal = new CalendarDataDAL(current.Path) { AddCalendarItemList = new List<CalendarModel> { new CalendarModel { RowID = 4, IsSelected = true } } };
 
             Assert.True(new CalendarRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
 
             string db = current.FilePath("HomeDomain", Calendar);
-            Assert.Equal(new object[] { "Standup", "Dentist" }, BackupBuilder.Rows(db, "SELECT summary FROM CalendarItem ORDER BY ROWID").Select(r => r[0]));
-            MBFileRecord entry = dal.CreateManifestMBDBObject(current.Path, "HomeDomain").Single(r => r.Path == Calendar);
-            Assert.Equal(new FileInfo(db).Length, entry.FileLength);
+            Assert.Equal(new[] { "Standup Office", "Dentist Main St" }, BackupBuilder.Rows(db, "SELECT c.summary, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id ORDER BY c.ROWID").Select(r => string.Join(" ", r)));
+            AssertEntryOf(dal.CreateManifestMBDBObject(current.Path, "HomeDomain"), Calendar, db);
+            AssertEntryOf(dal.CreateManifestMBDBObject(source, "HomeDomain"), Calendar, AbstractData.BackupFilePath(source, dal.dbKeyName, true));
         }
 
         [Fact]
@@ -86,12 +102,12 @@ namespace RecoveryBLL.Tests
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(12, 12);
             var current = new BackupBuilder(folder, "current", true);
-            current.Database("HomeDomain", Calendar, CalendarTable).Build();
+            current.Database("HomeDomain", Calendar, CalendarTable, LocationTable).Build();
             var dal = new ReminderDataDAL(current.Path)
             {
                 ReminderDelItemList = new List<CalendarModel>
                 {
-                    new CalendarModel { Summary = "Pay rent", IsReminder = true, IsSelected = true, StartDate = 600000000 },
+                    new CalendarModel { Summary = "Pay rent", Location = "Bank", IsReminder = true, IsSelected = true, StartDate = 600000000 },
                     new CalendarModel { Summary = "Skip", IsReminder = true },
                 },
             };
@@ -99,8 +115,8 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryData());
 
-            object[] row = BackupBuilder.Rows(current.FilePath("HomeDomain", Calendar), "SELECT summary, entity_type, start_date FROM CalendarItem").Single();
-            Assert.Equal(new object[] { "Pay rent", 3L, 600000000.0 }, row);
+            object[] row = BackupBuilder.Rows(current.FilePath("HomeDomain", Calendar), "SELECT summary, entity_type, start_date, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id").Single();
+            Assert.Equal(new object[] { "Pay rent", 3L, 600000000.0, "Bank" }, row);
             Assert.Equal(1, recovery.SuccessCount);
         }
 

@@ -49,7 +49,7 @@ namespace RecoveryBLL.Tests
             {
                 new NoteModel { RowId = 1, IsSelected = true, IsReadContent = true, AttachmentList = new List<NoteAttachment>
                 {
-                    new NoteAttachment { RowID = 2, MediaId = 3, PreviewId = 4, PreviewRowList = new List<int> { 4 } },
+                    new NoteAttachment { RowID = 2, MediaId = 3, PreviewId = 4 },
                 } },
             };
             return new NoteRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
@@ -101,7 +101,7 @@ namespace RecoveryBLL.Tests
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(12, 12);
             BackupBuilder current = Current(folder, true);
-            var dal = new NoteDataDAL(current.Path) { NoteDelItemList = new List<NoteModel> { new NoteModel { Title = "Lost", Content = "found again", IsSelected = true } } };
+            var dal = new NoteDataDAL(current.Path) { NoteDelItemList = new List<NoteModel> { new NoteModel { Title = "Lost", Content = "<div>found again</div>", IsSelected = true } } };
 
             Assert.True(new NoteRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current.Path }.StartRecoveryData());
 

@@ -17,7 +17,7 @@ namespace SqliteDAO.DeviceData
     {
         protected static SQLiteConnection OpenDatabase(string dbFilePath)
         {
-            SQLiteConnection connection = new SQLiteConnection("Data Source=" + dbFilePath + ";Version=3;");
+            SQLiteConnection connection = new SQLiteConnection("Data Source=" + dbFilePath + ";Version=3;FailIfMissing=True;");
             connection.Open();
             return connection;
         }

@@ -166,9 +166,9 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Copies the rows of a child table that point at a copied row, pointing them at its new
-        /// key; gives their new keys.
+        /// key; gives each one's old key → new key.
         /// </summary>
-        protected List<long> CopyChildRows(SQLiteConnection connection, string table, string keyColumn, string parentColumn, long oldParent, long newParent)
+        protected Dictionary<long, long> CopyChildRows(SQLiteConnection connection, string table, string keyColumn, string parentColumn, long oldParent, long newParent)
         {
             List<long> sourceKeys = new List<long>();
             using (SQLiteCommand command = new SQLiteCommand(string.Format("SELECT \"{0}\" FROM src.\"{1}\" WHERE \"{2}\" = @p0", keyColumn, table, parentColumn), connection))
@@ -182,12 +182,12 @@ namespace SqliteDAO.DeviceData
                     }
                 }
             }
-            List<long> newKeys = new List<long>();
+            Dictionary<long, long> newKeys = new Dictionary<long, long>();
             foreach (long key in sourceKeys)
             {
                 long newKey = CopyRow(connection, table, keyColumn, key);
                 Execute(connection, string.Format("UPDATE main.\"{0}\" SET \"{1}\" = @p0 WHERE \"{2}\" = @p1", table, parentColumn, keyColumn), newParent, newKey);
-                newKeys.Add(newKey);
+                newKeys[key] = newKey;
             }
             return newKeys;
         }

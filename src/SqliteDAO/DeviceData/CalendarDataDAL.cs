@@ -5,7 +5,8 @@ using SqliteDAO.Model;
 namespace SqliteDAO.DeviceData
 {
     /// <summary>
-    /// Calendar.sqlitedb, whose CalendarItem rows are events and, with entity_type 3, reminders.
+    /// Calendar.sqlitedb, whose CalendarItem rows are events and, with entity_type 3, reminders;
+    /// an item's location is the Location row that its location_id points at.
     /// </summary>
     public class CalendarDataDAL : AbstractData
     {
@@ -23,7 +24,14 @@ namespace SqliteDAO.DeviceData
 
         public void InsertRecoverData(List<int> rowIdList)
         {
-            InsertRecoverRows("CalendarItem", "ROWID", "unique_identifier", rowIdList);
+            InsertRecoverRows("CalendarItem", "ROWID", "unique_identifier", rowIdList, (connection, oldItem, newItem) =>
+            {
+                object location = Execute(connection, "SELECT l.ROWID FROM src.Location l, src.CalendarItem c WHERE c.ROWID = @p0 AND l.ROWID = c.location_id", oldItem);
+                if (location != null)
+                {
+                    Execute(connection, "UPDATE main.CalendarItem SET location_id = @p0 WHERE ROWID = @p1", CopyRow(connection, "Location", "ROWID", Convert.ToInt64(location)), newItem);
+                }
+            });
         }
 
         public void InsertRecovertDeletedData(List<CalendarModel> deletedList)
@@ -32,13 +40,19 @@ namespace SqliteDAO.DeviceData
             {
                 { "summary", item.Summary },
                 { "description", item.Description },
-                { "location", item.Location },
                 { "url", item.Url },
                 { "all_day", item.AllDay ? 1 : 0 },
                 { "start_date", item.StartDate },
                 { "end_date", item.EndDate },
                 { "entity_type", item.IsReminder ? 3 : 2 },
                 { "unique_identifier", Guid.NewGuid().ToString().ToUpper() },
+            }, (connection, item, row) =>
+            {
+                if (!string.IsNullOrEmpty(item.Location))
+                {
+                    long location = InsertRow(connection, "Location", new Dictionary<string, object> { { "title", item.Location } });
+                    Execute(connection, "UPDATE CalendarItem SET location_id = @p0 WHERE ROWID = @p1", location, row);
+                }
             });
         }
     }

@@ -7,7 +7,8 @@ namespace SqliteDAO.DeviceData
 {
     /// <summary>
     /// AddressBook.sqlitedb: a person of ABPerson with its phones, emails and other values in
-    /// ABMultiValue, whose labels are rows of ABMultiValueLabel.
+    /// ABMultiValue, whose labels are rows of ABMultiValueLabel; the parts of an address or an IM
+    /// account are rows of ABMultiValueEntry, whose keys are rows of ABMultiValueEntryKey.
     /// </summary>
     public class ContactDataDAL : AbstractData
     {
@@ -39,10 +40,13 @@ namespace SqliteDAO.DeviceData
         {
             InsertRecoverRows("ABPerson", "ROWID", "guid", rowIdList, (connection, oldPerson, newPerson) =>
             {
-                foreach (long value in CopyChildRows(connection, "ABMultiValue", "UID", "record_id", oldPerson, newPerson))
+                foreach (KeyValuePair<long, long> value in CopyChildRows(connection, "ABMultiValue", "UID", "record_id", oldPerson, newPerson))
                 {
-                    object label = Execute(connection, "SELECT l.value FROM src.ABMultiValueLabel l, main.ABMultiValue v WHERE v.UID = @p0 AND l.ROWID = v.label", value);
-                    Execute(connection, "UPDATE main.ABMultiValue SET label = @p0 WHERE UID = @p1", LabelId(connection, label as string), value);
+                    object label = Execute(connection, "SELECT l.value FROM src.ABMultiValueLabel l, main.ABMultiValue v WHERE v.UID = @p0 AND l.ROWID = v.label", value.Value);
+                    Execute(connection, "UPDATE main.ABMultiValue SET label = @p0 WHERE UID = @p1", LabelId(connection, label as string), value.Value);
+                    // The parts of an address or an IM account, with their keys matched by text.
+                    Execute(connection, "INSERT INTO main.ABMultiValueEntryKey (value) SELECT DISTINCT k.value FROM src.ABMultiValueEntryKey k, src.ABMultiValueEntry e WHERE e.parent_id = @p0 AND k.ROWID = e.key AND k.value NOT IN (SELECT value FROM main.ABMultiValueEntryKey)", value.Key);
+                    Execute(connection, "INSERT INTO main.ABMultiValueEntry (parent_id, key, value) SELECT @p0, m.ROWID, e.value FROM src.ABMultiValueEntry e, src.ABMultiValueEntryKey k, main.ABMultiValueEntryKey m WHERE e.parent_id = @p1 AND k.ROWID = e.key AND m.value = k.value", value.Value, value.Key);
                 }
             });
         }

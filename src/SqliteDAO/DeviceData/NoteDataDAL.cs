@@ -59,7 +59,7 @@ namespace SqliteDAO.DeviceData
                         Execute(connection, string.Format("UPDATE main.{0} SET {1} = (SELECT m.Z_PK FROM main.{0} m, src.{0} s WHERE s.Z_PK = @p0 AND m.ZIDENTIFIER = s.ZIDENTIFIER) WHERE Z_PK = @p1", Objects, column),
                             Execute(connection, string.Format("SELECT {1} FROM src.{0} WHERE Z_PK = @p0", Objects, column), newKey.Key), newKey.Value);
                     }
-                    foreach (long noteData in CopyChildRows(connection, "ZICNOTEDATA", "Z_PK", "ZNOTE", newKey.Key, newKey.Value))
+                    foreach (long noteData in CopyChildRows(connection, "ZICNOTEDATA", "Z_PK", "ZNOTE", newKey.Key, newKey.Value).Values)
                     {
                         Execute(connection, string.Format("UPDATE main.{0} SET ZNOTEDATA = @p0 WHERE Z_PK = @p1", Objects), noteData, newKey.Value);
                     }
@@ -91,7 +91,7 @@ namespace SqliteDAO.DeviceData
                 { "ZIDENTIFIER", Guid.NewGuid().ToString().ToUpper() },
             }, (connection, note, row) =>
             {
-                long noteData = InsertRow(connection, "ZICNOTEDATA", new Dictionary<string, object> { { "ZNOTE", row }, { "ZDATA", NoteBody(note.Content) } });
+                long noteData = InsertRow(connection, "ZICNOTEDATA", new Dictionary<string, object> { { "ZNOTE", row }, { "ZDATA", NoteBody(FilterHTML.FilterHTMLText(note.Content)) } });
                 Execute(connection, string.Format("UPDATE {0} SET ZNOTEDATA = @p0 WHERE Z_PK = @p1", Objects), noteData, row);
             });
         }

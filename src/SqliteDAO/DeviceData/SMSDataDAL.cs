@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using SqliteDAO.Model;
+using ToolsBag.Tool;
 
 namespace SqliteDAO.DeviceData
 {
@@ -23,7 +24,8 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
-        /// Copies the messages with their handles and chats, reusing those the current backup has.
+        /// Copies the messages with their handles and chats, reusing those the current backup has,
+        /// with their dates in the current backup's scale.
         /// </summary>
         public void InsertRecoverData(List<int> rowIdList)
         {
@@ -32,6 +34,8 @@ namespace SqliteDAO.DeviceData
                 long handle = Convert.ToInt64(Execute(connection, "SELECT handle_id FROM src.message WHERE ROWID = @p0", oldMessage) ?? 0L);
                 long newHandle = handle > 0 ? FindOrCopyRow(connection, "handle", "ROWID", handle, "id", "service") : 0;
                 Execute(connection, "UPDATE main.message SET handle_id = @p0 WHERE ROWID = @p1", newHandle, newMessage);
+                Execute(connection, "UPDATE main.message SET date = date * @p0 / @p1, date_read = date_read * @p0 / @p1, date_delivered = date_delivered * @p0 / @p1 WHERE ROWID = @p2",
+                    DateScale(InfoHelpSingle.CreateInstence().IOSVersion), DateScale(_sourceVersion), newMessage);
                 object oldChat = Execute(connection, "SELECT chat_id FROM src.chat_message_join WHERE message_id = @p0", oldMessage);
                 if (oldChat != null)
                 {
@@ -66,7 +70,7 @@ namespace SqliteDAO.DeviceData
                         {
                             { "guid", Guid.NewGuid().ToString().ToUpper() },
                             { "text", message.MsgText },
-                            { "date", message.MsgDate },
+                            { "date", message.MsgDate * DateScale(InfoHelpSingle.CreateInstence().IOSVersion) },
                             { "is_from_me", message.IsSent != 0 ? 1 : 0 },
                             { "is_read", message.IsRead },
                             { "service", chatModel.HandleService },
@@ -78,6 +82,14 @@ namespace SqliteDAO.DeviceData
                 }
                 transaction.Commit();
             }
+        }
+
+        /// <summary>
+        /// A message's dates are in nanoseconds since 2001-01-01 from iOS 11, in seconds below.
+        /// </summary>
+        private static long DateScale(Version version)
+        {
+            return version != null && version.Major >= 11 ? 1000000000L : 1L;
         }
 
         private static void JoinChat(SQLiteConnection connection, long chat, long message, long handle)

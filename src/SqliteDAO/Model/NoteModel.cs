@@ -27,7 +27,7 @@ namespace SqliteDAO.Model
         public int RowID { get; set; }
         public int MediaId { get; set; }
         public int PreviewId { get; set; }
-        public List<int> PreviewRowList { get; set; }
+        public List<int> PreviewRowList { get; set; } = new List<int>();
         public string FileName { get; set; }
         public string BackUpFilePath { get; set; }
         public string AttachExportFilePath { get; set; }
