@@ -127,7 +127,8 @@ namespace RecoveryBLL.RecoveryData.Contact
         }
 
         /// <summary>
-        /// Every culture, including the default, returns the same English header text.
+        /// Names the columns of CreateDataContent in their order; every culture, including the
+        /// default, returns the same English header text.
         /// </summary>
         public string CreateCSVFileHeadData()
         {
@@ -136,32 +137,32 @@ namespace RecoveryBLL.RecoveryData.Contact
             {
                 case "en-US":
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
                 case "de-DE":
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
                 case "ja-JP":
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
                 case "fr-FR":
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
                 case "sp-SP":
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
                 default:
                     {
-                        headStr = "First Name,Last Name,Middle Name,Company,Department,JobTitle,Note,Birthday,Phone,Url,Email,Instant Message,Date,Related Name,Address";
+                        headStr = "Name,Company,Department,JobTitle,Note,Birthday,Phone,Email,Url,Instant Message,Date,Related Name,Address";
                     }
                     break;
             }

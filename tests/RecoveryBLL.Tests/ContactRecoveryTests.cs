@@ -65,8 +65,13 @@ namespace RecoveryBLL.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(folder.Export, "Contact", "Contact.csv"));
             Assert.Equal(2, lines.Length);
-            Assert.StartsWith("First Name,Last Name", lines[0]);
-            Assert.StartsWith("Ann Lee,Acme&iac; Inc.,,,met at work,05-17-1990,mobile&iap;555-1&iad;work&iap;555-2,", lines[1]);
+            string[] header = lines[0].Split(','), row = lines[1].Split(',');
+            Assert.Equal(header.Length, row.Length);
+            var column = header.Zip(row).ToDictionary(c => c.First, c => c.Second);
+            Assert.Equal(("Ann Lee", "Acme&iac; Inc.", "met at work", "05-17-1990", "mobile&iap;555-1&iad;work&iap;555-2", ""),
+                (column["Name"], column["Company"], column["Note"], column["Birthday"], column["Phone"], column["Email"]));
+            Assert.Contains("http://ann.example", column["Url"]);
+            Assert.Contains("Bob", column["Related Name"]);
         }
 
         [Theory]

@@ -47,7 +47,7 @@ namespace RecoveryBLL.Tests
             Assert.Contains(attachment, page);
             Assert.Contains("hello there", page);
             Assert.DoesNotContain("not selected", page);
-            Assert.Equal(17, Directory.GetFiles(Path.Combine(folder.Export, "Message", "img"), "*.png").Length);
+            Assert.Equal(18, Directory.GetFiles(Path.Combine(folder.Export, "Message", "img"), "*.png").Length);
             Assert.Equal(2, recovery.SuccessCount);
         }
 
@@ -118,14 +118,17 @@ namespace RecoveryBLL.Tests
                 new KikChatModel { ZNAME = "Kim", ZLastMessage = 600000000, MsgModelList = new List<KikMessageModel>
                 {
                     new KikMessageModel { ZID = "1", ZTimeStamp = 600000000, ZSender = 1, MsgText = "see you" },
+                    new KikMessageModel { ZID = "2", ZContentType = 4, MsgAttachment = new KikAttachModel { AttachType = 7, AttachTitle = "clip.mp4", AttachLocalPath = folder.File("kik/clip", "video") } },
                 } },
             };
             var recovery = new KikRecovery(null, format);
 
             Assert.True(recovery.StartRecoveryLineData(chats));
 
-            Assert.Contains("see you", File.ReadAllText(Path.Combine(folder.Export, "Kik", fileName)));
-            Assert.Equal(1, recovery.SuccessCount);
+            string text = File.ReadAllText(Path.Combine(folder.Export, "Kik", fileName));
+            Assert.Contains("see you", text);
+            Assert.Equal(format == RecoveryFormat.HTML, text.Contains("<img src=\"" + Path.Combine(folder.Export, "Kik", "img", "default_image_videos.png") + "\""));
+            Assert.Equal(2, recovery.SuccessCount);
         }
 
         private static byte[] KikPlist(string name, byte[] value)
