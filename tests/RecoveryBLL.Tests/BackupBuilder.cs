@@ -46,7 +46,15 @@ namespace RecoveryBLL.Tests
             string path = FilePath(domain, relativePath);
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             System.IO.File.WriteAllBytes(path, content);
-            return Index(domain, relativePath, 0x81A4, content.Length, System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(content)).ToLower());
+            return Index(domain, relativePath, 0x81A4, content.Length, Digest(content));
+        }
+
+        /// <summary>
+        /// A file's digest as a manifest holds it: its SHA-1 in lower-case hex.
+        /// </summary>
+        public static string Digest(byte[] content)
+        {
+            return System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(content)).ToLower();
         }
 
         public BackupBuilder Index(string domain, string relativePath, int mode, long length = 0, string hash = null)

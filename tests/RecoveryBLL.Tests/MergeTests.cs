@@ -26,7 +26,7 @@ namespace RecoveryBLL.Tests
         {
             byte[] content = File.ReadAllBytes(file);
             MBFileRecord entry = manifest.Single(r => r.Path == relativePath);
-            Assert.Equal((content.LongLength, System.Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(content)).ToLower()), (entry.FileLength, entry.DataHash));
+            Assert.Equal((content.LongLength, BackupBuilder.Digest(content)), (entry.FileLength, entry.DataHash));
         }
 
         [Theory]
