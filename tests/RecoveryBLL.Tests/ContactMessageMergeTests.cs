@@ -71,12 +71,12 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void Contact_DDTDeviceInsertsTheDeletedContactWithItsPhones()
+        public void Contact_DDTDeviceInsertsTheDeletedContactWithItsPhonesAddressesAndAccounts()
         {
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(9, 9);
             var current = new BackupBuilder(folder, "current", false);
-            current.Database("HomeDomain", AddressBook, AddressBookTables).Build();
+            current.Database("HomeDomain", AddressBook, With(AddressBookTables, "INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (1, 'City')")).Build();
             var dal = new ContactDataDAL(current.Path)
             {
                 ContactDelItemList = new List<ContactModel>
@@ -84,6 +84,8 @@ namespace RecoveryBLL.Tests
                     new ContactModel { IsSelected = true, FirstName = "Cy", Company = "Acme", ContactDetailList = new List<ContactDetailModel>
                     {
                         new ContactDetailModel { ContentType = ContactContentType.Phone, Label = "home", Value = "555-9" },
+                        new ContactDetailModel { ContentType = ContactContentType.ValueAndLabel, Label = "home", Street = "2 Elm St", City = "Shelbyville", PotalCode = "12345", State = "" },
+                        new ContactDetailModel { ContentType = ContactContentType.InstantMessage, Label = "work", Service = "Skype", Value = "cy.acme" },
                     } },
                 },
             };
@@ -92,19 +94,25 @@ namespace RecoveryBLL.Tests
 
             string db = current.FilePath("HomeDomain", AddressBook);
             Assert.Equal(new object[] { "Cy", "Acme" }, BackupBuilder.Rows(db, "SELECT First, Organization FROM ABPerson").Single());
-            Assert.Equal(new object[] { 3L, "home", "555-9" }, BackupBuilder.Rows(db, "SELECT v.property, l.value, v.value FROM ABMultiValue v JOIN ABMultiValueLabel l ON l.ROWID = v.label").Single());
+            var values = BackupBuilder.Rows(db, "SELECT v.property, l.value, v.value FROM ABMultiValue v JOIN ABMultiValueLabel l ON l.ROWID = v.label ORDER BY v.property");
+            Assert.Equal(new[] { "3 home 555-9", "5 home ", "13 work " }, values.Select(r => string.Join(" ", r)));
+            var parts = BackupBuilder.Rows(db, "SELECT v.property, k.value, e.value FROM ABMultiValueEntry e JOIN ABMultiValueEntryKey k ON k.ROWID = e.key JOIN ABMultiValue v ON v.UID = e.parent_id ORDER BY v.property, k.ROWID");
+            Assert.Equal(new[] { "5 City Shelbyville", "5 Street 2 Elm St", "5 ZIP 12345", "13 service Skype", "13 username cy.acme" }, parts.Select(r => string.Join(" ", r)));
+            Assert.Equal(5, BackupBuilder.Rows(db, "SELECT * FROM ABMultiValueEntryKey").Count);
             Assert.Equal(1, dal.DelSuccessCount);
         }
 
-        [Fact]
-        public void Sms_CTDeviceCopiesTheMessageReusingTheCurrentHandleAndInsertsTheDeletedOne()
+        [Theory]
+        [InlineData(9, 600000000L, 600000000000000000L)]
+        [InlineData(12, 600000000123456789L, 600000000123456789L)]
+        public void Sms_CTDeviceCopiesTheMessageReusingTheCurrentHandleAndInsertsTheDeletedOne(int sourceVersion, long sourceDate, long copiedDate)
         {
             using var folder = new TestFolder();
-            BackupBuilder.SetVersions(9, 12);
-            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Sms, With(SmsTables,
+            BackupBuilder.SetVersions(sourceVersion, 12);
+            string source = new BackupBuilder(folder, "source", sourceVersion >= 10).Database("HomeDomain", Sms, With(SmsTables,
                 "INSERT INTO handle VALUES (4, '+1555', 'SMS')",
                 "INSERT INTO chat VALUES (2, 'SMS;-;+1555', '+1555', 'SMS')",
-                "INSERT INTO message VALUES (9, 'm9', 'hello', 600000000, 600000050, NULL, 0, 1, 'SMS', 4), (10, 'm10', 'again', 600000100, 0, 0, 1, 1, 'SMS', 4)",
+                $"INSERT INTO message VALUES (9, 'm9', 'hello', {sourceDate}, {sourceDate}, NULL, 0, 1, 'SMS', 4), (10, 'm10', 'again', 600000100, 0, 0, 1, 1, 'SMS', 4)",
                 "INSERT INTO chat_message_join VALUES (2, 9), (2, 10)")).Build();
             var current = new BackupBuilder(folder, "current", true);
             current.Database("HomeDomain", Sms, With(SmsTables,
@@ -115,14 +123,19 @@ namespace RecoveryBLL.Tests
                 new MessageModel { RowId = 9, IsSelected = true }, new MessageModel { RowId = 10, IsSelected = true },
                 new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "deleted", MsgDate = 600000200 },
             } };
-            var dal = new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { chat } };
+            var groupChat = new SMSChatModel { IsSelected = true, ChatIdentifier = "chat900", HandleService = "iMessage", MsgModelList = new List<MessageModel>
+            {
+                new MessageModel { IsDeleteData = true, MsgText = "not selected" },
+            } };
+            var dal = new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { chat, groupChat } };
 
             Assert.True(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
 
             string db = current.FilePath("HomeDomain", Sms);
             var messages = BackupBuilder.Rows(db, "SELECT m.text, m.handle_id, c.guid, m.date, m.date_read FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id ORDER BY m.ROWID");
-            Assert.Equal(new[] { "hello 1 SMS;-;+1555 600000000000000000 600000050000000000", "deleted 1 SMS;-;+1555 600000200000000000 " }, messages.Select(r => string.Join(" ", r)));
+            Assert.Equal(new[] { $"hello 1 SMS;-;+1555 {copiedDate} {copiedDate}", "deleted 1 SMS;-;+1555 600000200000000000 " }, messages.Select(r => string.Join(" ", r)));
             Assert.Single(BackupBuilder.Rows(db, "SELECT * FROM handle"));
+            Assert.Single(BackupBuilder.Rows(db, "SELECT * FROM chat"));
             Assert.Equal(3, BackupBuilder.Rows(db, "SELECT * FROM message").Count);
             Assert.Equal((1, 1, 1), (dal.SuccessCount, dal.RepeatCount, dal.DelSuccessCount));
         }

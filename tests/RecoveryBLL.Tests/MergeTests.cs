@@ -17,7 +17,7 @@ namespace RecoveryBLL.Tests
         private const string CallTable = "CREATE TABLE ZCALLRECORD (Z_PK INTEGER PRIMARY KEY, ZADDRESS TEXT, ZNAME TEXT, ZDATE REAL, ZDURATION REAL, ZUNIQUE_ID TEXT)";
         private const string Calendar = "Library/Calendar/Calendar.sqlitedb";
         private const string CalendarTable = "CREATE TABLE CalendarItem (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, summary TEXT, description TEXT, location_id INTEGER, url TEXT, all_day INTEGER, start_date REAL, end_date REAL, entity_type INTEGER, unique_identifier TEXT)";
-        private const string LocationTable = "CREATE TABLE Location (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, title TEXT)";
+        private const string LocationTable = "CREATE TABLE Location (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, title TEXT, item_owner_id INTEGER)";
 
         /// <summary>
         /// The manifest's entry of the file holds the file's size and digest.
@@ -81,17 +81,17 @@ namespace RecoveryBLL.Tests
         {
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(12, 12);
-            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (3, 'Main St')",
+            string source = new BackupBuilder(folder, "source", true).Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (3, 'Main St', 4)",
                 "INSERT INTO CalendarItem VALUES (4, 'Dentist', 'check-up', 3, NULL, 0, 600000000, 600003600, 2, 'c4')").Build();
             var current = new BackupBuilder(folder, "current", true);
-            current.Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (1, 'Office')",
+            current.Database("HomeDomain", Calendar, CalendarTable, LocationTable, "INSERT INTO Location VALUES (1, 'Office', 1)",
                 "INSERT INTO CalendarItem VALUES (1, 'Standup', NULL, 1, NULL, 0, 0, 0, 2, 'c1')").Build();
             var dal = new CalendarDataDAL(current.Path) { AddCalendarItemList = new List<CalendarModel> { new CalendarModel { RowID = 4, IsSelected = true } } };
 
             Assert.True(new CalendarRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
 
             string db = current.FilePath("HomeDomain", Calendar);
-            Assert.Equal(new[] { "Standup Office", "Dentist Main St" }, BackupBuilder.Rows(db, "SELECT c.summary, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id ORDER BY c.ROWID").Select(r => string.Join(" ", r)));
+            Assert.Equal(new[] { "Standup Office", "Dentist Main St" }, BackupBuilder.Rows(db, "SELECT c.summary, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id AND l.item_owner_id = c.ROWID ORDER BY c.ROWID").Select(r => string.Join(" ", r)));
             AssertEntryOf(dal.CreateManifestMBDBObject(current.Path, "HomeDomain"), Calendar, db);
             AssertEntryOf(dal.CreateManifestMBDBObject(source, "HomeDomain"), Calendar, AbstractData.BackupFilePath(source, dal.dbKeyName, true));
         }
@@ -115,7 +115,7 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryData());
 
-            object[] row = BackupBuilder.Rows(current.FilePath("HomeDomain", Calendar), "SELECT summary, entity_type, start_date, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id").Single();
+            object[] row = BackupBuilder.Rows(current.FilePath("HomeDomain", Calendar), "SELECT summary, entity_type, start_date, l.title FROM CalendarItem c JOIN Location l ON l.ROWID = c.location_id AND l.item_owner_id = c.ROWID").Single();
             Assert.Equal(new object[] { "Pay rent", 3L, 600000000.0, "Bank" }, row);
             Assert.Equal(1, recovery.SuccessCount);
         }

@@ -6,7 +6,8 @@ namespace SqliteDAO.DeviceData
 {
     /// <summary>
     /// Calendar.sqlitedb, whose CalendarItem rows are events and, with entity_type 3, reminders;
-    /// an item's location is the Location row that its location_id points at.
+    /// an item's location is the Location row that its location_id points at, and whose item_owner_id
+    /// points back at the item.
     /// </summary>
     public class CalendarDataDAL : AbstractData
     {
@@ -29,7 +30,9 @@ namespace SqliteDAO.DeviceData
                 object location = Execute(connection, "SELECT l.ROWID FROM src.Location l, src.CalendarItem c WHERE c.ROWID = @p0 AND l.ROWID = c.location_id", oldItem);
                 if (location != null)
                 {
-                    Execute(connection, "UPDATE main.CalendarItem SET location_id = @p0 WHERE ROWID = @p1", CopyRow(connection, "Location", "ROWID", Convert.ToInt64(location)), newItem);
+                    long newLocation = CopyRow(connection, "Location", "ROWID", Convert.ToInt64(location));
+                    Execute(connection, "UPDATE main.Location SET item_owner_id = @p0 WHERE ROWID = @p1", newItem, newLocation);
+                    Execute(connection, "UPDATE main.CalendarItem SET location_id = @p0 WHERE ROWID = @p1", newLocation, newItem);
                 }
             });
         }
@@ -50,7 +53,7 @@ namespace SqliteDAO.DeviceData
             {
                 if (!string.IsNullOrEmpty(item.Location))
                 {
-                    long location = InsertRow(connection, "Location", new Dictionary<string, object> { { "title", item.Location } });
+                    long location = InsertRow(connection, "Location", new Dictionary<string, object> { { "title", item.Location }, { "item_owner_id", row } });
                     Execute(connection, "UPDATE CalendarItem SET location_id = @p0 WHERE ROWID = @p1", location, row);
                 }
             });

@@ -13,13 +13,16 @@ namespace SqliteDAO.DeviceData
     public class ContactDataDAL : AbstractData
     {
         /// <summary>
-        /// The ABMultiValue property of each kind of value that is a plain text.
+        /// The ABMultiValue property of each kind of value; an address and an IM account have no
+        /// value of their own, but parts (see EntryParts).
         /// </summary>
         private static readonly Dictionary<ContactContentType, int> Properties = new Dictionary<ContactContentType, int>
         {
             { ContactContentType.Phone, 3 },
             { ContactContentType.Email, 4 },
+            { ContactContentType.ValueAndLabel, 5 },
             { ContactContentType.Date, 12 },
+            { ContactContentType.InstantMessage, 13 },
             { ContactContentType.WebSite, 22 },
             { ContactContentType.RelatedName, 23 },
         };
@@ -71,16 +74,51 @@ namespace SqliteDAO.DeviceData
                 {
                     if (Properties.ContainsKey(detail.ContentType))
                     {
-                        InsertRow(connection, "ABMultiValue", new Dictionary<string, object>
+                        Dictionary<string, string> parts = EntryParts(detail);
+                        long value = InsertRow(connection, "ABMultiValue", new Dictionary<string, object>
                         {
                             { "record_id", person },
                             { "property", Properties[detail.ContentType] },
                             { "label", LabelId(connection, detail.Label) },
-                            { "value", detail.ContentType == ContactContentType.Date ? (detail.Date.ToUniversalTime() - new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString() : detail.Value },
+                            { "value", parts != null ? null : detail.ContentType == ContactContentType.Date ? (detail.Date.ToUniversalTime() - new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString() : detail.Value },
                         });
+                        foreach (KeyValuePair<string, string> part in parts ?? new Dictionary<string, string>())
+                        {
+                            if (!string.IsNullOrEmpty(part.Value))
+                            {
+                                object key = Execute(connection, "SELECT ROWID FROM ABMultiValueEntryKey WHERE value = @p0", part.Key)
+                                    ?? InsertRow(connection, "ABMultiValueEntryKey", new Dictionary<string, object> { { "value", part.Key } });
+                                InsertRow(connection, "ABMultiValueEntry", new Dictionary<string, object> { { "parent_id", value }, { "key", key }, { "value", part.Value } });
+                            }
+                        }
                     }
                 }
             });
+        }
+
+        /// <summary>
+        /// The ABMultiValueEntry parts of an address or an IM account, by their keys' text; null for
+        /// the other kinds.
+        /// </summary>
+        private static Dictionary<string, string> EntryParts(ContactDetailModel detail)
+        {
+            switch (detail.ContentType)
+            {
+                case ContactContentType.ValueAndLabel:
+                    return new Dictionary<string, string>
+                    {
+                        { "Street", detail.Street },
+                        { "City", detail.City },
+                        { "ZIP", detail.PotalCode },
+                        { "State", detail.State },
+                        { "Country", detail.Country },
+                        { "CountryCode", detail.CountryCode },
+                    };
+                case ContactContentType.InstantMessage:
+                    return new Dictionary<string, string> { { "service", detail.Service }, { "username", detail.Value } };
+                default:
+                    return null;
+            }
         }
 
         /// <summary>

@@ -34,8 +34,11 @@ namespace SqliteDAO.DeviceData
                 long handle = Convert.ToInt64(Execute(connection, "SELECT handle_id FROM src.message WHERE ROWID = @p0", oldMessage) ?? 0L);
                 long newHandle = handle > 0 ? FindOrCopyRow(connection, "handle", "ROWID", handle, "id", "service") : 0;
                 Execute(connection, "UPDATE main.message SET handle_id = @p0 WHERE ROWID = @p1", newHandle, newMessage);
-                Execute(connection, "UPDATE main.message SET date = date * @p0 / @p1, date_read = date_read * @p0 / @p1, date_delivered = date_delivered * @p0 / @p1 WHERE ROWID = @p2",
-                    DateScale(InfoHelpSingle.CreateInstence().IOSVersion), DateScale(_sourceVersion), newMessage);
+                if (DateScale(InfoHelpSingle.CreateInstence().IOSVersion) != DateScale(_sourceVersion))
+                {
+                    Execute(connection, "UPDATE main.message SET date = date * @p0 / @p1, date_read = date_read * @p0 / @p1, date_delivered = date_delivered * @p0 / @p1 WHERE ROWID = @p2",
+                        DateScale(InfoHelpSingle.CreateInstence().IOSVersion), DateScale(_sourceVersion), newMessage);
+                }
                 object oldChat = Execute(connection, "SELECT chat_id FROM src.chat_message_join WHERE message_id = @p0", oldMessage);
                 if (oldChat != null)
                 {
@@ -55,6 +58,11 @@ namespace SqliteDAO.DeviceData
             {
                 foreach (SMSChatModel chatModel in deletedList)
                 {
+                    List<MessageModel> deletedMessages = chatModel.MsgModelList.FindAll(m => m.IsSelected && m.IsDeleteData);
+                    if (deletedMessages.Count == 0)
+                    {
+                        continue;
+                    }
                     object handle = Execute(connection, "SELECT ROWID FROM handle WHERE id = @p0 AND service = @p1", chatModel.ChatIdentifier, chatModel.HandleService)
                         ?? InsertRow(connection, "handle", new Dictionary<string, object> { { "id", chatModel.ChatIdentifier }, { "service", chatModel.HandleService } });
                     object chat = Execute(connection, "SELECT ROWID FROM chat WHERE chat_identifier = @p0 AND service_name = @p1", chatModel.ChatIdentifier, chatModel.HandleService)
@@ -64,7 +72,7 @@ namespace SqliteDAO.DeviceData
                             { "chat_identifier", chatModel.ChatIdentifier },
                             { "service_name", chatModel.HandleService },
                         });
-                    foreach (MessageModel message in chatModel.MsgModelList.FindAll(m => m.IsSelected && m.IsDeleteData))
+                    foreach (MessageModel message in deletedMessages)
                     {
                         long row = InsertRow(connection, "message", new Dictionary<string, object>
                         {
