@@ -46,7 +46,7 @@ namespace SqliteDAO.DeviceData
                 foreach (KeyValuePair<long, long> value in CopyChildRows(connection, "ABMultiValue", "UID", "record_id", oldPerson, newPerson))
                 {
                     object label = Execute(connection, "SELECT l.value FROM src.ABMultiValueLabel l, main.ABMultiValue v WHERE v.UID = @p0 AND l.ROWID = v.label", value.Value);
-                    Execute(connection, "UPDATE main.ABMultiValue SET label = @p0 WHERE UID = @p1", LabelId(connection, label as string), value.Value);
+                    Execute(connection, "UPDATE main.ABMultiValue SET label = @p0 WHERE UID = @p1", TextId(connection, "ABMultiValueLabel", label as string), value.Value);
                     // The parts of an address or an IM account, with their keys matched by text.
                     Execute(connection, "INSERT INTO main.ABMultiValueEntryKey (value) SELECT DISTINCT k.value FROM src.ABMultiValueEntryKey k, src.ABMultiValueEntry e WHERE e.parent_id = @p0 AND k.ROWID = e.key AND k.value NOT IN (SELECT value FROM main.ABMultiValueEntryKey)", value.Key);
                     Execute(connection, "INSERT INTO main.ABMultiValueEntry (parent_id, key, value) SELECT @p0, m.ROWID, e.value FROM src.ABMultiValueEntry e, src.ABMultiValueEntryKey k, main.ABMultiValueEntryKey m WHERE e.parent_id = @p1 AND k.ROWID = e.key AND m.value = k.value", value.Value, value.Key);
@@ -79,16 +79,17 @@ namespace SqliteDAO.DeviceData
                         {
                             { "record_id", person },
                             { "property", Properties[detail.ContentType] },
-                            { "label", LabelId(connection, detail.Label) },
+                            { "label", TextId(connection, "ABMultiValueLabel", detail.Label) },
                             { "value", parts != null ? null : detail.ContentType == ContactContentType.Date ? (detail.Date.ToUniversalTime() - new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds.ToString() : detail.Value },
                         });
                         foreach (KeyValuePair<string, string> part in parts ?? new Dictionary<string, string>())
                         {
                             if (!string.IsNullOrEmpty(part.Value))
                             {
-                                object key = Execute(connection, "SELECT ROWID FROM ABMultiValueEntryKey WHERE value = @p0", part.Key)
-                                    ?? InsertRow(connection, "ABMultiValueEntryKey", new Dictionary<string, object> { { "value", part.Key } });
-                                InsertRow(connection, "ABMultiValueEntry", new Dictionary<string, object> { { "parent_id", value }, { "key", key }, { "value", part.Value } });
+                                InsertRow(connection, "ABMultiValueEntry", new Dictionary<string, object>
+                                {
+                                    { "parent_id", value }, { "key", TextId(connection, "ABMultiValueEntryKey", part.Key) }, { "value", part.Value },
+                                });
                             }
                         }
                     }
@@ -122,16 +123,17 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
-        /// The working copy's row of the label, added when it has none.
+        /// The working copy's row of the text in ABMultiValueLabel or ABMultiValueEntryKey, added
+        /// when it has none.
         /// </summary>
-        private long? LabelId(SQLiteConnection connection, string label)
+        private long? TextId(SQLiteConnection connection, string table, string text)
         {
-            if (label == null)
+            if (text == null)
             {
                 return null;
             }
-            object id = Execute(connection, "SELECT ROWID FROM main.ABMultiValueLabel WHERE value = @p0", label);
-            return id != null ? Convert.ToInt64(id) : InsertRow(connection, "ABMultiValueLabel", new Dictionary<string, object> { { "value", label } });
+            object id = Execute(connection, string.Format("SELECT ROWID FROM main.\"{0}\" WHERE value = @p0", table), text);
+            return id != null ? Convert.ToInt64(id) : InsertRow(connection, table, new Dictionary<string, object> { { "value", text } });
         }
     }
 }

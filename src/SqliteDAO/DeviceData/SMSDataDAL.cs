@@ -34,10 +34,11 @@ namespace SqliteDAO.DeviceData
                 long handle = Convert.ToInt64(Execute(connection, "SELECT handle_id FROM src.message WHERE ROWID = @p0", oldMessage) ?? 0L);
                 long newHandle = handle > 0 ? FindOrCopyRow(connection, "handle", "ROWID", handle, "id", "service") : 0;
                 Execute(connection, "UPDATE main.message SET handle_id = @p0 WHERE ROWID = @p1", newHandle, newMessage);
-                if (DateScale(InfoHelpSingle.CreateInstence().IOSVersion) != DateScale(_sourceVersion))
+                long scale = DateScale(InfoHelpSingle.CreateInstence().IOSVersion), sourceScale = DateScale(_sourceVersion);
+                if (scale != sourceScale)
                 {
                     Execute(connection, "UPDATE main.message SET date = date * @p0 / @p1, date_read = date_read * @p0 / @p1, date_delivered = date_delivered * @p0 / @p1 WHERE ROWID = @p2",
-                        DateScale(InfoHelpSingle.CreateInstence().IOSVersion), DateScale(_sourceVersion), newMessage);
+                        scale, sourceScale, newMessage);
                 }
                 object oldChat = Execute(connection, "SELECT chat_id FROM src.chat_message_join WHERE message_id = @p0", oldMessage);
                 if (oldChat != null)
