@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ToolsBag.Tool;
 using System.IO;
+using System.Net;
 using SqliteDAO.Model.AppDataModel;
 using SqliteDAO.Utility;
 using ToolsBag.SysLog;
@@ -69,7 +70,7 @@ namespace RecoveryBLL.RecoveryData.App
                         {
                             KikAttachModel attachmentItem = item.MsgAttachment;
 
-                            if (item.ZContentType == 4)
+                            if (item.ZContentType == 4 && attachmentItem != null)
                             {
                                 if (item.MsgAttachment.AttachType == 6)
                                 {
@@ -90,8 +91,9 @@ namespace RecoveryBLL.RecoveryData.App
                         }
                     }
                 }
-                catch (Exception )
+                catch (Exception ex)
                 {
+                    LogMessager.WriteError("create kik failed : " + ex);
                 }
                 GenerateMessageEndHtml();
             }
@@ -124,7 +126,7 @@ namespace RecoveryBLL.RecoveryData.App
             else
                 read = "right";
 
-            string strP = CopyAttachmentVoideToExportFolder(filePath, titleVal, data);
+            string strP = WebUtility.HtmlEncode(CopyAttachmentVoideToExportFolder(filePath, titleVal, data));
             string readcss = "block_table";
             string bgcol = "";
             if (isread)
@@ -176,6 +178,7 @@ namespace RecoveryBLL.RecoveryData.App
             string imgPath = CopyAttachmentToExportFolder(filePath, titleVal,data);
             if (string.IsNullOrEmpty(imgPath))
                 imgPath = filePath;
+            imgPath = WebUtility.HtmlEncode(imgPath);
 
             string readcss = "block_table";
             string bgcol = "";
@@ -234,14 +237,15 @@ namespace RecoveryBLL.RecoveryData.App
                 string desFileName = attTitle;
                 if (string.IsNullOrEmpty(desFileName))
                     desFileName = Path.GetFileName(sourcePath);
-                path = Path.Combine(sourceFolder, desFileName);
+                path = caches.CreatFilePath(sourceFolder, Path.ChangeExtension(desFileName, null), Path.GetExtension(desFileName));
                 EnsureInsideFolder(sourceFolder, path);
 
                 if (data != null)
                 {
-                    FileStream fs = new FileStream(path, FileMode.Create);
-                    fs.Write(data, 0, data.Length);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(path, FileMode.Create))
+                    {
+                        fs.Write(data, 0, data.Length);
+                    }
 
                 }
                 else
@@ -255,10 +259,11 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                     else
                     {
-                        FileStream fs = new FileStream(path, FileMode.Create);
-                        byte[] photoData = GetPlistPhotoData(sourcePath);
-                        fs.Write(photoData, 0, photoData.Length);
-                        fs.Close();
+                        using (FileStream fs = new FileStream(path, FileMode.Create))
+                        {
+                            byte[] photoData = GetPlistPhotoData(sourcePath);
+                            fs.Write(photoData, 0, photoData.Length);
+                        }
                     }
                 }
 
@@ -302,17 +307,17 @@ namespace RecoveryBLL.RecoveryData.App
                 string desFileName =attTitle;
                 if (string.IsNullOrEmpty(desFileName))
                     desFileName = Path.GetFileName(sourcePath);
-                path = Path.Combine(sourceFolder, desFileName);
-                path += ".jpg";
+                path = RecoveryCaches.CreateInstence().CreatFilePath(sourceFolder, desFileName, ".jpg");
                 EnsureInsideFolder(sourceFolder, path);
 
                 //有二进制文件,拷贝成jpg文件
              
                 if (data!=null)
                 {
-                    FileStream fs = new FileStream(path, FileMode.Create);
-                    fs.Write(data, 0, data.Length);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(path, FileMode.Create))
+                    {
+                        fs.Write(data, 0, data.Length);
+                    }
                 
                 }
                 else
@@ -326,10 +331,11 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                     else
                     {
-                        FileStream fs = new FileStream(path, FileMode.Create);
-                        byte[] photoData = GetPlistPhotoData(sourcePath);
-                        fs.Write(photoData, 0, photoData.Length);
-                        fs.Close();
+                        using (FileStream fs = new FileStream(path, FileMode.Create))
+                        {
+                            byte[] photoData = GetPlistPhotoData(sourcePath);
+                            fs.Write(photoData, 0, photoData.Length);
+                        }
                     }
                 }
             }
@@ -397,6 +403,7 @@ namespace RecoveryBLL.RecoveryData.App
 
         private void CreateMsgTextHtml(string msgText, bool isimessage, bool isread)
         {
+            msgText = WebUtility.HtmlEncode(msgText);
             string read = "";
             string readcss = "block_table";
             string bgcol = "";
@@ -447,7 +454,7 @@ namespace RecoveryBLL.RecoveryData.App
         {
             _smsbuilderList.Add("<!DOCTYPE html><html>");
             _smsbuilderList.Add("<head><meta charset=\"utf-8\" />");
-            _smsbuilderList.Add(string.Format("<title></title>", pageTitle));
+            _smsbuilderList.Add(string.Format("<title>{0}</title>", pageTitle));
             _smsbuilderList.Add("<style type=\"text/css\">");
             _smsbuilderList.Add("*{margin: 0;padding: 0; font:normal 12px \"Lucida Grande\", \"Lucida Sans Unicode\", \"Arial\";color:#333;}");
             _smsbuilderList.Add("body{ background: #eee}");
@@ -495,7 +502,7 @@ namespace RecoveryBLL.RecoveryData.App
             _smsbuilderList.Add("<div class=\"wrap\">");
             _smsbuilderList.Add(string.Format("<div class=\"top\">{0}</div>", pageTitle));
             _smsbuilderList.Add("<div class=\"cont\">");
-            _smsbuilderList.Add(string.Format("<h1>{0}</h1>", smsName));
+            _smsbuilderList.Add(string.Format("<h1>{0}</h1>", WebUtility.HtmlEncode(smsName)));
         }
 
         private void GenerateMessageEndHtml()

@@ -119,14 +119,16 @@ namespace RecoveryBLL.RecoveryData.App
                     // when they are null is AttachLocalPath read.
                     if (kikModel.AttachByte != null)
                     {
-                        System.IO.FileStream outfileStream = new System.IO.FileStream(saveFilePath, System.IO.FileMode.Create);
                         try
                         {
-                            outfileStream.Write(kikModel.AttachByte, 0, kikModel.AttachByte.Length);
-                            outfileStream.Close();
+                            using (System.IO.FileStream outfileStream = new System.IO.FileStream(saveFilePath, System.IO.FileMode.Create))
+                            {
+                                outfileStream.Write(kikModel.AttachByte, 0, kikModel.AttachByte.Length);
+                            }
                         }
                         catch (Exception ex)
                         {
+                            copyResult = Tools.ErrorCodeOf(ex);
                         }
                     }
                     else
@@ -138,14 +140,16 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     if (kikModel.AttachByte != null)
                     {
-                        System.IO.FileStream outfileStream = new System.IO.FileStream(saveFilePath, System.IO.FileMode.Create);
                         try
                         {
-                            outfileStream.Write(kikModel.AttachByte, 0, kikModel.AttachByte.Length);
-                            outfileStream.Close();
+                            using (System.IO.FileStream outfileStream = new System.IO.FileStream(saveFilePath, System.IO.FileMode.Create))
+                            {
+                                outfileStream.Write(kikModel.AttachByte, 0, kikModel.AttachByte.Length);
+                            }
                         }
                         catch (Exception ex)
                         {
+                            copyResult = Tools.ErrorCodeOf(ex);
                         }
                     }
                     else
@@ -154,8 +158,8 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                 }
 
-                // Only -39 ends the loop. -10 and other codes fall through and the item is still
-                // counted in CurrCount and SuccessCount.
+                // Only -39 ends the loop. -10 and other codes fall through: the item is counted in
+                // CurrCount but not in SuccessCount.
                 if (copyResult != 0)
                 {
                     if (copyResult == -39)
@@ -168,19 +172,20 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                 }
 
-                // CurrCount and SuccessCount always move together here, so for attachments they
-                // stay equal unless the loop breaks.
                 KikRecovery currCount = this;
                 currCount.CurrCount = currCount.CurrCount + 1;
-                RecoveryBase successCount = this;
-                successCount.SuccessCount = successCount.SuccessCount + 1;
+                if (copyResult == 0)
+                {
+                    RecoveryBase successCount = this;
+                    successCount.SuccessCount = successCount.SuccessCount + 1;
+                }
                 this.OnRecoveryCountProgress();
             }
             return true;
         }
         /// <summary>
-        /// Returns 0 on success or when the source is missing, -39 when the IOException code is
-        /// 112, and -10 for any other failure.
+        /// Returns 0 on success, -39 when the IOException code is 112, and -10 for a missing
+        /// source or any other failure.
         /// </summary>
         int TryCopyFileToAttachment(string sourcePath, string targetPath)
         {
@@ -203,15 +208,16 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                     else
                     {
-                        System.IO.FileStream outfileStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create);
-                        // If no image bytes are found, bytes is null and Write throws. The outer
-                        // catch turns that into -10, and an empty target file is left behind.
-                        byte[] bytes = GetPlistPhotoData(sourcePath);
-                        outfileStream.Write(bytes, 0, bytes.Length);
-                        outfileStream.Close();
+                        using (System.IO.FileStream outfileStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create))
+                        {
+                            // If the file can't be read, bytes is null and Write throws. The outer
+                            // catch turns that into -10, and an empty target file is left behind.
+                            byte[] bytes = GetPlistPhotoData(sourcePath);
+                            outfileStream.Write(bytes, 0, bytes.Length);
+                        }
                     }
                 }
-                result = 0;
+                result = File.Exists(sourcePath) ? 0 : -10;
             }
             catch (IOException ex)
             {
@@ -256,16 +262,19 @@ namespace RecoveryBLL.RecoveryData.App
 					}
 					else
 					{
-                        System.IO.FileStream outfileStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create);
-                        // GetPlistVideoData may itself create targetPath through
-                        // DonwloadPhotoToLoaction before this stream overwrites it with
-                        // FileMode.Create.
+                        // GetPlistVideoData downloads the video itself to targetPath when it can,
+                        // and then gives null; otherwise the preview or raw bytes are written there.
                         byte[] bytes = GetPlistVideoData(sourcePath, targetPath);
-                        outfileStream.Write(bytes, 0, bytes.Length);
-                        outfileStream.Close();
+                        if (bytes != null || !File.Exists(targetPath))
+                        {
+                            using (System.IO.FileStream outfileStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create))
+                            {
+                                outfileStream.Write(bytes, 0, bytes.Length);
+                            }
+                        }
                     }
                 }
-                result = 0;
+                result = File.Exists(sourcePath) ? 0 : -10;
             }
             catch (IOException ex)
             {
@@ -316,9 +325,7 @@ namespace RecoveryBLL.RecoveryData.App
             {
                 bool isRead = true;
                 byte[] b = null;
-                // The file is opened with ReadWrite access, so a read-only or locked source
-                // throws, the exception is caught, and the result is false.
-                using (FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite))
+                using (FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     if(stream.Length > 16)
                     {
@@ -374,7 +381,7 @@ namespace RecoveryBLL.RecoveryData.App
             {
                 try
                 {
-                    FileStream filestream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                    FileStream filestream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     BinaryReader br = new System.IO.BinaryReader(filestream);
                     // The cast to int limits this to files under 2 GB. Larger lengths overflow
                     // before ReadBytes is called.
@@ -443,7 +450,8 @@ namespace RecoveryBLL.RecoveryData.App
         }
         /// <summary>
         /// Returns the byte[] of the last "image" entry named "preview", or the raw file bytes if
-        /// there is none. It also downloads the last "uri" value straight to targetPath.
+        /// there is none. It also downloads the last "uri" value straight to targetPath, and
+        /// returns null when that download succeeds.
         /// </summary>
         private byte[] GetPlistVideoData(string plistPath, string targetPath)
         {
@@ -458,7 +466,7 @@ namespace RecoveryBLL.RecoveryData.App
             {
                 try
                 {
-                    FileStream filestream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite);
+                    FileStream filestream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                     BinaryReader br = new System.IO.BinaryReader(filestream);
                     bytes = br.ReadBytes((int)filestream.Length);
                     br.Close();
@@ -528,10 +536,12 @@ namespace RecoveryBLL.RecoveryData.App
                                         try
                                         {
                                             var url = dic1["value"].ToString();
-                                            // The caller opens targetPath with FileMode.Create
-                                            // after this returns, which replaces whatever was
-                                            // downloaded with the preview or raw bytes.
-                                            DonwloadPhotoToLoaction(targetPath, url);
+                                            // The caller writes the preview or raw bytes over a
+                                            // failed download.
+                                            if (DonwloadPhotoToLoaction(targetPath, url))
+                                            {
+                                                bytes = null;
+                                            }
                                         }
                                         catch { }
                                     }

@@ -124,12 +124,11 @@ namespace RecoveryBLL.RecoveryData.App
 		}
 
 		/// <summary>
-		/// MsgModelList is read before the null check on model, so a null model throws
-		/// NullReferenceException instead of returning null.
+		/// Null for a null model or a model without a message list.
 		/// </summary>
 		public System.Collections.Generic.List<string> CreateWDataContent(KikChatModel model)
 		{
-			System.Collections.Generic.List<KikMessageModel> kikModelList = model.MsgModelList;
+			System.Collections.Generic.List<KikMessageModel> kikModelList = (model == null) ? null : model.MsgModelList;
 			if (model == null || kikModelList == null)
 			{
 				LogMessager.WriteInfo("Create Kik Content is Null!");
@@ -160,8 +159,7 @@ namespace RecoveryBLL.RecoveryData.App
 		}
 		/// <summary>
 		/// Returns an empty string for zero or on any conversion error. The cast to uint drops the
-		/// upper bits of larger values, and the output keeps only the hour, for example "2015-03-07
-		/// 14".
+		/// upper bits of larger values. The output is, for example, "2015-03-07 14:05:09".
 		/// </summary>
 		private string FormatDate(long date)
 		{
@@ -170,7 +168,7 @@ namespace RecoveryBLL.RecoveryData.App
 			{
 				if (date != 0L)
 				{
-					result = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH");
+					result = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH:mm:ss");
 				}
 			}
 			catch (System.Exception)

@@ -105,9 +105,10 @@ namespace RecoveryBLL.RecoveryData.App
                 DateTime time = DateTime.Now;
                 if (date != 0.0)
                 {
-                    if (Math.Abs(date).ToString().Length > 13)
+                    string digits = Math.Floor(Math.Abs(date)).ToString("F0");
+                    if (digits.Length > 13)
                     {
-                        int num = date.ToString().Length - 13;
+                        int num = digits.Length - 13;
                         string str2 = "1";
                         for (int i = 0; i < num; i++)
                         {
@@ -116,11 +117,11 @@ namespace RecoveryBLL.RecoveryData.App
                         double data = date / Convert.ToInt32(str2);
                         time = SqliteDAO.Utility.CommonTool.TempGetDateTimeFromTimeStamp1970(data);
                     }
-                    else if ((Math.Abs(date).ToString().Length <= 13) && (Math.Abs(date).ToString().Length > 10))
+                    else if ((digits.Length <= 13) && (digits.Length > 10))
                     {
                         time = SqliteDAO.Utility.CommonTool.TempGetDateTimeFromTimeStamp1970(date);
                     }
-                    else if (Math.Abs(date).ToString().StartsWith("1"))
+                    else if (digits.StartsWith("1"))
                     {
                         time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp1970(date);
                     }
@@ -128,8 +129,8 @@ namespace RecoveryBLL.RecoveryData.App
                     {
                         time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp2001(date);
                     }
+                    str = time.ToString("yyyy-MM-dd HH:mm:ss");
                 }
-                str = time.ToString("yyyy-MM-dd HH");
             }
             catch (Exception)
             {

@@ -212,7 +212,7 @@ namespace RecoveryBLL.RecoveryData.App
                 str2 = "cont_block";
                 str = "right";
             }
-            string str4 = WebUtility.HtmlEncode(attachmentItem.AttachVcardName + ".vcf");
+            string str4 = WebUtility.HtmlEncode(Tools.CorrectFileName(attachmentItem.AttachVcardName) + ".vcf");
             this.CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString);
             this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str2));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
@@ -251,7 +251,7 @@ namespace RecoveryBLL.RecoveryData.App
             }
             try
             {
-                str = System.IO.Path.Combine(path, fileName + ".vcf");
+                str = System.IO.Path.Combine(path, Tools.CorrectFileName(fileName) + ".vcf");
                 if (File.Exists(str))
                 {
                     File.Delete(str);
@@ -289,7 +289,7 @@ namespace RecoveryBLL.RecoveryData.App
                     return "";
                 }
                 string fileName = System.IO.Path.GetFileName(sourcePath);
-                path = System.IO.Path.Combine(sourceDirName, fileName);
+                path = RecoveryCaches.CreateInstence().CreatFilePath(sourceDirName, System.IO.Path.GetFileNameWithoutExtension(fileName), System.IO.Path.GetExtension(fileName));
                 File.Copy(sourcePath, path);
             }
             catch

@@ -147,7 +147,10 @@ namespace RecoveryBLL.RecoveryData.App
                             break;
                         }
                     }
-                    SuccessCount++;
+                    else
+                    {
+                        SuccessCount++;
+                    }
                 }
                 else
                 {

@@ -122,15 +122,14 @@ namespace RecoveryBLL.RecoveryData.App
         /// <returns></returns>
         private string FormatDate(long date)
         {
-            // Zero and any exception both give an empty string. Output stops at the hour, so
-            // minutes and seconds are not shown.
+            // Zero and any exception both give an empty string.
             var dateTime = "";
             try
             {
                 if (date != 0)
                 {
                     // The cast to uint wraps negative or oversized values instead of failing.
-                    dateTime = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH");
+                    dateTime = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
             catch (Exception ex)

@@ -92,7 +92,7 @@ namespace RecoveryBLL.Tests
             }
         }
 
-        private static int Mount(string arguments, string command = "mount")
+        internal static int Mount(string arguments, string command = "mount")
         {
             using var process = Process.Start(command, arguments);
             process.WaitForExit();

@@ -9,6 +9,7 @@ using RecoveryBLL.RecoveryData.App;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
+using SqliteDAO.Utility;
 using Xunit;
 
 namespace RecoveryBLL.Tests
@@ -86,8 +87,35 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryWData(WhatsAppChats()));
 
-            Assert.Contains("dinner at 8", File.ReadAllText(Path.Combine(folder.Export, "WhatsApp", fileName)));
+            string text = File.ReadAllText(Path.Combine(folder.Export, "WhatsApp", fileName));
+            Assert.Contains("dinner at 8", text);
+            Assert.Contains(CommonTool.GetDateTimeFromTimeStamp2001(600000100).ToString("HH:mm:ss"), text);
             Assert.Equal(2, recovery.SuccessCount);
+        }
+
+        [Fact]
+        public void WhatsApp_HtmlKeepsVcardsAndAttachmentCopiesInItsAttachmentFolder()
+        {
+            using var folder = new TestFolder();
+            WAMessageModel Photo(string folderName) => new WAMessageModel { MsgDate = 600000200, MessageType = MessageTypeEnum.Image, MsgAttachment = new WAmessageAttachModel
+                { RealPath = "/var/mobile/" + folderName + "/photo.jpg", RealAttachLocalPath = folder.File("wa/" + folderName + "/photo.jpg", folderName) } };
+            var chat = new ChatSessionModel { ChatName = "Family", MsgModelList = new List<WAMessageModel>
+            {
+                new WAMessageModel { MsgDate = 600000100, MessageType = MessageTypeEnum.Contact, MsgAttachment = new WAmessageAttachModel { AttachVcardName = "../Ann", AttachVcardString = "BEGIN:VCARD" } },
+                Photo("one"),
+                Photo("two"),
+            } };
+
+            Assert.True(new WhatsAppRecovery(null, RecoveryFormat.HTML).StartRecoveryWData(new List<ChatSessionModel> { chat }));
+
+            string attachments = Path.Combine(folder.Export, "WhatsApp", "Attachment");
+            Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(attachments, ".._Ann.vcf")));
+            Assert.False(File.Exists(Path.Combine(folder.Export, "WhatsApp", "Ann.vcf")));
+            Assert.Equal("one", File.ReadAllText(Path.Combine(attachments, "photo.jpg")));
+            Assert.Equal("two", File.ReadAllText(Path.Combine(attachments, "photo (1).jpg")));
+            string page = File.ReadAllText(Path.Combine(folder.Export, "WhatsApp", "Family.html"));
+            Assert.Contains(Path.Combine(attachments, "photo (1).jpg"), page);
+            Assert.DoesNotContain("/var/mobile/two/photo.jpg", page);
         }
 
         [Fact]
@@ -131,13 +159,47 @@ namespace RecoveryBLL.Tests
             Assert.Equal(2, recovery.SuccessCount);
         }
 
-        private static byte[] KikPlist(string name, byte[] value)
+        [Fact]
+        public void Kik_HtmlEscapesTextAndKeepsEveryMessageAndAttachment()
+        {
+            using var folder = new TestFolder();
+            KikMessageModel Photo(string name) => new KikMessageModel { ZContentType = 4, MsgAttachment = new KikAttachModel
+                { AttachType = 6, AttachTitle = "Tom & Jerry", AttachLocalPath = folder.File("kik/" + name, "a plain jpeg file body " + name) } };
+            var chat = new KikChatModel { ZNAME = "Kim & Co", MsgModelList = new List<KikMessageModel>
+            {
+                new KikMessageModel { MsgText = "<b>see</b>" },
+                new KikMessageModel { ZContentType = 4 },
+                Photo("one"),
+                Photo("two"),
+                new KikMessageModel { MsgText = "after" },
+            } };
+
+            Assert.True(new KikRecovery(null, RecoveryFormat.HTML).StartRecoveryLineData(new List<KikChatModel> { chat }));
+
+            string page = File.ReadAllText(folder.Exported("Kik", "*.html").Single());
+            Assert.Contains("<h1>Kim &amp; Co</h1>", page);
+            Assert.Contains("&lt;b&gt;see&lt;/b&gt;", page);
+            Assert.DoesNotContain("<b>", page);
+            Assert.Contains("after", page);
+            string attachments = Path.Combine(folder.Export, "Kik", "Attachment");
+            Assert.Equal("a plain jpeg file body one", File.ReadAllText(Path.Combine(attachments, "Tom & Jerry.jpg")));
+            Assert.Equal("a plain jpeg file body two", File.ReadAllText(Path.Combine(attachments, "Tom & Jerry (1).jpg")));
+            Assert.Contains(Path.Combine(attachments, "Tom &amp; Jerry (1).jpg"), page);
+        }
+
+        private static byte[] KikPlist(string name, byte[] value, string uri = null)
         {
             var entry = new NSDictionary();
             entry.Add("name", new NSString(name));
             entry.Add("value", new NSData(value));
             var root = new NSDictionary();
             root.Add("image", new NSArray(entry));
+            if (uri != null)
+            {
+                var link = new NSDictionary();
+                link.Add("value", new NSString(uri));
+                root.Add("uri", new NSArray(link));
+            }
             return BinaryPropertyListWriter.WriteToArray(root);
         }
 
@@ -157,16 +219,48 @@ namespace RecoveryBLL.Tests
                 new KikAttachModel { AttachType = 6, AttachTitle = "plain", AttachLocalPath = photo },
                 new KikAttachModel { AttachType = 6, AttachTitle = "packed", AttachLocalPath = photoPlist },
                 new KikAttachModel { AttachType = 7, AttachTitle = "clip.mp4", AttachLocalPath = videoPlist },
+                new KikAttachModel { AttachType = 6, AttachTitle = "gone", AttachLocalPath = Path.Combine(folder.Root, "gone") },
             }, true));
 
             string attach = Path.Combine(folder.Export, "Kik", "KikAttach");
             Assert.Equal("a plain jpeg file body", File.ReadAllText(Path.Combine(attach, "plain.jpg")));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(attach, "packed.jpg")));
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(attach, "clip.mp4")));
+            Assert.Equal(3, recovery.SuccessCount);
         }
 
         [Fact]
-        public async Task Kik_DownloadsAUrlIntoANewFile()
+        public void Kik_AttachmentsAreReadFromAReadOnlyBackup()
+        {
+            using var folder = new TestFolder();
+            string backup = Path.Combine(folder.Root, "backup");
+            Directory.CreateDirectory(backup);
+            Assert.Equal(0, FileRecoveryTests.Mount("-t tmpfs -o size=64k tmpfs " + backup));
+            try
+            {
+                File.WriteAllText(Path.Combine(backup, "photo"), "a plain jpeg file body");
+                File.WriteAllBytes(Path.Combine(backup, "photoplist"), KikPlist("data", new byte[] { 1, 2, 3 }));
+                Assert.Equal(0, FileRecoveryTests.Mount("-o remount,ro " + backup));
+                var recovery = new KikRecovery(null, RecoveryFormat.HTML);
+
+                Assert.True(recovery.StartRecoveryAttachment(new List<KikAttachModel>
+                {
+                    new KikAttachModel { AttachType = 6, AttachTitle = "plain", AttachLocalPath = Path.Combine(backup, "photo") },
+                    new KikAttachModel { AttachType = 6, AttachTitle = "packed", AttachLocalPath = Path.Combine(backup, "photoplist") },
+                }, true));
+
+                string attach = Path.Combine(folder.Export, "Kik", "KikAttach");
+                Assert.Equal("a plain jpeg file body", File.ReadAllText(Path.Combine(attach, "plain.jpg")));
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(attach, "packed.jpg")));
+            }
+            finally
+            {
+                FileRecoveryTests.Mount(backup, "umount");
+            }
+        }
+
+        [Fact]
+        public async Task Kik_DownloadsAUrlIntoANewFileAndAVideoFromItsPlist()
         {
             using var folder = new TestFolder();
             using var listener = new HttpListener();
@@ -186,17 +280,27 @@ namespace RecoveryBLL.Tests
             }
             Task serve = Task.Run(async () =>
             {
-                HttpListenerContext context = await listener.GetContextAsync();
-                byte[] body = Enumerable.Range(0, 70000).Select(i => (byte)i).ToArray();
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
+                for (int request = 0; request < 2; request++)
+                {
+                    HttpListenerContext context = await listener.GetContextAsync();
+                    byte[] body = Enumerable.Range(0, 70000).Select(i => (byte)i).ToArray();
+                    await context.Response.OutputStream.WriteAsync(body);
+                    context.Response.Close();
+                }
             });
             string target = Path.Combine(folder.Root, "download.jpg");
+            string videoPlist = Path.Combine(folder.Root, "videoplist");
+            File.WriteAllBytes(videoPlist, KikPlist("preview", new byte[] { 4, 5 }, "http://127.0.0.1:" + port + "/video"));
 
             Assert.True(new KikRecovery(null, RecoveryFormat.HTML).DonwloadPhotoToLoaction(target, "http://127.0.0.1:" + port + "/photo"));
+            Assert.True(new KikRecovery(null, RecoveryFormat.HTML).StartRecoveryAttachment(new List<KikAttachModel>
+            {
+                new KikAttachModel { AttachType = 7, AttachTitle = "clip.mp4", AttachLocalPath = videoPlist },
+            }, true));
 
-            await serve;
             Assert.Equal(Enumerable.Range(0, 70000).Select(i => (byte)i), File.ReadAllBytes(target));
+            Assert.Equal(File.ReadAllBytes(target), File.ReadAllBytes(Path.Combine(folder.Export, "Kik", "KikAttach", "clip.mp4")));
+            await serve;
         }
 
         [Fact]
