@@ -305,9 +305,10 @@ namespace RecoveryBLL.RecoveryData
                     }
                     LogMessager.WriteInfo(string.Format("save {0} file failed.", _recoveryFormat.ToString()));
                 }
-                
-                // Any other save error is only logged; the contact still counts as a success.
-                SuccessCount += 1;
+                else
+                {
+                    SuccessCount += 1;
+                }
 
                 dataList.Clear();
                 dataList = null;

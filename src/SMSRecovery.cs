@@ -109,9 +109,8 @@ namespace RecoveryBLL.RecoveryData
             }
             
            
-            // Returns true on every path that reaches here, whatever the merge or export result
-            // was.
-            return true;
+            // The merge's or the export's result.
+            return result;
         }
 
         /// <summary>
@@ -245,14 +244,13 @@ namespace RecoveryBLL.RecoveryData
                         List<MessageModel> msgList = smschat.MsgModelList.FindAll(m => { return m.IsSelected == true; });
                         if (msgList != null && msgList.Count>0)
                         {
-                            // A thread with no selected message keeps its original message list,
-                            // yet adds nothing to the count; it is still exported.
+                            // A thread with no selected message is not exported.
                             smschat.MsgModelList = msgList;
+                            smsChatLList.Add(smschat);
 
                             msgTotalCount += msgList.Count;
                         }
                     }
-                    smsChatLList.AddRange(normalList);
                 }
             }
 

@@ -7,7 +7,8 @@ namespace RecoveryBLL.RecoveryData.Contact
 {
     /// <summary>
     /// Turns one contact into a single CSV row. Commas inside values are escaped so the column
-    /// count stays fixed.
+    /// count stays fixed, and a value with a quote or a line break is quoted so the row stays one
+    /// record.
     /// </summary>
     class ContactCSVRecovery : DetailBaseRecovery
     {
@@ -225,8 +226,7 @@ namespace RecoveryBLL.RecoveryData.Contact
                                     valueStr += infModel.Country;
                                     valueStr += "&iap;";
                                     valueStr += infModel.CountryCode;
-                                    // CountryCode and Value are written with no separator between
-                                    // them.
+                                    valueStr += "&iap;";
                                     valueStr += infModel.Value;
                                 }
                                 if (valueStr.StartsWith("&iad;"))
@@ -285,8 +285,10 @@ namespace RecoveryBLL.RecoveryData.Contact
         {
             if (!string.IsNullOrEmpty(str))
             {
-                // Only commas are escaped. Quotes and line breaks are written as they are.
-                return str.Replace(",", "&iac;");
+                // Commas are escaped; a value with a quote or a line break is quoted, its quotes
+                // doubled.
+                str = str.Replace(",", "&iac;");
+                return str.IndexOfAny(new[] { '"', '\r', '\n' }) < 0 ? str : "\"" + str.Replace("\"", "\"\"") + "\"";
             }
             // Null or empty input gives an empty string, so the column stays empty but still takes
             // up its position.

@@ -87,9 +87,9 @@ namespace RecoveryBLL.RecoveryData.Message
                 list = list.OrderBy(p => p.MsgDate).ToList();
                 _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", str));
             
-                try
+                foreach (MessageModel msgItem in list)
                 {
-                    foreach (MessageModel msgItem in list)
+                    try
                     {
                         // A zero MsgDate is treated as unknown, so no date line is written for
                         // that message.
@@ -108,29 +108,28 @@ namespace RecoveryBLL.RecoveryData.Message
                             }
                             _smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", msgdate));
                         }
-                        // Any nonzero IsRead counts as read. Sent messages are always forced to
-                        // unread, which puts them on the right side of the page.
-                        var isread = msgItem.IsRead == 0 ? false : true;
+                        // A received message is drawn on the left, read or not. Sent messages are
+                        // drawn on the right side of the page.
+                        var isread = true;
                         if (msgItem.IsSent != 0)
                             isread = false;
                         // A text made only of the object-replacement character stands for a
                         // message that is a single attachment, so only the first attachment entry
-                        // is rendered. This expects AttachmentList to be non-null and to hold at
-                        // least one entry.
+                        // is rendered, when there is one.
                         if(msgItem.MsgText.Equals("￼"))
                         {
-                            var itemAttach = msgItem.AttachmentList[0];
+                            var itemAttach = msgItem.AttachmentList?.FirstOrDefault();
                             if (itemAttach != null)
                             {
                                 foreach (var attItem in itemAttach.AttachDetailList)
                                 {
                                     if (string.IsNullOrEmpty(msgItem.PhoneNumber))
                                     {
-                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), "");
+                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), "");
                                     }
                                     else
                                     {
-                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), msgItem.PhoneNumber);
+                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), msgItem.PhoneNumber);
                                     }
                                 }
                             }
@@ -154,11 +153,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                         {
                                             if (string.IsNullOrEmpty(msgItem.PhoneNumber))
                                             {
-                                                CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), "");
+                                                CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), "");
                                             }
                                             else
                                             {
-                                                CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), msgItem.PhoneNumber);
+                                                CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), msgItem.PhoneNumber);
                                             }
                                         }
                                     }
@@ -182,23 +181,22 @@ namespace RecoveryBLL.RecoveryData.Message
                             {
                                 for (int i = 0; i < msgTextList.Length; i++)
                                 {
-                                    // An empty piece stands for a bare placeholder, so it always
-                                    // renders the first attachment entry, not the one at its own
-                                    // position.
+                                    // An empty piece stands for a bare placeholder, so it renders
+                                    // the attachment entry at its own position, when there is one.
                                     if (string.IsNullOrEmpty(msgTextList[i]) && listatt!=null)
                                     {
-                                        var itemAttach = listatt[0];
+                                        var itemAttach = i < listatt.Count ? listatt[i] : null;
                                         if (itemAttach != null)
                                         {
                                             foreach (var attItem in itemAttach.AttachDetailList)
                                             {
                                                 if (string.IsNullOrEmpty(msgItem.PhoneNumber))
                                                 {
-                                                    CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), "");
+                                                    CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), "");
                                                 }
                                                 else
                                                 {
-                                                    CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), msgItem.PhoneNumber);
+                                                    CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), msgItem.PhoneNumber);
                                                 }
                                             }
                                         }
@@ -208,7 +206,7 @@ namespace RecoveryBLL.RecoveryData.Message
                                         // Text pieces are always given an empty sender. After
                                         // piece i, the attachment at index i is shown when one
                                         // exists.
-                                        CreateMsgTextHtml(msgTextList[i], isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), "");
+                                        CreateMsgTextHtml(msgTextList[i], isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), "");
                                         if (listatt != null && i < listatt.Count)
                                         {
                                             var itemAttach = listatt[i];
@@ -218,11 +216,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                                 {
                                                     if (string.IsNullOrEmpty(msgItem.PhoneNumber))
                                                     {
-                                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), "");
+                                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), "");
                                                     }
                                                     else
                                                     {
-                                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), msgItem.PhoneNumber);
+                                                        CreateAttachemntHtml(attItem, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), msgItem.PhoneNumber);
                                                     }
                                                 }
                                             }                                        
@@ -234,16 +232,16 @@ namespace RecoveryBLL.RecoveryData.Message
                         {
                             // Plain text with no placeholder; the sender label is shown only when
                             // a phone number is present.
-                            CreateMsgTextHtml(msgItem.MsgText, isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"),"");
+                            CreateMsgTextHtml(msgItem.MsgText, isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"),"");
                         }else
                         {
-                            CreateMsgTextHtml(msgItem.MsgText, isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("hh:mm:ss"), msgItem.PhoneNumber);
+                            CreateMsgTextHtml(msgItem.MsgText, isimessage, isread, Convert.ToDateTime(msgItem.MsgDateText).ToString("HH:mm:ss"), msgItem.PhoneNumber);
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-
+                    catch (Exception ex)
+                    {
+                        LogMessager.WriteError("create sms html failed : " + ex);
+                    }
                 }
 
                 GenerateMessageEndHtml();
@@ -255,8 +253,8 @@ namespace RecoveryBLL.RecoveryData.Message
         #region Their Own Methods
 
         /// <summary>
-        /// Renders one attachment as a linked image. Details with no backup path are skipped. Read
-        /// messages float left and unread or sent ones float right.
+        /// Renders one attachment as a linked image. Details with no backup path are skipped.
+        /// Received messages float left and sent ones float right.
         /// </summary>
         private void CreateAttachemntHtml(AttachDetailModel attItem, bool isread, string _dateTime, String sender = "")
         {

@@ -122,9 +122,8 @@ namespace RecoveryBLL.RecoveryData.Message
             foreach (MessageModel item in lstMsg)
             { 
                 string msgdate =ConvertContent(item.MsgDateText);
-                // Any nonzero IsRead gives "Read", and zero gives "Sent". The IsSent flag is not
-                // checked here, unlike the HTML export.
-                string type = item.IsRead == 0 ? "Sent" : "Read";
+                // A message with IsSent set gives "Sent", and a received one "Read".
+                string type = item.IsSent != 0 ? "Sent" : "Read";
                 // The text is written raw, so placeholder characters and tabs inside it stay in
                 // the row and can shift the columns.
                 string content = item.MsgText;

@@ -169,11 +169,11 @@ namespace RecoveryBLL.RecoveryData.Notes
                             }
                             else
                             {
-                                CreateAttachemntHtml(attachmentList[i]);
                                 if(i < segArr.Length)
                                 {
                                     noteList.Add(string.Format("<div>{0}</div>", segArr[i]));
                                 }
+                                CreateAttachemntHtml(attachmentList[i]);
                             }
                             if(i == attachmentList.Count - 1)
                             {
@@ -194,6 +194,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 }
                 else
                 {
+                    noteList.Add(string.Format("<div>{0}</div>", note.Content));
                     foreach (NoteAttachment attItem in attachmentList)
                     {
                         CreateAttachemntHtml(attItem);

@@ -1,6 +1,7 @@
 using SqliteDAO.Model;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RecoveryBLL.RecoveryData.Outlook
 {
@@ -155,9 +156,10 @@ namespace RecoveryBLL.RecoveryData.Outlook
                         case "Email":
                             if (_detail.Label == "Other")
                             {
-                                // Only an email labelled "Other" is used, and its value goes into
-                                // the display name field rather than the address.
+                                // Only an email labelled "Other" is used, as the address and its
+                                // display name.
                                 _model.Email1DisplayName = _detail.Value;
+                                _model.Email1Address = _detail.Value;
                             }
                             break;
                         case "WebSite":
@@ -233,16 +235,18 @@ namespace RecoveryBLL.RecoveryData.Outlook
                 {
                     _contactFloder = _outLookApp.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    _contactFloder = null;
+                    ToolsBag.SysLog.LogMessager.WriteInfo("Get outlook contacts folder failed: " + ex.Message);
                 }
                 
                 if (_contactFloder!=null)
                 {
-                    // The count is read once before the loop, so the loop runs a fixed number of
-                    // steps while items are being deleted.
+                    // The items are listed before any is deleted, since deleting from the live
+                    // collection while enumerating it would skip items.
                     int _count = _contactFloder.Items.Count;
-                    System.Collections.IEnumerator _enums = _contactFloder.Items.GetEnumerator();
+                    System.Collections.IEnumerator _enums = _contactFloder.Items.Cast<object>().ToList().GetEnumerator();
                     for (int i = 0; i < _count; i++)
                     {
                         _enums.MoveNext();

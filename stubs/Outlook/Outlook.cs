@@ -56,6 +56,7 @@ namespace Microsoft.Office.Interop.Outlook
         string RadioTelephoneNumber { get; set; }
         string AssistantTelephoneNumber { get; set; }
         string Email1DisplayName { get; set; }
+        string Email1Address { get; set; }
         string WebPage { get; set; }
         string Spouse { get; set; }
         string AssistantName { get; set; }
@@ -141,6 +142,7 @@ namespace Microsoft.Office.Interop.Outlook
         public string RadioTelephoneNumber { get; set; }
         public string AssistantTelephoneNumber { get; set; }
         public string Email1DisplayName { get; set; }
+        public string Email1Address { get; set; }
         public string WebPage { get; set; }
         public string Spouse { get; set; }
         public string AssistantName { get; set; }

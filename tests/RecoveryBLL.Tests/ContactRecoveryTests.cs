@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Office.Interop.Outlook;
+using TextFieldParser = Microsoft.VisualBasic.FileIO.TextFieldParser;
 using RecoveryBLL.RecoveryData;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
@@ -43,32 +44,37 @@ namespace RecoveryBLL.Tests
             using var folder = new TestFolder();
             var dal = new ContactDataDAL
             {
-                ContactItemList = new List<ContactModel> { Ann(), new ContactModel { ContactName = "Skipped" } },
+                ContactItemList = new List<ContactModel> { Ann(), new ContactModel { ContactName = "Skipped" }, new ContactModel { IsSelected = true, ContactName = new string('n', 300) } },
                 ContactDelItemList = new List<ContactModel> { Ann() },
             };
+            var recovery = Recovery(folder, RecoveryFormat.VCF, dal);
 
-            Assert.True(Recovery(folder, RecoveryFormat.VCF, dal).StartRecoveryData());
+            Assert.True(recovery.StartRecoveryData());
 
             Assert.Equal(new[] { "Ann Lee (1).vcf", "Ann Lee.vcf" }, folder.Exported("Contact").Select(Path.GetFileName).OrderBy(n => n).ToArray());
             string[] card = File.ReadAllLines(Path.Combine(folder.Export, "Contact", "Ann Lee.vcf"));
             Assert.Equal(new[] { "BEGIN:VCARD", "VERSION:3.0", "N:Lee;Ann;;;", "FN:Ann Lee", "ORG:Acme\\, Inc.;", "NOTE:met at work", "BDAY:1990-05-17",
                 "TEL;TYPE=mobile:555-1", "TEL;TYPE=work:555-2", "URL;TYPE=homepage:http://ann.example", "ADR;TYPE=home:;;1 Main St;Springfield;;;", "END:VCARD" }, card);
+            Assert.Equal((2, 1), (recovery.SuccessCount, recovery.FailureCount));
         }
 
         [Fact]
         public void Csv_WritesHeaderAndEscapedRowWithBirthday()
         {
             using var folder = new TestFolder();
-            var dal = new ContactDataDAL { ContactItemList = new List<ContactModel> { Ann() } };
+            var ann = Ann();
+            ann.Note = "met at \"work\"\nin May";
+            var dal = new ContactDataDAL { ContactItemList = new List<ContactModel> { ann } };
 
             Assert.True(Recovery(folder, RecoveryFormat.CSV, dal).StartRecoveryData());
 
-            string[] lines = File.ReadAllLines(Path.Combine(folder.Export, "Contact", "Contact.csv"));
-            Assert.Equal(2, lines.Length);
-            string[] header = lines[0].Split(','), row = lines[1].Split(',');
+            using var csv = new TextFieldParser(Path.Combine(folder.Export, "Contact", "Contact.csv")) { HasFieldsEnclosedInQuotes = true };
+            csv.SetDelimiters(",");
+            string[] header = csv.ReadFields(), row = csv.ReadFields();
+            Assert.True(csv.EndOfData);
             Assert.Equal(header.Length, row.Length);
             var column = header.Zip(row).ToDictionary(c => c.First, c => c.Second);
-            Assert.Equal(("Ann Lee", "Acme&iac; Inc.", "met at work", "05-17-1990", "mobile&iap;555-1&iad;work&iap;555-2", ""),
+            Assert.Equal(("Ann Lee", "Acme&iac; Inc.", "met at \"work\"\nin May", "05-17-1990", "mobile&iap;555-1&iad;work&iap;555-2", ""),
                 (column["Name"], column["Company"], column["Note"], column["Birthday"], column["Phone"], column["Email"]));
             Assert.Contains("http://ann.example", column["Url"]);
             Assert.Contains("Bob", column["Related Name"]);
@@ -85,7 +91,9 @@ namespace RecoveryBLL.Tests
             {
                 item.Delete();
             }
-            var recovery = Recovery(folder, format, new ContactDataDAL { ContactItemList = new List<ContactModel> { Ann() } });
+            var ann = Ann();
+            ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Email, Label = "Other", Value = "ann@example.com" });
+            var recovery = Recovery(folder, format, new ContactDataDAL { ContactItemList = new List<ContactModel> { ann } });
             recovery.IsSync2Outlook = true;
 
             Assert.True(recovery.StartRecoveryData());
@@ -93,7 +101,7 @@ namespace RecoveryBLL.Tests
             ContactItem synced = Assert.Single(contacts.Items.Cast<ContactItem>());
             Assert.Equal(("Ann", "Lee", "Ann Lee", "Acme, Inc.", "met at work"), (synced.FirstName, synced.LastName, synced.FullName, synced.Companies, synced.Body));
             Assert.Equal(("555-1", "555-2"), (synced.MobileTelephoneNumber, synced.BusinessTelephoneNumber));
-            Assert.Equal(("http://ann.example", "Bob"), (synced.WebPage, synced.Spouse));
+            Assert.Equal(("http://ann.example", "Bob", "ann@example.com"), (synced.WebPage, synced.Spouse, synced.Email1Address));
         }
 
         [Fact]

@@ -36,7 +36,9 @@ namespace RecoveryBLL.Tests
         public void Sms_HtmlCopiesAttachmentsAndTemplateImagesAndCountsMessages()
         {
             using var folder = new TestFolder();
-            var dal = new SMSDataDAL { SMSItemList = new List<SMSChatModel> { Chat(folder, "Ann"), Chat(folder, "Bob", false) } };
+            var noneSelected = Chat(folder, "Cy");
+            noneSelected.MsgModelList.ForEach(m => m.IsSelected = false);
+            var dal = new SMSDataDAL { SMSItemList = new List<SMSChatModel> { Chat(folder, "Ann"), Chat(folder, "Bob", false), noneSelected } };
             var recovery = new SMSRecovery(dal, RecoveryFormat.HTML);
 
             Assert.True(recovery.StartRecoveryData());
@@ -49,7 +51,33 @@ namespace RecoveryBLL.Tests
             Assert.Contains("hello there", page);
             Assert.DoesNotContain("not selected", page);
             Assert.Equal(18, Directory.GetFiles(Path.Combine(folder.Export, "Message", "img"), "*.png").Length);
-            Assert.Equal(2, recovery.SuccessCount);
+            Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
+        [Fact]
+        public void Sms_HtmlDrawsEveryMessageOnItsSideWithItsOwnAttachments()
+        {
+            using var folder = new TestFolder();
+            AttachmentModel Picture(string name) => new AttachmentModel { AttachDetailList = new List<AttachDetailModel>
+                { new AttachDetailModel { FileName = name, BackUpFilePath = folder.File("backup/" + name, name) } } };
+            var chat = new SMSChatModel { IsSelected = true, ContactName = "Ann", HandleService = "SMS", MsgModelList = new List<MessageModel>
+            {
+                new MessageModel { IsSelected = true, MsgDate = 1, MsgDateText = "2020-01-05 15:00:00", MsgText = "unread hello" },
+                new MessageModel { IsSelected = true, MsgDate = 2, MsgDateText = "2020-01-05 15:01:00", MsgText = "\uFFFC" },
+                new MessageModel { IsSelected = true, MsgDate = 3, MsgDateText = "not a date", MsgText = "no time" },
+                new MessageModel { IsSelected = true, MsgDate = 4, MsgDateText = "2020-01-05 15:02:00", MsgText = "look\uFFFC", IsSent = 1, IsAttachments = true,
+                    AttachmentList = new List<AttachmentModel> { Picture("first.jpg") } },
+                new MessageModel { IsSelected = true, MsgDate = 5, MsgDateText = "2020-01-05 15:03:00", MsgText = "\uFFFC\uFFFC", IsSent = 1, IsAttachments = true,
+                    AttachmentList = new List<AttachmentModel> { Picture("one.jpg"), Picture("two.jpg") } },
+                new MessageModel { IsSelected = true, MsgDate = 6, MsgDateText = "2020-01-05 15:04:00", MsgText = "last words", IsRead = 1 },
+            } };
+
+            Assert.True(new SMSRecovery(new SMSDataDAL { SMSItemList = new List<SMSChatModel> { chat } }, RecoveryFormat.HTML).StartRecoveryData());
+
+            string page = File.ReadAllText(Path.Combine(folder.Export, "Message", "Ann.html"));
+            Assert.Contains("class=\"bg_color2\" maxwidth=\"330\">unread hello</td>", page);
+            Assert.Contains("last words", page);
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { "first.jpg", "one.jpg", "two.jpg" }.Select(name => page.Split("MessageAttach/" + name).Length - 1));
         }
 
         [Fact]
@@ -63,6 +91,7 @@ namespace RecoveryBLL.Tests
             string text = File.ReadAllText(Path.Combine(folder.Export, "Message", "Ann.txt"));
             Assert.Contains("hello there", text);
             Assert.DoesNotContain("not selected", text);
+            Assert.DoesNotContain("Sent", text);
         }
 
         private static List<ChatSessionModel> WhatsAppChats()

@@ -31,18 +31,24 @@ namespace RecoveryBLL.Tests
             {
                 new NoteAttachment { FileName = "photo.png", BackUpFilePath = folder.File("backup/ab/abcdef") },
             };
-            var dal = Dal(withPicture, Note("Unselected", false));
+            var placed = Note("Map", content: "before\uFFFCafter");
+            placed.AttachmentList = new List<NoteAttachment> { new NoteAttachment { FileName = "map.png", BackUpFilePath = folder.File("backup/cd/cdef") } };
+            var dal = Dal(withPicture, Note("Unselected", false), placed);
             dal.NoteDelItemList.Add(Note("Deleted one"));
 
             var recovery = new NoteRecovery(dal, RecoveryFormat.HTML);
             Assert.True(recovery.StartRecoveryData());
 
             var pages = folder.Exported("Note", "*.html").Select(Path.GetFileName).OrderBy(n => n).ToArray();
-            Assert.Equal(new[] { "Deleted one.html", "Trip.html" }, pages);
+            Assert.Equal(new[] { "Deleted one.html", "Map.html", "Trip.html" }, pages);
             string attachment = Path.Combine(folder.Export, "Note", "NoteAttach", "photo.png");
             Assert.Equal("data", File.ReadAllText(attachment));
-            Assert.Contains("<img src=\"" + attachment + "\"", File.ReadAllText(Path.Combine(folder.Export, "Note", "Trip.html")));
-            Assert.Equal(2, recovery.SuccessCount);
+            string trip = File.ReadAllText(Path.Combine(folder.Export, "Note", "Trip.html"));
+            Assert.Contains("<img src=\"" + attachment + "\"", trip);
+            Assert.Contains("<div>body text</div>", trip);
+            string map = File.ReadAllText(Path.Combine(folder.Export, "Note", "Map.html"));
+            Assert.True(map.IndexOf("before") < map.IndexOf("map.png") && map.IndexOf("map.png") < map.IndexOf("after"));
+            Assert.Equal(3, recovery.SuccessCount);
             Assert.Equal(0, recovery.FailureCount);
         }
 
