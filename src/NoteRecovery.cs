@@ -72,12 +72,11 @@ namespace RecoveryBLL.RecoveryData
                 }
                 NoteDataDAL noteDataDal = (NoteDataDAL)RecoverDataDal;
                 NoteDeviceRecovery noteDevRecovery = new NoteDeviceRecovery(noteDataDal, SourceBackupPath, CurrentBackupPath);
-                // The merge result is only logged; this method returns true once both paths are
-                // present.
                 bool ret = noteDevRecovery.MergeInsertDataToDataBase();
                 SuccessCount = noteDataDal.SuccessCount + noteDataDal.DelSuccessCount + noteDataDal.RepeatCount;
 
                 LogMessager.WriteInfo("insert note data complete! result:" + ret);
+                return ret;
             }
             else
                 //Deleted Note Data:for Device
@@ -93,6 +92,7 @@ namespace RecoveryBLL.RecoveryData
 
                     SuccessCount = noteDataDal.SuccessCount + noteDataDal.DelSuccessCount + noteDataDal.RepeatCount;
                     LogMessager.WriteInfo("insert deleted note data complete! result:" + ret);
+                    return ret;
                 }
                 else
                 {

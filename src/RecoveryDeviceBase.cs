@@ -56,9 +56,10 @@ namespace RecoveryBLL.RecoveryData
         }
 
         /// <summary>
-        /// write the Manifest.mbdb file
+        /// write the Manifest.mbdb file; false when it could not be written, and then the old
+        /// Manifest.mbdb stays.
         /// </summary>
-        protected void WriteNewBackupItemMbdbFiles(List<MBFileRecord> targetMbFileRecords, string targetBackupItemFolder)
+        protected bool WriteNewBackupItemMbdbFiles(List<MBFileRecord> targetMbFileRecords, string targetBackupItemFolder)
         {
             //set mbdbfile path
             string mbdbFile = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
@@ -80,6 +81,7 @@ namespace RecoveryBLL.RecoveryData
             if (!mbdb.WriteMBDB(targetMbFileRecords, tempMbdbFile, mbdbFile))
             {
                 LogMessager.WriteInfo("write mbdb file failed. path:" + mbdbFile);
+                return false;
             }
 
             //remove Manifest-copy.mbdb file
@@ -96,7 +98,8 @@ namespace RecoveryBLL.RecoveryData
             }
 
             // The old manifest is renamed to the copy name, then the new file takes the name
-            // Manifest.mbdb; if the first move fails, the second is not tried.
+            // Manifest.mbdb; if the first move fails, the second is not tried, and if the second
+            // fails, the old manifest is put back.
             try
             {
                 File.Move(tempMbdbFile, mbdbCopyPath);
@@ -106,7 +109,13 @@ namespace RecoveryBLL.RecoveryData
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("move MBFile.mbdb failed, stacktrace:" + ex.StackTrace.ToString() + "\r\n message:" + ex.Message);
+                if (!File.Exists(tempMbdbFile) && File.Exists(mbdbCopyPath))
+                {
+                    File.Move(mbdbCopyPath, tempMbdbFile);
+                }
+                return false;
             }
+            return true;
         }
 
 
@@ -129,7 +138,7 @@ namespace RecoveryBLL.RecoveryData
                 try
                 {
                     SHA1CryptoServiceProvider oSHA1Hasher = new SHA1CryptoServiceProvider();
-                    FileStream fs = new FileStream(notePath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fs = new FileStream(notePath, FileMode.Open, FileAccess.Read);
                     Byte[] tmpHash = new Byte[fileLength];
                     BinaryReader br = new BinaryReader(fs);
                     // The whole file is read into memory at once, and the cast to int limits this
@@ -150,7 +159,7 @@ namespace RecoveryBLL.RecoveryData
 
         /// <summary>
         /// Refreshes the hash of the named database entry in the backup's manifest, then rewrites
-        /// the manifest even when that entry is not found.
+        /// the manifest even when that entry is not found; throws when it can't be rewritten.
         /// </summary>
         protected void UpdateTargetBackupItemMBDBFile(string targetBackupPath, string dbKey)
         {
@@ -168,31 +177,43 @@ namespace RecoveryBLL.RecoveryData
                     }
 
                 }
-                WriteNewBackupItemMbdbFiles(fileList, targetBackupPath);
+                if (!WriteNewBackupItemMbdbFiles(fileList, targetBackupPath))
+                {
+                    throw new IOException("write Manifest.mbdb failed. path:" + targetBackupPath);
+                }
             }
         }
 
         /// <summary>
         /// Copies the data layer's working copy over the current backup's database and writes its
-        /// new size and hash into the current backup's manifest.
+        /// new size and hash into the current backup's manifest; false when either fails.
         /// </summary>
-        protected void UpdateCurrentBackupDatabase(AbstractData dataDal, string currentBackupPath)
+        protected bool UpdateCurrentBackupDatabase(AbstractData dataDal, string currentBackupPath)
         {
-            string dbFilePath = AbstractData.BackupFilePath(currentBackupPath, dataDal.dbKeyName, dataDal.isOverTenVersion);
-            if (File.Exists(dataDal.dbPath) && Tools.TryDeleteFile(dbFilePath))
+            try
             {
-                File.Copy(dataDal.dbPath, dbFilePath);
+                string dbFilePath = AbstractData.BackupFilePath(currentBackupPath, dataDal.dbKeyName, dataDal.isOverTenVersion);
+                if (File.Exists(dataDal.dbPath) && Tools.TryDeleteFile(dbFilePath))
+                {
+                    File.Copy(dataDal.dbPath, dbFilePath);
+                }
+                if (dataDal.isOverTenVersion)
+                {
+                    long size;
+                    byte[] hash;
+                    UpdateManifestDBFile(Path.GetDirectoryName(dbFilePath), dataDal.dbKeyName, out size, out hash);
+                    dataDal.UpdateManifestDB(currentBackupPath, dataDal.dbKeyName, size, hash);
+                }
+                else
+                {
+                    UpdateTargetBackupItemMBDBFile(currentBackupPath, dataDal.dbKeyName);
+                }
+                return true;
             }
-            if (dataDal.isOverTenVersion)
+            catch (Exception ex)
             {
-                long size;
-                byte[] hash;
-                UpdateManifestDBFile(Path.GetDirectoryName(dbFilePath), dataDal.dbKeyName, out size, out hash);
-                dataDal.UpdateManifestDB(currentBackupPath, dataDal.dbKeyName, size, hash);
-            }
-            else
-            {
-                UpdateTargetBackupItemMBDBFile(currentBackupPath, dataDal.dbKeyName);
+                LogMessager.WriteInfo("Update current backup database failed. Message:" + ex.ToString());
+                return false;
             }
         }
 

@@ -78,6 +78,7 @@ namespace RecoveryBLL.RecoveryData
                 SuccessCount= dal.SuccessCount + dal.DelSuccessCount + dal.RepeatCount;
 
                 LogMessager.WriteInfo("insert voicemail data complete! result:"+res);
+                return res;
 
             }
             else {

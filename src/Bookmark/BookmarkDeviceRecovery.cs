@@ -151,8 +151,8 @@ namespace RecoveryBLL.RecoveryData.Bookmark
                 _dataDal._sourceVersion = infoHelp.BackupiOSVersion;
             }
 
-            // Insert failures are logged and swallowed, so the manifest is still refreshed and
-            // true is still returned.
+            // An insert failure is logged and returns false, with the current backup left as it
+            // was.
             try
             {
                 List<BookmarkModel> list = GetRecoverDeviceData();
@@ -185,17 +185,16 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert bookmarks data Failed. Message:" + ex.ToString());
+                return false;
             }
             // Runs after the inserts so the copied database and its index entry match the final
             // contents.
-            UpdateManifest();
-
-            return true;
+            return UpdateManifest();
         }
         /// <summary>
         /// Update ManifestDB or MBDB.
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle infoHelp = InfoHelpSingle.CreateInstence();
             try
@@ -275,10 +274,12 @@ namespace RecoveryBLL.RecoveryData.Bookmark
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Insert Delete Data To DataBase
@@ -316,17 +317,15 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert bookmarks data Failed. Message:" + ex.ToString());
+                return false;
             }
-            // Called after the insert even if it failed, so the index matches whatever file is in
-            // the target.
-            UpdateTargetManifest();
-
-            return true;
+            // Called after the insert, so the index matches the file in the target.
+            return UpdateTargetManifest();
         }
         /// <summary>
         /// Update target manifestDB or MBDB.
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             try
             {
@@ -370,10 +369,12 @@ namespace RecoveryBLL.RecoveryData.Bookmark
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
         #endregion
     }

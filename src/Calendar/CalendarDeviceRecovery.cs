@@ -167,8 +167,8 @@ namespace RecoveryBLL.RecoveryData.Calendar
                 _dataDal._sourceVersion = infoHelp.BackupiOSVersion;
             }
 
-            // Insert failures are logged and swallowed, so the manifest is still refreshed and the
-            // method still returns true after a partial insert.
+            // An insert failure is logged and returns false, with the current backup left as it
+            // was.
             try
             {
                 List<int> list = GetRecoverDeviceData();
@@ -202,19 +202,16 @@ namespace RecoveryBLL.RecoveryData.Calendar
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
             // Runs after the inserts so that the copied database file and its index entry reflect
             // the final contents.
-            UpdateManifest();
-
-            // The result only reports that the checks above passed, not that the inserts or the
-            // manifest update worked.
-            return true;
+            return UpdateManifest();
         }
         /// <summary>
         /// Update ManifestDB or MBDB.
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle infoHelp = InfoHelpSingle.CreateInstence();
             try
@@ -297,10 +294,12 @@ namespace RecoveryBLL.RecoveryData.Calendar
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Is calendar data recovery successful.
@@ -338,17 +337,15 @@ namespace RecoveryBLL.RecoveryData.Calendar
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
-            // Called after the insert even if it failed, so the index always matches whatever file
-            // is in the target.
-            UpdateTargetManifest();
-
-            return true;
+            // Called after the insert, so the index always matches the file in the target.
+            return UpdateTargetManifest();
         }
         /// <summary>
         /// Update target manifestDB or MBDB.
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             try
             {
@@ -391,10 +388,12 @@ namespace RecoveryBLL.RecoveryData.Calendar
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
         #endregion
     }

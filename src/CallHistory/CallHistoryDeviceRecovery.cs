@@ -156,8 +156,8 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                 this._dataDal._sourceVersion = infoHelper.BackupiOSVersion;
             }
 
-            // Common rows go in before deleted rows. A failure in either is logged and swallowed,
-            // so the manifest is still updated and true is still returned.
+            // Common rows go in before deleted rows. A failure in either is logged and returns
+            // false, with the current backup left as it was.
             try
             {
                 var data = this.GetRecoverDeviceData();
@@ -194,15 +194,15 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                return false;
             }
             // Runs even when nothing was inserted, so the current database copy and the manifest
             // entries are rewritten every time.
-            this.UpdateManifest();
-            return true;
+            return this.UpdateManifest();
         }
 
         //update source manifest.
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             ToolsBag.Tool.InfoHelpSingle infoHelper = ToolsBag.Tool.InfoHelpSingle.CreateInstence();
             try
@@ -311,12 +311,12 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Every exception in the manifest update is only logged; the callers still return
-                // true.
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
 
         #region Insert delete data
@@ -369,15 +369,15 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // Unlike UpdateManifest, only the current backup's manifest is touched.
-            this.UpdateTargetManifest();
-            return true;
+            return this.UpdateTargetManifest();
         }
 
         //update target manifest.
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             try
             {
@@ -434,10 +434,12 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
         #endregion
     }

@@ -42,9 +42,9 @@ namespace RecoveryBLL.RecoveryData.Contact
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert contact data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
-            return true;
+            return UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
         }
 
         private void InsertDeleted()
@@ -68,9 +68,9 @@ namespace RecoveryBLL.RecoveryData.Contact
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert deleted contact data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
-            return true;
+            return UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
         }
     }
 }

@@ -48,9 +48,9 @@ namespace RecoveryBLL.RecoveryData.Message
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert message data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
-            return true;
+            return UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
         }
 
         public override bool InsertDeletedDataToDataBase()
@@ -67,9 +67,9 @@ namespace RecoveryBLL.RecoveryData.Message
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert deleted message data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
-            return true;
+            return UpdateCurrentBackupDatabase(_dataDal, _currentBackupPath);
         }
     }
 }

@@ -221,6 +221,7 @@ namespace RecoveryBLL.RecoveryData.Notes
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert note data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             //2.处理媒体和预览图
@@ -254,8 +255,7 @@ namespace RecoveryBLL.RecoveryData.Notes
             }
 
             //3.更新数据库
-            UpdateManifest();
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
@@ -371,8 +371,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                     targeBackupItemList.Remove(infoList[i]);
                 }
 
-                // If this fails partway, the records already removed from the list and not yet
-                // re-added are missing when the index is written below.
+                // If this fails partway, the index is not written, so it keeps the records it had.
                 try
                 {
                     foreach (ToolsBag.BackupTools.MBFileRecord record in infoList)
@@ -398,6 +397,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 catch (Exception ex)
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("Transfer note attachment failed.Message:" + ex.ToString());
+                    return;
                 }
 
                 //写入MBDB
@@ -762,6 +762,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 catch (Exception ex)
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("Transfer note attachment failed.Message:" + ex.ToString());
+                    return;
                 }
 
                 //写入MBDB
@@ -1009,7 +1010,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 return false;
             }
 
-            // A failed insert is only logged. The index is still refreshed and true is returned.
+            // A failed insert is logged and returns false before the index is refreshed.
             try
             {
                 //获取删除的备忘录数据
@@ -1028,17 +1029,17 @@ namespace RecoveryBLL.RecoveryData.Notes
             catch (Exception ex)
             {
                 ToolsBag.SysLog.LogMessager.WriteInfo("Insert note data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             //处理数据库
-            UpdateTargetManifest();
-            return true;
+            return UpdateTargetManifest();
         }
 
         /// <summary>
         /// 更新MBDB
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             ToolsBag.Tool.InfoHelpSingle info = ToolsBag.Tool.InfoHelpSingle.CreateInstence();
             try
@@ -1129,16 +1130,18 @@ namespace RecoveryBLL.RecoveryData.Notes
                     #endregion
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                ToolsBag.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
         /// 更新目标备份MBDB
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             // This is the same as UpdateManifest but touches only the target backup, because
             // deleted-data insertion reads nothing from a source.
@@ -1191,10 +1194,12 @@ namespace RecoveryBLL.RecoveryData.Notes
                     #endregion
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ToolsBag.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                ToolsBag.SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
 
         /// <summary>

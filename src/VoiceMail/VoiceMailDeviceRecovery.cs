@@ -156,8 +156,8 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                 _dataDal._sourceVersion = infoHelp.BackupiOSVersion;
             }
 
-            // A failed record insert is only logged, so the attachment copy and the manifest
-            // update below still run and the method still returns true.
+            // A failed record insert is logged and returns false before the attachment copy and
+            // the manifest update.
             try
             {
                 List<int> blackListData = GetRecoverDeviceData();
@@ -177,6 +177,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert voicemail data Failed. Message:" + ex.ToString());
+                return false;
             }
 
 
@@ -215,15 +216,13 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
 
             // This runs even when no attachment was moved, so the copied voicemail database and
             // its index entries are refreshed on every merge.
-            UpdateManifest();
-
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
         /// Update file record to mbdb.
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle infoHelp = InfoHelpSingle.CreateInstence();
             try
@@ -323,10 +322,12 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                     #endregion
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.Message);
+                return false;
             }
+            return true;
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using RecoveryBLL.RecoveryData;
 using RecoveryBLL.RecoveryData.Bookmark;
 using RecoveryBLL.RecoveryData.CallHistory;
+using RecoveryBLL.RecoveryData.Calendar;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using ToolsBag.BackupTools;
@@ -61,7 +62,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void CallHistory_SourceWithoutTheDatabase_LeavesTheCurrentRows()
+        public void CallHistory_SourceWithoutTheDatabase_FailsAndLeavesTheCurrentRows()
         {
             using var folder = new TestFolder();
             BackupBuilder.SetVersions(9, 9);
@@ -70,10 +71,98 @@ namespace RecoveryBLL.Tests
             current.Database("HomeDomain", Calls, CallTable, "INSERT INTO ZCALLRECORD VALUES (7, '555-2', 'Bob', 0, 0, 'u2')").Build();
             var dal = new CallHistoryDataDAL(current.Path) { AddCallHistoryItems = new List<CallHistoryModel> { new CallHistoryModel { RowId = 1, IsSelected = true } } };
 
-            Assert.True(new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+            Assert.False(new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
 
             Assert.Single(BackupBuilder.Rows(current.FilePath("HomeDomain", Calls), "SELECT * FROM ZCALLRECORD"));
             Assert.Equal(0, dal.SuccessCount);
+        }
+
+        [Theory]
+        [InlineData("calls", false)]
+        [InlineData("calls", true)]
+        [InlineData("calendar", false)]
+        [InlineData("calendar", true)]
+        [InlineData("bookmarks", false)]
+        [InlineData("bookmarks", true)]
+        [InlineData("voicemail", false)]
+        [InlineData("notes", false)]
+        [InlineData("notes", true)]
+        [InlineData("contacts", false)]
+        [InlineData("contacts", true)]
+        [InlineData("messages", false)]
+        [InlineData("messages", true)]
+        public void AFailedInsert_ReturnsFalseAndLeavesTheCurrentBackup(string kind, bool deletedOnly)
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            string domain = kind == "notes" ? "AppDomainGroup-group.com.apple.notes" : "HomeDomain";
+            string relativePath = new Dictionary<string, string>
+            {
+                { "calls", Calls }, { "calendar", Calendar }, { "bookmarks", "Library/Safari/Bookmarks.db" }, { "voicemail", "Library/Voicemail/voicemail.db" },
+                { "notes", "NoteStore.sqlite" }, { "contacts", "Library/AddressBook/AddressBook.sqlitedb" }, { "messages", "Library/SMS/sms.db" },
+            }[kind];
+            var current = new BackupBuilder(folder, "current", false);
+            current.Database(domain, relativePath, "CREATE TABLE unrelated (x INTEGER)").Build();
+            string db = current.FilePath(domain, relativePath), manifest = Path.Combine(current.Path, "Manifest.mbdb");
+            byte[] dbBefore = File.ReadAllBytes(db), manifestBefore = File.ReadAllBytes(manifest);
+            RecoveryFormat format = deletedOnly ? RecoveryFormat.DDTDevice : RecoveryFormat.CTDevice;
+            RecoveryBase recovery = kind switch
+            {
+                "calls" => new CallHistoryRecovery(new CallHistoryDataDAL(current.Path) { AddCallHistoryItems = new List<CallHistoryModel> { new CallHistoryModel { RowId = 1, IsSelected = true } },
+                    CallHistoryDelItemList = new List<CallHistoryModel> { new CallHistoryModel { IsSelected = true } } }, format),
+                "calendar" => new CalendarRecovery(new CalendarDataDAL(current.Path) { AddCalendarItemList = new List<CalendarModel> { new CalendarModel { RowID = 1, IsSelected = true } },
+                    CalendarDelItemList = new List<CalendarModel> { new CalendarModel { Summary = "Lost", IsSelected = true } } }, format),
+                "bookmarks" => new BookmarkRecovery(new BookmarkDataDAL(current.Path) { AddBookmarkItemList = new List<BookmarkModel> { new BookmarkModel { RowId = 1, IsSelected = true } },
+                    BookmarkDelItemList = new List<BookmarkModel> { new BookmarkModel { Title = "Lost", IsSelected = true } } }, format),
+                "voicemail" => new VoiceMailRecovery(new VoiceMailDataDAL(current.Path) { AddVoiceMailItems = new List<VoiceMailModel> { new VoiceMailModel { RowId = 1, IsSelected = true } } }, format),
+                "notes" => new NoteRecovery(new NoteDataDAL(current.Path) { AddNoteItemList = new List<NoteModel> { new NoteModel { RowId = 1, IsSelected = true, IsReadContent = true } },
+                    NoteDelItemList = new List<NoteModel> { new NoteModel { Title = "Lost", Content = "lost", IsSelected = true } } }, format),
+                "contacts" => new ContactRecovery(new ContactDataDAL(current.Path) { ContactItemList = new List<ContactModel> { new ContactModel { RowId = 1, IsSelected = true } },
+                    ContactDelItemList = new List<ContactModel> { new ContactModel { FirstName = "Lost", IsSelected = true } } }, format),
+                _ => new SMSRecovery(new SMSDataDAL(current.Path) { SMSItemList = new List<SMSChatModel> { new SMSChatModel { IsSelected = true, ChatIdentifier = "+1777", MsgModelList = new List<MessageModel>
+                    { new MessageModel { RowId = 1, IsSelected = true, IsDeleteData = deletedOnly, MsgText = "lost" } } } } }, format),
+            };
+            recovery.CurrentBackupPath = current.Path;
+            if (!deletedOnly)
+            {
+                recovery.SourceBackupPath = new BackupBuilder(folder, "source", false).Build();
+            }
+
+            Assert.False(recovery.StartRecoveryData());
+
+            Assert.Equal(dbBefore, File.ReadAllBytes(db));
+            Assert.Equal(manifestBefore, File.ReadAllBytes(manifest));
+        }
+
+        [Fact]
+        public void CallHistory_AManifestThatCannotBeWritten_IsKeptAndTheMergeFails()
+        {
+            using var folder = new TestFolder();
+            BackupBuilder.SetVersions(9, 9);
+            string source = new BackupBuilder(folder, "source", false).Database("HomeDomain", Calls, CallTable, "INSERT INTO ZCALLRECORD VALUES (1, '555-1', 'Ann', 600000000, 65, 'u1')").Build();
+            string small = Path.Combine(folder.Root, "current");
+            Directory.CreateDirectory(small);
+            Assert.Equal(0, FileRecoveryTests.Mount("-t tmpfs -o size=64k tmpfs " + small));
+            try
+            {
+                var current = new BackupBuilder(folder, "current", false);
+                current.Database("HomeDomain", Calls, CallTable).Build();
+                var dal = new CallHistoryDataDAL(current.Path) { AddCallHistoryItems = new List<CallHistoryModel> { new CallHistoryModel { RowId = 1, IsSelected = true } } };
+                string manifest = Path.Combine(small, "Manifest.mbdb");
+                byte[] manifestBefore = File.ReadAllBytes(manifest);
+                using (var filler = new FileStream(Path.Combine(small, "filler"), FileMode.Create, FileAccess.Write, FileShare.None, 1))
+                {
+                    Assert.Throws<IOException>((System.Action)(() => { while (true) { filler.Write(new byte[4096]); } }));
+                }
+
+                Assert.False(new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current.Path }.StartRecoveryData());
+
+                Assert.Equal(manifestBefore, File.ReadAllBytes(manifest));
+            }
+            finally
+            {
+                FileRecoveryTests.Mount(small, "umount");
+            }
         }
 
         [Fact]
