@@ -151,9 +151,8 @@ namespace RecoveryBLL.RecoveryData.Media
             LogMessager.WriteInfo("-------Start Recovery Playlist--------");
             if (itemList == null || itemList.Count == 0 || iphone == null) { return false; }
             CurrCount = 0;
-            // TotalCount counts playlists, but CurrCount and SuccessCount go up once per track.
-            // The counts are on different scales whenever a playlist has more than one track.
-            TotalCount = itemList.FindAll(p => { return p.TrackList.Count > 0; }).Count();
+            // TotalCount counts the tracks of all playlists, as CurrCount and SuccessCount do.
+            TotalCount = itemList.Sum(p => p.TrackList.Count);
             RecoveryCaches caches = RecoveryCaches.CreateInstence();///创建管理缓存类
             if (!caches.CreateRecoverExportPath(recoveryEnum)) { return false; }
             foreach (PlaylistFromSqlite playlist in itemList)
@@ -176,12 +175,12 @@ namespace RecoveryBLL.RecoveryData.Media
                         catch (Exception e)
                         {
                             // HResult 112 means a full disk, the same condition
-                            // TryCopyFileFromDevice turns into -39. In this branch
-                            // OnDiskSpaceException is not raised. Any other folder error skips
+                            // TryCopyFileFromDevice turns into -39. Any other folder error skips
                             // only this playlist.
                             if (Tools.HResultPublic(e) == 112)
                             {
                                 IsSkip = true;
+                                OnDiskSpaceException();
                                 // This break leaves only the catch's enclosing loop, the playlist
                                 // loop, so no further playlists are processed.
                                 break;
@@ -260,10 +259,9 @@ namespace RecoveryBLL.RecoveryData.Media
 
                 if (iphone.IsDirectory(bookData.BooksPath))
                 {
-                    // A folder book is saved as the full cleaned name plus the path's extension,
-                    // without going through CommonSaveFilePath. A book with the same name already
-                    // there is not given a different name here.
-                    savePath = Path.Combine(caches.SaveRecoveryPath, fileName+ extionsion);
+                    // A folder book is saved as the full cleaned name plus the path's extension; a
+                    // book with the same name already there gets a numbered name.
+                    savePath = caches.CommonSaveFilePath(fileName, extionsion);
                 }
                 else
                 {
@@ -339,8 +337,7 @@ namespace RecoveryBLL.RecoveryData.Media
         {
             int result = 0;
             if (iphone == null) return -1;
-            // Folder copies log their exceptions but always return 0, so a failed folder copy
-            // counts as a success.
+            // A failed folder copy gives -39 for a full disk and -10 otherwise.
             if (iphone.IsDirectory(sourcePath))
             {
                 try
@@ -350,6 +347,7 @@ namespace RecoveryBLL.RecoveryData.Media
                 catch (Exception e)
                 {
                     LogMessager.WriteInfo(e.ToString());
+                    result = Tools.ErrorCodeOf(e);
                 }
             }
             else if (iphone.ItemExists(sourcePath))

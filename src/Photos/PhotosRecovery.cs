@@ -45,9 +45,9 @@ namespace RecoveryBLL.RecoveryData.Photos
             ToolsBag.SysLog.LogMessager.WriteInfo("Recovery Photos Count: " + photosList.Count.ToString());
 
             this.CurrCount = 0.0;
-            // Only photos with a BackupPath are counted, yet photos without one can still succeed
-            // from their thumbnail, so FailureCount can come out negative.
-            this.TotalCount = photosList.FindAll((PhotoModel p) => !string.IsNullOrEmpty(p.BackupPath)).Count<PhotoModel>();
+            // Every photo is counted, since one without a BackupPath can still be copied from its
+            // thumbnail.
+            this.TotalCount = photosList.Count;
             ToolsBag.SysLog.LogMessager.WriteDebug("Photos:" + this.TotalCount.ToString());
             RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
@@ -386,9 +386,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                 if (string.IsNullOrEmpty(photoPathSourcePath) || !System.IO.File.Exists(photoPathSourcePath))
                 {
                     photoPathSourcePath = photo.BackupThumbnailPath;
-                    // Replace changes every occurrence of the extension text in the path, not just
-                    // the ending, so a folder name containing it would also change.
-                    savePath = savePath.Replace(extension, ".JPG");
+                    savePath = Path.ChangeExtension(savePath, ".JPG");
                 }
 
                 if (!string.IsNullOrEmpty(photoPathSourcePath) && System.IO.File.Exists(photoPathSourcePath))

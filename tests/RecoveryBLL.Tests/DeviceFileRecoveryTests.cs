@@ -93,9 +93,10 @@ namespace RecoveryBLL.Tests
                 new PhotoModel { Name = "IMG_0009.MOV", BackupPath = folder.File("videos/9", "movie") },
                 new PhotoModel { Name = "IMG_0010.MOV", BackupPath = Path.Combine(folder.Root, "gone"), BackupThumbnailPath = folder.File("thumbs/10", "t10") },
                 new PhotoModel { Name = "IMG_0011.MOV", BackupPath = Path.Combine(folder.Root, "gone") },
+                new PhotoModel { Name = "CLIP", BackupPath = Path.Combine(folder.Root, "gone"), BackupThumbnailPath = folder.File("thumbs/12", "t12") },
             }));
-            Assert.Equal(new[] { "IMG_0009.MOV", "IMG_0010.JPG" }, Names(folder, "PhotoVideos"));
-            Assert.Equal((2, 1), (videos.SuccessCount, videos.FailureCount));
+            Assert.Equal(new[] { "CLIP.JPG", "IMG_0009.MOV", "IMG_0010.JPG" }, Names(folder, "PhotoVideos"));
+            Assert.Equal((3, 1), (videos.SuccessCount, videos.FailureCount));
         }
 
         [Fact]
@@ -105,6 +106,7 @@ namespace RecoveryBLL.Tests
             folder.File("phone/Media/tone.m4r", "tone");
             folder.File("phone/Media/song.mp3", "song");
             folder.File("phone/Books/novel.epub/OEBPS/ch1.xhtml", "chapter one");
+            folder.File("phone/Books/novel2.epub/OEBPS/ch1.xhtml", "second edition");
             folder.File("phone/Books/guide.pdf", "pdf");
             var iphone = new iPhone(Path.Combine(folder.Root, "phone"));
 
@@ -124,22 +126,25 @@ namespace RecoveryBLL.Tests
             var playlists = new MediaRecovery(null);
             Assert.True(playlists.StartRecoveryPlaylist(iphone, new List<PlaylistFromSqlite>
             {
-                new PlaylistFromSqlite { Name = "Road trip", TrackList = new List<TrackFromSqlite> { new TrackFromSqlite { Title = "Song", FilePath = "/Media/song.mp3" } } },
+                new PlaylistFromSqlite { Name = "Road trip", TrackList = new List<TrackFromSqlite>
+                    { new TrackFromSqlite { Title = "Song", FilePath = "/Media/song.mp3" }, new TrackFromSqlite { Title = "Encore", FilePath = "/Media/song.mp3" } } },
             }, RecoveryDataEnum.Playlist));
             Assert.Equal("song", File.ReadAllText(Path.Combine(folder.Export, "Playlist", "Road trip", "Song.mp3")));
+            Assert.Equal((2, 0), (playlists.SuccessCount, playlists.FailureCount));
 
             var books = new MediaRecovery(null);
             Assert.True(books.StartRecoveryiBook(iphone, new List<BookDataModal>
             {
                 new BookDataModal { BooksName = "Novel", BooksPath = "/Books/novel.epub" },
                 new BookDataModal { BooksName = "Guide", BooksPath = "/Books/guide.pdf" },
+                new BookDataModal { BooksName = "Novel", BooksPath = "/Books/novel2.epub" },
             }, RecoveryDataEnum.iBook));
-            Assert.Equal(new[] { "Guide.pdf", "Novel.epub" }, Names(folder, "iBook"));
+            Assert.Equal(new[] { "Guide.pdf", "Novel (1).epub", "Novel.epub" }, Names(folder, "iBook"));
             using (var zip = new ZipFile(Path.Combine(folder.Export, "iBook", "Novel.epub")))
             {
                 Assert.NotNull(zip.GetEntry("OEBPS/ch1.xhtml"));
             }
-            Assert.Equal(2, books.SuccessCount);
+            Assert.Equal(3, books.SuccessCount);
         }
 
         [Theory]
