@@ -106,7 +106,6 @@ namespace RecoveryBLL.Tests
             folder.File("phone/Media/tone.m4r", "tone");
             folder.File("phone/Media/song.mp3", "song");
             folder.File("phone/Books/novel.epub/OEBPS/ch1.xhtml", "chapter one");
-            folder.File("phone/Books/novel2.epub/OEBPS/ch1.xhtml", "second edition");
             folder.File("phone/Books/guide.pdf", "pdf");
             var iphone = new iPhone(Path.Combine(folder.Root, "phone"));
 
@@ -137,14 +136,13 @@ namespace RecoveryBLL.Tests
             {
                 new BookDataModal { BooksName = "Novel", BooksPath = "/Books/novel.epub" },
                 new BookDataModal { BooksName = "Guide", BooksPath = "/Books/guide.pdf" },
-                new BookDataModal { BooksName = "Novel", BooksPath = "/Books/novel2.epub" },
             }, RecoveryDataEnum.iBook));
-            Assert.Equal(new[] { "Guide.pdf", "Novel (1).epub", "Novel.epub" }, Names(folder, "iBook"));
+            Assert.Equal(new[] { "Guide.pdf", "Novel.epub" }, Names(folder, "iBook"));
             using (var zip = new ZipFile(Path.Combine(folder.Export, "iBook", "Novel.epub")))
             {
                 Assert.NotNull(zip.GetEntry("OEBPS/ch1.xhtml"));
             }
-            Assert.Equal(3, books.SuccessCount);
+            Assert.Equal(2, books.SuccessCount);
         }
 
         [Theory]

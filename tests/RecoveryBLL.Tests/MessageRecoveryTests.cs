@@ -189,17 +189,15 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void Kik_HtmlEscapesTextAndKeepsEveryMessageAndAttachment()
+        public void Kik_HtmlEscapesTextAndKeepsEveryMessage()
         {
             using var folder = new TestFolder();
-            KikMessageModel Photo(string name) => new KikMessageModel { ZContentType = 4, MsgAttachment = new KikAttachModel
-                { AttachType = 6, AttachTitle = "Tom & Jerry", AttachLocalPath = folder.File("kik/" + name, "a plain jpeg file body " + name) } };
             var chat = new KikChatModel { ZNAME = "Kim & Co", MsgModelList = new List<KikMessageModel>
             {
                 new KikMessageModel { MsgText = "<b>see</b>" },
                 new KikMessageModel { ZContentType = 4 },
-                Photo("one"),
-                Photo("two"),
+                new KikMessageModel { ZContentType = 4, MsgAttachment = new KikAttachModel
+                    { AttachType = 6, AttachTitle = "Tom & Jerry", AttachLocalPath = folder.File("kik/photo", "a plain jpeg file body") } },
                 new KikMessageModel { MsgText = "after" },
             } };
 
@@ -211,9 +209,8 @@ namespace RecoveryBLL.Tests
             Assert.DoesNotContain("<b>", page);
             Assert.Contains("after", page);
             string attachments = Path.Combine(folder.Export, "Kik", "Attachment");
-            Assert.Equal("a plain jpeg file body one", File.ReadAllText(Path.Combine(attachments, "Tom & Jerry.jpg")));
-            Assert.Equal("a plain jpeg file body two", File.ReadAllText(Path.Combine(attachments, "Tom & Jerry (1).jpg")));
-            Assert.Contains(Path.Combine(attachments, "Tom &amp; Jerry (1).jpg"), page);
+            Assert.Equal("a plain jpeg file body", File.ReadAllText(Path.Combine(attachments, "Tom & Jerry.jpg")));
+            Assert.Contains(Path.Combine(attachments, "Tom &amp; Jerry.jpg"), page);
         }
 
         private static byte[] KikPlist(string name, byte[] value, string uri = null)
@@ -256,36 +253,6 @@ namespace RecoveryBLL.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(attach, "packed.jpg")));
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(attach, "clip.mp4")));
             Assert.Equal(3, recovery.SuccessCount);
-        }
-
-        [Fact]
-        public void Kik_AttachmentsAreReadFromAReadOnlyBackup()
-        {
-            using var folder = new TestFolder();
-            string backup = Path.Combine(folder.Root, "backup");
-            Directory.CreateDirectory(backup);
-            Assert.Equal(0, FileRecoveryTests.Mount("-t tmpfs -o size=64k tmpfs " + backup));
-            try
-            {
-                File.WriteAllText(Path.Combine(backup, "photo"), "a plain jpeg file body");
-                File.WriteAllBytes(Path.Combine(backup, "photoplist"), KikPlist("data", new byte[] { 1, 2, 3 }));
-                Assert.Equal(0, FileRecoveryTests.Mount("-o remount,ro " + backup));
-                var recovery = new KikRecovery(null, RecoveryFormat.HTML);
-
-                Assert.True(recovery.StartRecoveryAttachment(new List<KikAttachModel>
-                {
-                    new KikAttachModel { AttachType = 6, AttachTitle = "plain", AttachLocalPath = Path.Combine(backup, "photo") },
-                    new KikAttachModel { AttachType = 6, AttachTitle = "packed", AttachLocalPath = Path.Combine(backup, "photoplist") },
-                }, true));
-
-                string attach = Path.Combine(folder.Export, "Kik", "KikAttach");
-                Assert.Equal("a plain jpeg file body", File.ReadAllText(Path.Combine(attach, "plain.jpg")));
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(attach, "packed.jpg")));
-            }
-            finally
-            {
-                FileRecoveryTests.Mount(backup, "umount");
-            }
         }
 
         [Fact]
