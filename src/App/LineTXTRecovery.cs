@@ -102,7 +102,7 @@ namespace RecoveryBLL.RecoveryData.App
             string str = "";
             try
             {
-                DateTime time = DateTime.Now;
+                DateTime time;
                 if (date != 0.0)
                 {
                     string digits = Math.Floor(Math.Abs(date)).ToString("F0");
