@@ -212,8 +212,7 @@ namespace RecoveryBLL.RecoveryData.App
                 str2 = "cont_block";
                 str = "right";
             }
-            string str4 = WebUtility.HtmlEncode(Tools.CorrectFileName(attachmentItem.AttachVcardName) + ".vcf");
-            this.CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString);
+            string str4 = WebUtility.HtmlEncode(System.IO.Path.GetFileName(this.CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString)));
             this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str2));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
             this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", str, titleVal));
@@ -263,8 +262,9 @@ namespace RecoveryBLL.RecoveryData.App
                 stream.Close();
                 return str;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                SysLog.LogMessager.WriteError("create whatsapp vcard failed : " + exception);
                 str = "";
             }
             return str;
