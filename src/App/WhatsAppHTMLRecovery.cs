@@ -45,58 +45,56 @@ namespace RecoveryBLL.RecoveryData.App
                 this._smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", contentValue));
                 try
                 {
-                    foreach (WAMessageModel model2 in msgModelList)
+                    foreach (WAMessageModel msgItem in msgModelList)
                     {
-                        bool isread = model2.IsFromMe == 1 ? false : true;
-                        DateTime dateTimeFromTimeStamp2001 = CommonTool.GetDateTimeFromTimeStamp2001((double)model2.MsgDate);
+                        bool isread = msgItem.IsFromMe == 1 ? false : true;
+                        DateTime msgDateTime = CommonTool.GetDateTimeFromTimeStamp2001((double)msgItem.MsgDate);
                         string titleVal = "";
-                        string str4 = dateTimeFromTimeStamp2001.ToString("HH:mm:ss");
+                        string msgTime = msgDateTime.ToString("HH:mm:ss");
                         if (model.SessionType != ChatSessionModel.ChatSessionType.Single)
                         {
-                            titleVal = WebUtility.HtmlEncode(model2.PushName) + " " + str4;
+                            titleVal = WebUtility.HtmlEncode(msgItem.PushName) + " " + msgTime;
                         }
                         else
                         {
-                            titleVal = str4;
+                            titleVal = msgTime;
                         }
-                        if (model2.MessageType == MessageTypeEnum.Text)
+                        if (msgItem.MessageType == MessageTypeEnum.Text)
                         {
-                            if (model2.MsgDate != 0M)
+                            if (msgItem.MsgDate != 0M)
                             {
-                                DateTime? nullable2;
-                                nullable2 = null;
+                                DateTime? msgdate = null;
                                 try
                                 {
-                                    nullable2 = CommonTool.GetDateTimeFromTimeStamp2001((double)model2.MsgDate);
+                                    msgdate = CommonTool.GetDateTimeFromTimeStamp2001((double)msgItem.MsgDate);
                                 }
                                 catch (Exception)
                                 {
-                                    nullable2 = null;
+                                    msgdate = null;
                                 }
-                                this._smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", nullable2));
+                                this._smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", msgdate));
                             }
-                            this.CreateMsgTextHtml(model2.MsgText, ismessage, isread, titleVal);
+                            this.CreateMsgTextHtml(msgItem.MsgText, ismessage, isread, titleVal);
                         }
                         else
                         {
-                            WAmessageAttachModel attachmentItem = model2.GetMsgAttachmentItem();
+                            WAmessageAttachModel attachmentItem = msgItem.GetMsgAttachmentItem();
                             if (attachmentItem != null)
                             {
-                                if (model2.MsgDate != 0M)
+                                if (msgItem.MsgDate != 0M)
                                 {
-                                    DateTime? nullable3;
-                                    nullable3 = null;
+                                    DateTime? msgdate = null;
                                     try
                                     {
-                                        nullable3 = CommonTool.GetDateTimeFromTimeStamp2001((double)model2.MsgDate);
+                                        msgdate = CommonTool.GetDateTimeFromTimeStamp2001((double)msgItem.MsgDate);
                                     }
                                     catch (Exception)
                                     {
-                                        nullable3 = null;
+                                        msgdate = null;
                                     }
-                                    this._smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", nullable3));
+                                    this._smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", msgdate));
                                 }
-                                switch (model2.MessageType)
+                                switch (msgItem.MessageType)
                                 {
                                     case MessageTypeEnum.Contact:
                                         this.CreateWhatAppsContactHtml(isread, attachmentItem, titleVal);
@@ -104,7 +102,7 @@ namespace RecoveryBLL.RecoveryData.App
 
                                     case MessageTypeEnum.Audio:
                                         {
-                                            string fileName = str4 + ".acc";
+                                            string fileName = msgTime + ".acc";
                                             this.CreateWhatAppsRecordingHtml(isread, fileName, attachmentItem, titleVal);
                                             break;
                                         }
@@ -134,115 +132,115 @@ namespace RecoveryBLL.RecoveryData.App
             {
                 return;
             }
-            string str = "";
+            string read = "";
             if (isread)
             {
-                str = "left";
+                read = "left";
             }
             else
             {
-                str = "right";
+                read = "right";
             }
-            string str2 = this.CopyAttachmentToExportFolder(realPath);
-            if (string.IsNullOrEmpty(str2))
+            string imgPath = this.CopyAttachmentToExportFolder(realPath);
+            if (string.IsNullOrEmpty(imgPath))
             {
-                str2 = filePath;
+                imgPath = filePath;
             }
-            str2 = WebUtility.HtmlEncode(str2);
-            string str3 = "block_table";
-            string str4 = "";
+            imgPath = WebUtility.HtmlEncode(imgPath);
+            string readcss = "block_table";
+            string bgcol = "";
             if (isread)
             {
-                str = "left";
-                str4 = "2";
+                read = "left";
+                bgcol = "2";
             }
             else
             {
-                str4 = "3";
-                str3 = "cont_block";
-                str = "right";
+                bgcol = "3";
+                readcss = "cont_block";
+                read = "right";
             }
-            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str3));
+            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", readcss));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", str, titleVal));
+            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", read, titleVal));
             this._smsbuilderList.Add("<br/>");
             this._smsbuilderList.Add("<br/>");
-            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", str));
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", str4));
-            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", str4));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", str4));
+            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", read));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", bgcol));
             if (isread)
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", str4));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", str4, str2, str2));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", str4));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", bgcol, imgPath, imgPath));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", bgcol));
             }
             else
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", str4));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", str4, str2, str2));
-                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", str4));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", bgcol, imgPath, imgPath));
+                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", bgcol));
             }
             if (!string.IsNullOrEmpty(msgText))
             {
                 this._smsbuilderList.Add("<br/>");
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", str4));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", str4, WebUtility.HtmlEncode(msgText)));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", str4));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", bgcol, WebUtility.HtmlEncode(msgText)));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", bgcol));
             }
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", str4));
-            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", str4));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", str4));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", bgcol));
             this._smsbuilderList.Add("</div></div></div>");
         }
 
         private void CreateWhatAppsContactHtml(bool isread, WAmessageAttachModel attachmentItem, string titleVal)
         {
-            string str = "";
-            string str2 = "block_table";
-            string str3 = "";
+            string read = "";
+            string readcss = "block_table";
+            string bgcol = "";
             if (isread)
             {
-                str = "left";
-                str3 = "2";
+                read = "left";
+                bgcol = "2";
             }
             else
             {
-                str3 = "3";
-                str2 = "cont_block";
-                str = "right";
+                bgcol = "3";
+                readcss = "cont_block";
+                read = "right";
             }
-            string str4 = WebUtility.HtmlEncode(System.IO.Path.GetFileName(this.CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString)));
-            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str2));
+            string vcfName = WebUtility.HtmlEncode(System.IO.Path.GetFileName(this.CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString)));
+            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", readcss));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", str, titleVal));
+            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", read, titleVal));
             this._smsbuilderList.Add("<br/>");
             this._smsbuilderList.Add("<br/>");
-            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", str));
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", str3));
+            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", read));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", bgcol));
             if (isread)
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", str3, str4));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", bgcol, vcfName));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", bgcol));
             }
             else
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", str3, str4));
-                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", bgcol, vcfName));
+                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", bgcol));
             }
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", str3));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", bgcol));
             this._smsbuilderList.Add("</div></div></div>");
         }
 
         private string CreateContactVcf(string fileName, string ContactData)
         {
-            string str = "";
+            string vcfPath = "";
             string path = System.IO.Path.Combine(RecoveryCaches.CreateInstence().SaveRecoveryPath, "Attachment");
             if (!Directory.Exists(path))
             {
@@ -250,24 +248,24 @@ namespace RecoveryBLL.RecoveryData.App
             }
             try
             {
-                str = System.IO.Path.Combine(path, Tools.CorrectFileName(fileName) + ".vcf");
-                if (File.Exists(str))
+                vcfPath = System.IO.Path.Combine(path, Tools.CorrectFileName(fileName) + ".vcf");
+                if (File.Exists(vcfPath))
                 {
-                    File.Delete(str);
+                    File.Delete(vcfPath);
                 }
-                FileStream stream = new FileStream(str, FileMode.Create, FileAccess.ReadWrite);
+                FileStream stream = new FileStream(vcfPath, FileMode.Create, FileAccess.ReadWrite);
                 StreamWriter writer = new StreamWriter(stream);
                 writer.Write(ContactData);
                 writer.Close();
                 stream.Close();
-                return str;
+                return vcfPath;
             }
             catch (Exception exception)
             {
                 SysLog.LogMessager.WriteError("create whatsapp vcard failed : " + exception);
-                str = "";
+                vcfPath = "";
             }
-            return str;
+            return vcfPath;
         }
 
         private string CopyAttachmentToExportFolder(string sourcePath)
@@ -302,97 +300,97 @@ namespace RecoveryBLL.RecoveryData.App
 
         private void CreateWhatAppsRecordingHtml(bool isread, string fileName, WAmessageAttachModel attachmentItem, string titleVal)
         {
-            string str = "";
+            string read = "";
             string realAttachLocalPath = attachmentItem.RealAttachLocalPath;
             this.CopyAttachmentToExportFolder(realAttachLocalPath);
-            string str2 = "block_table";
-            string str3 = "";
+            string readcss = "block_table";
+            string bgcol = "";
             if (isread)
             {
-                str = "left";
-                str3 = "2";
+                read = "left";
+                bgcol = "2";
             }
             else
             {
-                str3 = "3";
-                str2 = "cont_block";
-                str = "right";
+                bgcol = "3";
+                readcss = "cont_block";
+                read = "right";
             }
-            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str2));
+            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", readcss));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", str, titleVal));
+            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", read, titleVal));
             this._smsbuilderList.Add("<br/>");
             this._smsbuilderList.Add("<br/>");
-            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", str));
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", str3));
+            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", read));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", bgcol));
             if (isread)
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", str3, fileName));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", bgcol, fileName));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", bgcol));
             }
             else
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", str3, fileName));
-                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", bgcol, fileName));
+                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", bgcol));
             }
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", str3));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", bgcol));
             this._smsbuilderList.Add("</div></div></div>");
         }
 
         private void CreateMsgTextHtml(string msgText, bool isimessage, bool isread, string titleVal)
         {
             msgText = WebUtility.HtmlEncode(msgText);
-            string str = "";
-            string str2 = "block_table";
-            string str3 = "";
+            string read = "";
+            string readcss = "block_table";
+            string bgcol = "";
             if (isread)
             {
-                str = "left";
-                str3 = "2";
+                read = "left";
+                bgcol = "2";
             }
             else
             {
                 if (isimessage)
                 {
-                    str3 = "";
+                    bgcol = "";
                 }
                 else
                 {
-                    str3 = "3";
-                    str2 = "cont_block";
+                    bgcol = "3";
+                    readcss = "cont_block";
                 }
-                str = "right";
+                read = "right";
             }
-            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", str2));
+            this._smsbuilderList.Add(string.Format("<div class=\"{0}\">", readcss));
             this._smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", str, titleVal));
+            this._smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", read, titleVal));
             this._smsbuilderList.Add("<br/>");
             this._smsbuilderList.Add("<br/>");
-            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", str));
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", str3));
+            this._smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", read));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", bgcol));
             if (isread)
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", str3, msgText));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", bgcol, msgText));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", bgcol));
             }
             else
             {
-                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", str3));
-                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", str3, msgText));
-                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", str3));
+                this._smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", bgcol));
+                this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", bgcol, msgText));
+                this._smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", bgcol));
             }
-            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", str3));
-            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", str3));
+            this._smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", bgcol));
+            this._smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", bgcol));
             this._smsbuilderList.Add("</div></div></div>");
         }
 
