@@ -529,7 +529,7 @@ namespace RecoveryBLL.RecoveryData.App
             InitiByteData();
             try
             {
-                bool flag = true;
+                bool isRead = true;
                 byte[] headByte = null;
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
@@ -543,15 +543,15 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                     else
                     {
-                        flag = false;
+                        isRead = false;
                     }
 
                 }
-                if (flag)
+                if (isRead)
                 {
-                    string str = BitConverter.ToString(headByte);
+                    string fileHeadStr = BitConverter.ToString(headByte);
                     string headStr = BitConverter.ToString(fileByte);
-                    if (str.IndexOf(headStr) >= 0)
+                    if (fileHeadStr.IndexOf(headStr) >= 0)
                     {
                         isPlist = false;
                     }
@@ -627,11 +627,11 @@ namespace RecoveryBLL.RecoveryData.App
                             if (ctables.ContainsKey("image"))
                             {
 
-                                object obj = ctables["image"];
-                                if (obj != null)
+                                object imageobj = ctables["image"];
+                                if (imageobj != null)
                                 {
                                     //因为存储图片的信息属于List类型 也判断是否是列表 
-                                    if (obj is List<object>)
+                                    if (imageobj is List<object>)
                                     {
                                         List<Object> listItems = ctables["image"] as List<Object>;
                                         if (listItems != null)

@@ -172,12 +172,10 @@ namespace RecoveryBLL.RecoveryData.App
                     }
                 }
 
-                KikRecovery currCount = this;
-                currCount.CurrCount = currCount.CurrCount + 1;
+                CurrCount++;
                 if (copyResult == 0)
                 {
-                    RecoveryBase successCount = this;
-                    successCount.SuccessCount = successCount.SuccessCount + 1;
+                    SuccessCount++;
                 }
                 this.OnRecoveryCountProgress();
             }
@@ -232,12 +230,12 @@ namespace RecoveryBLL.RecoveryData.App
 				}
                 LogMessager.WriteInfo("TryCopyFile IoException:" + ex.Message + "\r\nStackTrace:" + ex.StackTrace);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 result = -10;
                 LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
-                LogMessager.WriteInfo("StackTrace:" + ex2.StackTrace);
-                LogMessager.WriteInfo("Message:" + ex2.Message);
+                LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
+                LogMessager.WriteInfo("Message:" + ex.Message);
             }
             return result;
         }
@@ -288,12 +286,12 @@ namespace RecoveryBLL.RecoveryData.App
 				}
                 LogMessager.WriteInfo("TryCopyFile IoException:" + ex.Message + "\r\nStackTrace:" + ex.StackTrace);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 result = -10;
                 LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
-                LogMessager.WriteInfo("StackTrace:" + ex2.StackTrace);
-                LogMessager.WriteInfo("Message:" + ex2.Message);
+                LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
+                LogMessager.WriteInfo("Message:" + ex.Message);
             }
             return result;
         }
@@ -324,14 +322,14 @@ namespace RecoveryBLL.RecoveryData.App
             try
             {
                 bool isRead = true;
-                byte[] b = null;
+                byte[] headByte = null;
                 using (FileStream stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     if(stream.Length > 16)
                     {
                         using (System.IO.BinaryReader r = new System.IO.BinaryReader(stream))
                         {
-                            b = r.ReadBytes((int)6);
+                            headByte = r.ReadBytes(6);
                         }
                     }
                     else
@@ -344,9 +342,9 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     // Both sides are turned into hex strings such as "01-02-..." and compared by
                     // substring. Since both are six bytes long, this amounts to an exact match.
-                    string str1 = BitConverter.ToString(b);
-                    string str2 = BitConverter.ToString(fileByte);
-                    if (str1.IndexOf(str2) >= 0)
+                    string fileHeadStr = BitConverter.ToString(headByte);
+                    string headStr = BitConverter.ToString(fileByte);
+                    if (fileHeadStr.IndexOf(headStr) >= 0)
                     {
                         returnvalue = false;
                     }
@@ -371,8 +369,8 @@ namespace RecoveryBLL.RecoveryData.App
         private byte[] GetPlistPhotoData(string plistPath)
         {
             byte[] bytes = null;
-            System.Object obj = null;
-            Dictionary<string, System.Object> dic = null;
+            object plistObject = null;
+            Dictionary<string, object> dic = null;
             if (string.IsNullOrEmpty(plistPath))
             {
                 return null;
@@ -397,43 +395,43 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     try
                     {
-                        obj = PListReadWrite.readPlist(bytes);
+                        plistObject = PListReadWrite.readPlist(bytes);
                     }
                     catch (System.Exception ex)
                     {
                         LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.INFORM);
                     }
                 }
-                if(obj != null && obj is System.Collections.Generic.Dictionary<string, System.Object>)
+                if(plistObject != null && plistObject is Dictionary<string, object>)
                 {
-                    dic = (obj as System.Collections.Generic.Dictionary<string, System.Object>);
+                    dic = (plistObject as Dictionary<string, object>);
                     if(dic != null)
                     {
                         if(dic.ContainsKey("image"))
                         {
-                            System.Object imageobj = dic["image"];
-                            if(imageobj != null && imageobj is System.Collections.Generic.List<System.Object>)
+                            object imageobj = dic["image"];
+                            if(imageobj != null && imageobj is List<object>)
                             {
-                                System.Collections.Generic.List<object> dicimagelist = dic["image"] as System.Collections.Generic.List<object>;
+                                List<object> dicimagelist = dic["image"] as List<object>;
                                 if(dicimagelist != null && dicimagelist.Count > 0)
                                 {
-                                    foreach(System.Object dic1Obj in dicimagelist)
+                                    foreach(object entryObj in dicimagelist)
                                     {
-                                        System.Collections.Generic.Dictionary<string, System.Object> dic1 = dic1Obj as System.Collections.Generic.Dictionary<string, System.Object>;
-                                        if(dic1 != null)
+                                        Dictionary<string, object> entry = entryObj as Dictionary<string, object>;
+                                        if(entry != null)
                                         {
                                             // Relies on Dictionary enumeration order to treat the
                                             // last-added key as "value". An entry whose keys come
                                             // in another order is skipped.
-                                            if(dic1.Last().Key == "value")
+                                            if(entry.Last().Key == "value")
                                             {
                                                 try
                                                 {
-                                                    if (dic1.Last().Value is byte[])
+                                                    if (entry.Last().Value is byte[])
                                                     {
                                                         // Later matching entries overwrite earlier ones, so
                                                         // the last image in the list wins.
-                                                        bytes = (byte[])dic1["value"];
+                                                        bytes = (byte[])entry["value"];
                                                     }
                                                 }
                                                 catch { }
@@ -456,8 +454,8 @@ namespace RecoveryBLL.RecoveryData.App
         private byte[] GetPlistVideoData(string plistPath, string targetPath)
         {
             byte[] bytes = null;
-            System.Object obj = null;
-            Dictionary<string, System.Object> dic = null;
+            object plistObject = null;
+            Dictionary<string, object> dic = null;
             if (string.IsNullOrEmpty(plistPath))
             {
                 return null;
@@ -480,39 +478,39 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     try
                     {
-                        obj = PListReadWrite.readPlist(bytes);
+                        plistObject = PListReadWrite.readPlist(bytes);
                     }
                     catch (System.Exception ex)
                     {
                         LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), LogMessager.LogMessageType.INFORM);
                     }
                 }
-                if (obj != null && obj is System.Collections.Generic.Dictionary<string, System.Object>)
+                if (plistObject != null && plistObject is Dictionary<string, object>)
                 {
-                    dic = (obj as System.Collections.Generic.Dictionary<string, System.Object>);
+                    dic = (plistObject as Dictionary<string, object>);
                     if (dic != null)
                     {
                         if (dic.ContainsKey("image"))
                         {
-                            System.Object imageobj = dic["image"];
-                            if (imageobj != null && imageobj is System.Collections.Generic.List<System.Object>)
+                            object imageobj = dic["image"];
+                            if (imageobj != null && imageobj is List<object>)
                             {
-                                System.Collections.Generic.List<object> dicimagelist = dic["image"] as System.Collections.Generic.List<object>;
+                                List<object> dicimagelist = dic["image"] as List<object>;
                                 if (dicimagelist != null && dicimagelist.Count > 0)
                                 {
-                                    foreach (System.Object dic1Obj in dicimagelist)
+                                    foreach (object entryObj in dicimagelist)
                                     {
-                                        System.Collections.Generic.Dictionary<string, System.Object> dic1 = dic1Obj as System.Collections.Generic.Dictionary<string, System.Object>;
-                                        if (dic1 != null && dic1.ContainsKey("value"))
+                                        Dictionary<string, object> entry = entryObj as Dictionary<string, object>;
+                                        if (entry != null && entry.ContainsKey("value"))
                                         {
                                             try
                                             {
                                                 // An entry without a "name" key throws
                                                 // KeyNotFoundException here, and the empty catch
                                                 // skips that entry.
-                                                if (dic1["name"].ToString() == "preview" && dic1["value"] is byte[])
+                                                if (entry["name"].ToString() == "preview" && entry["value"] is byte[])
                                                 {
-                                                    bytes = (byte[])dic1["value"];
+                                                    bytes = (byte[])entry["value"];
                                                 }
                                             }
                                             catch { }
@@ -523,19 +521,19 @@ namespace RecoveryBLL.RecoveryData.App
                         }
                         if (dic.ContainsKey("uri"))
                         {
-                            System.Object urlobj = dic["uri"];
-                            if (urlobj != null && urlobj is System.Collections.Generic.List<System.Object>)
+                            object urlobj = dic["uri"];
+                            if (urlobj != null && urlobj is List<object>)
                             {
-                                System.Collections.Generic.List<object> dicimagelist = dic["uri"] as System.Collections.Generic.List<object>;
+                                List<object> dicimagelist = dic["uri"] as List<object>;
                                 if (dicimagelist != null && dicimagelist.Count > 0)
                                 {
                                     // Only the last "uri" entry is used for the download.
-                                    System.Collections.Generic.Dictionary<string, System.Object> dic1 = dicimagelist.Last() as System.Collections.Generic.Dictionary<string, System.Object>;
-                                    if (dic1 != null && dic1.ContainsKey("value"))
+                                    Dictionary<string, object> entry = dicimagelist.Last() as Dictionary<string, object>;
+                                    if (entry != null && entry.ContainsKey("value"))
                                     {
                                         try
                                         {
-                                            var url = dic1["value"].ToString();
+                                            var url = entry["value"].ToString();
                                             // The caller writes the preview or raw bytes over a
                                             // failed download.
                                             if (DonwloadPhotoToLoaction(targetPath, url))
@@ -623,9 +621,9 @@ namespace RecoveryBLL.RecoveryData.App
         /// </summary>
         private bool CreateTextMethod(List<KikChatModel> smsList)
         {
-            KikTXTRecovery iMessengerSMSTXTRecovery = new KikTXTRecovery();
+            KikTXTRecovery txtRecovery = new KikTXTRecovery();
             string fileExtension = ".txt";
-            iMessengerSMSTXTRecovery.Culture = Culture;
+            txtRecovery.Culture = Culture;
             RecoveryCaches recoveryCaches = RecoveryCaches.CreateInstence();
             foreach (KikChatModel smsModel in smsList)
             {
@@ -634,7 +632,7 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     break;
                 }
-                string kikFileName = iMessengerSMSTXTRecovery.GetKikFileName(smsModel);
+                string kikFileName = txtRecovery.GetKikFileName(smsModel);
                 if (string.IsNullOrEmpty(kikFileName))
                 {
                     kikFileName = "Unknown";
@@ -649,7 +647,7 @@ namespace RecoveryBLL.RecoveryData.App
                     LogMessager.WriteInfo("Create file path is failed.");
                     continue;
                 }
-                List<string> contentList = iMessengerSMSTXTRecovery.CreateWDataContent(smsModel);
+                List<string> contentList = txtRecovery.CreateWDataContent(smsModel);
                 if (contentList == null)
                 {
                     LogMessager.WriteInfo(string.Format("create {0} data is failed.", _recoveryFormat.ToString()));
@@ -688,9 +686,9 @@ namespace RecoveryBLL.RecoveryData.App
         private bool CreateHtmlMethod(List<KikChatModel> smsList)
         {
             CopyHtmlTempleteImage();
-            KikHTMLRecovery wALMessageRecovery = new KikHTMLRecovery();
+            KikHTMLRecovery htmlRecovery = new KikHTMLRecovery();
             string fileExtension = ".html";
-            wALMessageRecovery.Culture = Culture;
+            htmlRecovery.Culture = Culture;
             RecoveryCaches recoveryCaches = RecoveryCaches.CreateInstence();
             foreach (KikChatModel smsModel in smsList)
             {
@@ -699,7 +697,7 @@ namespace RecoveryBLL.RecoveryData.App
                 {
                     break;
                 }
-                string wFileName = wALMessageRecovery.GetWFileName(smsModel);
+                string wFileName = htmlRecovery.GetWFileName(smsModel);
                 if (string.IsNullOrEmpty(wFileName))
                 {
                     wFileName = "Unknown";
@@ -712,7 +710,7 @@ namespace RecoveryBLL.RecoveryData.App
                     LogMessager.WriteInfo("Create file path is failed.");
                     continue;
                 }
-                List<string> contentList = wALMessageRecovery.CreateWDataContent(smsModel);
+                List<string> contentList = htmlRecovery.CreateWDataContent(smsModel);
                 if (contentList == null)
                 {
                     LogMessager.WriteInfo(string.Format("create {0} data is failed.", _recoveryFormat.ToString()));

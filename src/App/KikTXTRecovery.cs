@@ -68,9 +68,9 @@ namespace RecoveryBLL.RecoveryData.App
 		/// Always returns the separator line plus the same tab-separated header, whatever the
 		/// culture.
 		/// </summary>
-		public System.Collections.Generic.List<string> CreateTxtFileHeadData()
+		public List<string> CreateTxtFileHeadData()
 		{
-			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+			List<string> list = new List<string>();
 			list.Add("-------------------------------------------------------------------------------------------------------------------");
 			string culture;
 			if ((culture = base.Culture) != null)
@@ -126,20 +126,20 @@ namespace RecoveryBLL.RecoveryData.App
 		/// <summary>
 		/// Null for a null model or a model without a message list.
 		/// </summary>
-		public System.Collections.Generic.List<string> CreateWDataContent(KikChatModel model)
+		public List<string> CreateWDataContent(KikChatModel model)
 		{
-			System.Collections.Generic.List<KikMessageModel> kikModelList = (model == null) ? null : model.MsgModelList;
+			List<KikMessageModel> kikModelList = (model == null) ? null : model.MsgModelList;
 			if (model == null || kikModelList == null)
 			{
 				LogMessager.WriteInfo("Create Kik Content is Null!");
 				return null;
 			}
-			System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
+			List<string> result = new List<string>();
 			result.Add(model.ZNAME + ":[" + model.ZNAME + "]");
 			result.Add("-------------------------------------------------------------------------------------------------------------------");
-			string item = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
+			string headStr = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
 			
-			result.Add(item);
+			result.Add(headStr);
 			foreach (KikMessageModel kikModel in kikModelList)
 			{
 				string dateText = this.ConvertContent(this.FormatDate((long)kikModel.ZTimeStamp));
@@ -171,7 +171,7 @@ namespace RecoveryBLL.RecoveryData.App
 					result = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH:mm:ss");
 				}
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{
 			}
 			return result;

@@ -77,29 +77,29 @@ namespace RecoveryBLL.RecoveryData.App
                 SysLog.LogMessager.WriteInfo("Create Line Content is Null!");
                 return null;
             }
-            List<string> list1 = new List<string>();
-            list1.Add(model.ZNAME + ":[" + model.ZNAME + "]");
-            list1.Add("-------------------------------------------------------------------------------------------------------------------");
-            string str = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
-            list1.Add(str);
-            foreach (LineMessageModel model2 in msgModelList)
+            List<string> txtList = new List<string>();
+            txtList.Add(model.ZNAME + ":[" + model.ZNAME + "]");
+            txtList.Add("-------------------------------------------------------------------------------------------------------------------");
+            string headStr = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
+            txtList.Add(headStr);
+            foreach (LineMessageModel msg in msgModelList)
             {
-                string str2 = this.ConvertContent(this.FormatDate((double) model2.ZTimeStamp));
-                bool flag = false;
-                if ((model2.ZSender > 0) || (model2.ZSendStatus == 0))
+                string strDate = this.ConvertContent(this.FormatDate(msg.ZTimeStamp));
+                bool isRead = false;
+                if ((msg.ZSender > 0) || (msg.ZSendStatus == 0))
                 {
-                    flag = true;
+                    isRead = true;
                 }
-                string str3 = flag ? "Read" : "Sent";
-                string msgText = model2.MsgText;
-                list1.Add(string.Format("{0}\t\t{1}\t\t\t{2}\t\t\t\t\t\t", str2, str3, msgText));
+                string read = isRead ? "Read" : "Sent";
+                string msgText = msg.MsgText;
+                txtList.Add(string.Format("{0}\t\t{1}\t\t\t{2}\t\t\t\t\t\t", strDate, read, msgText));
             }
-            return list1;
+            return txtList;
         }
 
         private string FormatDate(double date)
         {
-            string str = "";
+            string strDate = "";
             try
             {
                 DateTime time;
@@ -108,13 +108,13 @@ namespace RecoveryBLL.RecoveryData.App
                     string digits = Math.Floor(Math.Abs(date)).ToString("F0");
                     if (digits.Length > 13)
                     {
-                        int num = digits.Length - 13;
-                        string str2 = "1";
-                        for (int i = 0; i < num; i++)
+                        int extraDigits = digits.Length - 13;
+                        string divisor = "1";
+                        for (int i = 0; i < extraDigits; i++)
                         {
-                            str2 = str2 + "0";
+                            divisor = divisor + "0";
                         }
-                        double data = date / Convert.ToInt32(str2);
+                        double data = date / Convert.ToInt32(divisor);
                         time = SqliteDAO.Utility.CommonTool.TempGetDateTimeFromTimeStamp1970(data);
                     }
                     else if ((digits.Length <= 13) && (digits.Length > 10))
@@ -129,13 +129,13 @@ namespace RecoveryBLL.RecoveryData.App
                     {
                         time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp2001(date);
                     }
-                    str = time.ToString("yyyy-MM-dd HH:mm:ss");
+                    strDate = time.ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
             catch (Exception)
             {
             }
-            return str;
+            return strDate;
         }
 
         public override string GetFileName(DataBaseModel model)
