@@ -222,7 +222,7 @@ namespace RecoveryBLL.RecoveryData
             {
                 // -39 is the full-disk code from the save helper; it raises the disk event, while
                 // any non-zero result marks every contact as failed.
-                if (ret == -39)
+                if (ret == (int)Errors.kErrorDiskFull)
                 {
                     OnDiskSpaceException();
                 }
@@ -296,7 +296,7 @@ namespace RecoveryBLL.RecoveryData
                 int ret = RecoveryHelp.CommonSaveDataToFile(commonSavePath, dataList, false);
                 if (ret != 0)
                 {
-                    if (ret == -39)
+                    if (ret == (int)Errors.kErrorDiskFull)
                     {
                         OnDiskSpaceException();
                         // A full disk stops the loop, leaving the remaining contacts counted as

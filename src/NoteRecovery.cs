@@ -177,7 +177,7 @@ namespace RecoveryBLL.RecoveryData
                         int arErr = RecoveryHelp.CommonSaveDataToFile(commonSavePath, dataList);
                         if (arErr != 0)
                         {
-                            if (arErr == -39)
+                            if (arErr == (int)Errors.kErrorDiskFull)
                             {
                                 // A full disk sets the skip flag, so later stages for this run
                                 // also stop.
@@ -273,7 +273,7 @@ namespace RecoveryBLL.RecoveryData
                 {
                     // Any copy error other than a full disk skips only this attachment; a full
                     // disk stops the rest of the run.
-                    if (err != -39)
+                    if (err != (int)Errors.kErrorDiskFull)
                     {
                         continue;
                     }

@@ -130,7 +130,7 @@ namespace RecoveryBLL.RecoveryData
             {
                 SuccessCount += count;
             }
-            else if (ret == -39)
+            else if (ret == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
             {
                 IsSkip = true;
                 OnDiskSpaceException();

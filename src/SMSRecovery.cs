@@ -196,7 +196,7 @@ namespace RecoveryBLL.RecoveryData
                     if(isCount)
                         SuccessCount += 1;
                 }
-                else if (cpResult == -39)
+                else if (cpResult == (int)Errors.kErrorDiskFull)
                 {
                     IsSkip = true;
                     OnDiskSpaceException();
@@ -299,7 +299,7 @@ namespace RecoveryBLL.RecoveryData
                 int retVal = RecoveryHelp.CommonSaveDataToFile(savePath, txtContentList, false);
                 if (retVal!=0)
                 {
-                    if (retVal==-39)
+                    if (retVal==(int)Errors.kErrorDiskFull)
                     {
                         // On a full disk all earlier successes are discarded, so the whole export
                         // counts as failed.
@@ -368,7 +368,7 @@ namespace RecoveryBLL.RecoveryData
                 int retVal = RecoveryHelp.CommonSaveDataToFile(savePath, htmlContentList, false);
                 if (retVal!=0)
                 {
-                    if (retVal==-39)
+                    if (retVal==(int)Errors.kErrorDiskFull)
                     {
                         SuccessCount = 0;
                         IsSkip = true;

@@ -132,7 +132,7 @@ namespace RecoveryBLL.RecoveryData
                         LogMessager.WriteInfo("Copy voice mail failed, target path: " + exportPath);
                         // A return of -39 means the disk is full: the run is skipped, and the
                         // remaining voicemails count as failures in FailureCount.
-                        if (result == -39)
+                        if (result == (int)Errors.kErrorDiskFull)
                         {
                             IsSkip = true;
                             OnDiskSpaceException();

@@ -162,7 +162,7 @@ namespace RecoveryBLL.RecoveryData.App
                 // CurrCount but not in SuccessCount.
                 if (copyResult != 0)
                 {
-                    if (copyResult == -39)
+                    if (copyResult == (int)Errors.kErrorDiskFull)
                     {
                         // Setting IsSkip before raising the event means any later check of IsSkip
                         // in this run sees the export as stopped.
@@ -220,9 +220,9 @@ namespace RecoveryBLL.RecoveryData.App
             catch (IOException ex)
             {
 				// Only this code is mapped to -39, the value the callers treat as a full disk.
-				if (ex.HResultPublic() == 112)
+				if (ex.HResultPublic() == (uint)Win32MSG.ERROR_DISK_FULL)
 				{
-					result = -39;
+					result = (int)Errors.kErrorDiskFull;
 				}
 				else
 				{
@@ -276,9 +276,9 @@ namespace RecoveryBLL.RecoveryData.App
             }
             catch (IOException ex)
             {
-				if (ex.HResultPublic() == 112)
+				if (ex.HResultPublic() == (uint)Win32MSG.ERROR_DISK_FULL)
 				{
-					result = -39;
+					result = (int)Errors.kErrorDiskFull;
 				}
 				else
 				{
@@ -656,7 +656,7 @@ namespace RecoveryBLL.RecoveryData.App
                 int saveResult = RecoveryHelp.CommonSaveDataToFile(filePath, contentList, false);
                 if (saveResult != 0)
                 {
-                    if (saveResult == -39)
+                    if (saveResult == (int)Errors.kErrorDiskFull)
                     {
                         // On a full disk SuccessCount is reset to zero, so the caller sees no
                         // messages exported even though earlier files were written.
@@ -719,7 +719,7 @@ namespace RecoveryBLL.RecoveryData.App
                 int saveResult = RecoveryHelp.CommonSaveDataToFile(filePath, contentList, false);
                 if (saveResult != 0)
                 {
-                    if (saveResult == -39)
+                    if (saveResult == (int)Errors.kErrorDiskFull)
                     {
                         SuccessCount = 0;
                         IsSkip = true;

@@ -58,7 +58,7 @@ namespace RecoveryBLL.RecoveryData.App
                     continue;
                 }
                 int saveResult = RecoveryHelp.CommonSaveDataToFile(filePath, contentList, false);
-                if (saveResult == -39)
+                if (saveResult == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                 {
                     SuccessCount = 0;
                     IsSkip = true;

@@ -65,7 +65,7 @@ namespace RecoveryBLL.RecoveryData.Media
                     // -39 is the disk-full result from TryCopyFileFromDevice. Any other non-zero
                     // result is a failure for this item only, and the loop moves on to the next
                     // item.
-                    if (result != -39)
+                    if (result != (int)Errors.kErrorDiskFull)
                     {
                         if (result == 0)
                         {
@@ -124,7 +124,7 @@ namespace RecoveryBLL.RecoveryData.Media
                     {
                         SuccessCount++;
                     }
-                    else if(result == -39)
+                    else if(result == (int)Errors.kErrorDiskFull)
                     {
                         IsSkip = true;
                         OnDiskSpaceException();
@@ -177,7 +177,7 @@ namespace RecoveryBLL.RecoveryData.Media
                             // HResult 112 means a full disk, the same condition
                             // TryCopyFileFromDevice turns into -39. Any other folder error skips
                             // only this playlist.
-                            if (Tools.HResultPublic(e) == 112)
+                            if (Tools.HResultPublic(e) == (uint)Win32MSG.ERROR_DISK_FULL)
                             {
                                 IsSkip = true;
                                 OnDiskSpaceException();
@@ -209,7 +209,7 @@ namespace RecoveryBLL.RecoveryData.Media
                         if (!string.IsNullOrEmpty(devicePath))
                         {
                             int result = TryCopyFileFromDevice(iphone, devicePath, savePath);
-                            if (result != -39)
+                            if (result != (int)Errors.kErrorDiskFull)
                             {
                                 if (result == 0)
                                 {
@@ -284,7 +284,7 @@ namespace RecoveryBLL.RecoveryData.Media
                         }
                         catch (System.IO.IOException ioEx)
                         {
-                            if (Tools.HResultPublic(ioEx) == 112)
+                            if (Tools.HResultPublic(ioEx) == (uint)Win32MSG.ERROR_DISK_FULL)
                             {
                                 IsSkip = true;
                                 OnDiskSpaceException();
@@ -305,7 +305,7 @@ namespace RecoveryBLL.RecoveryData.Media
                     else
                     {
                         int result = TryCopyFileFromDevice(iphone, devicePath, savePath);
-                        if (result != -39)
+                        if (result != (int)Errors.kErrorDiskFull)
                         {
                             if (result == 0)
                             {
@@ -336,7 +336,7 @@ namespace RecoveryBLL.RecoveryData.Media
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
             int result = 0;
-            if (iphone == null) return -1;
+            if (iphone == null) return (int)ErrorCode.ERROR_REQUEST_INVALID_DEVICE;
             // A failed folder copy gives -39 for a full disk and -10 otherwise.
             if (iphone.IsDirectory(sourcePath))
             {
@@ -372,19 +372,19 @@ namespace RecoveryBLL.RecoveryData.Media
                 }
                 catch (System.IO.IOException ioEx)
                 {
-                    if (Tools.HResultPublic(ioEx) == 112)
+                    if (Tools.HResultPublic(ioEx) == (uint)Win32MSG.ERROR_DISK_FULL)
                     {
-                        result = -39;
+                        result = (int)ErrorCode.ERROR_DISK_FULL;
                     }
                     else
                     {
-                        result = -10;
+                        result = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     }
                     LogMessager.WriteInfo("Recovery Writer IOException:" + ioEx.Message + "\r\nStackTrace:" + ioEx.StackTrace);
                 }
                 catch (Exception ex)
                 {
-                    result = -10;
+                    result = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
                     LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
                     LogMessager.WriteInfo("Message:" + ex.Message);
@@ -392,7 +392,7 @@ namespace RecoveryBLL.RecoveryData.Media
             }
             else
             {
-                result = -10;
+                result = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
             }
             return result;
         }

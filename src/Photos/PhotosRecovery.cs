@@ -99,7 +99,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == -39)
+                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
@@ -145,7 +145,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                         {
                             this.SuccessCount++;
                         }
-                        else if (copyFile == -39)
+                        else if (copyFile == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                         {
                             this.IsSkip = true;
                             this.OnDiskSpaceException();
@@ -239,7 +239,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                                 this.SuccessCount++;
 
                             }
-                            else if (retDownload == -39)
+                            else if (retDownload == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                             {
                                 this.OnDiskSpaceException();
                                 this.IsSkip = true;
@@ -307,7 +307,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == -39)
+                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
@@ -327,7 +327,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                         {
                             this.SuccessCount++;
                         }
-                        else if (sftpCopyFileRet == -39)
+                        else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                         {
                             this.IsSkip = true;
                             this.OnDiskSpaceException();
@@ -397,7 +397,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == -39)
+                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
@@ -423,10 +423,10 @@ namespace RecoveryBLL.RecoveryData.Photos
         /// </summary>
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
-            int ret = -10;
+            int ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
             if (iphone == null)
             {
-                return -1;
+                return (int)ErrorCode.ERROR_REQUEST_INVALID_DEVICE;
             }
             if (iphone.ItemExists(sourcePath))
             {
@@ -452,19 +452,19 @@ namespace RecoveryBLL.RecoveryData.Photos
                 {
                     // HResult 112 is treated as a full disk and mapped to -39, the code the
                     // callers use to stop the run.
-                    if (ToolsBag.Tool.Tools.HResultPublic(ex) == 112)
+                    if (ToolsBag.Tool.Tools.HResultPublic(ex) == (uint)ToolsBag.Tool.Win32MSG.ERROR_DISK_FULL)
                     {
-                        ret = -39;
+                        ret = (int)ErrorCode.ERROR_DISK_FULL;
                     }
                     else
                     {
-                        ret = -10;
+                        ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     }
                     ToolsBag.SysLog.LogMessager.WriteInfo("Recovery Writer IOException:" + ex.Message + "\r\nStackTrace:" + ex.StackTrace);
                 }
                 catch (Exception ex)
                 {
-                    ret = -10;
+                    ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     ToolsBag.SysLog.LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
                     ToolsBag.SysLog.LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
                     ToolsBag.SysLog.LogMessager.WriteInfo("Message:" + ex.Message);
@@ -479,10 +479,10 @@ namespace RecoveryBLL.RecoveryData.Photos
         /// </summary>
         private int TryCopyFileFromDeviceHoldCreateTime(iPhone iphone, string sourcePath, string targetPath, DateTime createTime)
         {
-            int ret = -10;
+            int ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
             if (iphone == null)
             {
-                return -1;
+                return (int)ErrorCode.ERROR_REQUEST_INVALID_DEVICE;
             }
             if (iphone.ItemExists(sourcePath))
             {
@@ -511,19 +511,19 @@ namespace RecoveryBLL.RecoveryData.Photos
                 }
                 catch (IOException ex)
                 {
-                    if (ToolsBag.Tool.Tools.HResultPublic(ex) == 112)
+                    if (ToolsBag.Tool.Tools.HResultPublic(ex) == (uint)ToolsBag.Tool.Win32MSG.ERROR_DISK_FULL)
                     {
-                        ret = -39;
+                        ret = (int)ErrorCode.ERROR_DISK_FULL;
                     }
                     else
                     {
-                        ret = -10;
+                        ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     }
                     ToolsBag.SysLog.LogMessager.WriteInfo("Recovery Writer IOException:" + ex.Message + "\r\nStackTrace:" + ex.StackTrace);
                 }
                 catch (Exception ex)
                 {
-                    ret = -10;
+                    ret = (int)ErrorCode.ERROR_COPY_FILE_FAILED;
                     ToolsBag.SysLog.LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
                     ToolsBag.SysLog.LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
                     ToolsBag.SysLog.LogMessager.WriteInfo("Message:" + ex.Message);

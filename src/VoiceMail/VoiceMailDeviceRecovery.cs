@@ -400,7 +400,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             if (resultCopy != 0)
                             {
                                 //if disk full,stop copying this item
-                                if (resultCopy == -39)
+                                if (resultCopy == (int)Errors.kErrorDiskFull)
                                 {
                                     break;
                                 }
@@ -538,7 +538,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             if (resultCopy != 0)
                             {
                                 //if disk full,stop copying this item
-                                if (resultCopy == -39)
+                                if (resultCopy == (int)Errors.kErrorDiskFull)
                                 {
                                     break;
                                 }
@@ -638,7 +638,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                                 if (resultCopy != 0)
                                 {
                                     //if disk full,stop copying this item
-                                    if (resultCopy == -39)
+                                    if (resultCopy == (int)Errors.kErrorDiskFull)
                                     {
                                         break;
                                     }
@@ -765,7 +765,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             if (resultCopy != 0)
                             {
                                 //if disk full,stop copying this item
-                                if (resultCopy == -39)
+                                if (resultCopy == (int)Errors.kErrorDiskFull)
                                 {
                                     break;
                                 }

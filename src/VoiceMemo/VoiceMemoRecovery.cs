@@ -68,7 +68,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMemo
                 {
                     SuccessCount += 1;
                 }
-                else if (value == -39)
+                else if (value == (int)Errors.kErrorDiskFull)
                 {
                     IsSkip = true;
                     OnDiskSpaceException();
