@@ -91,7 +91,7 @@ namespace RecoveryBLL.RecoveryData
 
         public void OnRecoverySizeProgress()
         {
-            double progress = ((double)CurrSize / (double)TotalSize) * 100;
+            double progress = ((double)CurrSize / TotalSize) * 100;
             progress = Math.Round(progress, 2);
             if (RecoveryProgressEvent != null)
             {

@@ -67,13 +67,13 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             string url = "";
             if (_isBookmark)
             {
-                BookmarkModel bookmark = (BookmarkModel)(object)model;
+                BookmarkModel bookmark = (BookmarkModel)model;
                 title = bookmark.Title;
                 url = bookmark.Url;
             }
             else
             {
-                SafariHistoryModel safariHistory = (SafariHistoryModel)(object)model;
+                SafariHistoryModel safariHistory = (SafariHistoryModel)model;
                 title = safariHistory.Title;
                 // History rows export the redirect target address rather than the address first
                 // visited.

@@ -82,7 +82,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
         #region // Override
         public override string GetFileName(DataBaseModel model)
         {
-            CalendarModel calendar = (CalendarModel)(object)model;
+            CalendarModel calendar = (CalendarModel)model;
             // An empty summary gives the fixed name "Unknown", so several such items share one
             // file name.
             if (string.IsNullOrEmpty(calendar.Summary))
@@ -93,7 +93,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
         }
         public override List<string> CreateDataContent(DataBaseModel model)
         {
-            CalendarModel calendar = (CalendarModel)(object)model;
+            CalendarModel calendar = (CalendarModel)model;
             List<string> result = new List<string>();
             StringBuilder content = new StringBuilder();
             foreach (string head in CreateTxtFileHeadData())

@@ -274,7 +274,7 @@ namespace RecoveryBLL.RecoveryData.Photos
             this.CurrCount = 0.0;
             // Every photo is counted here, so items with neither a thumbnail nor a usable device
             // path count as failures without advancing progress.
-            this.TotalCount = (double)photosList.Count;
+            this.TotalCount = photosList.Count;
             RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
             if (!RecoDeatils.CreateRecoverExportPath(RecoveryDataEnum.Thumbnail))
@@ -356,7 +356,7 @@ namespace RecoveryBLL.RecoveryData.Photos
             }
             this.CurrCount = 0.0;
 
-            this.TotalCount = (double)photosList.Count;
+            this.TotalCount = photosList.Count;
 
             ToolsBag.SysLog.LogMessager.WriteInfo("Photo Video:" + this.TotalCount.ToString());
             RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
