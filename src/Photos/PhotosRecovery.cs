@@ -49,10 +49,10 @@ namespace RecoveryBLL.RecoveryData.Photos
             // thumbnail.
             this.TotalCount = photosList.Count;
             ToolsBag.SysLog.LogMessager.WriteDebug("Photos:" + this.TotalCount.ToString());
-            RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
+            RecoveryBLL.Utility.RecoveryCaches recoveryCaches = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
             // Nothing is copied unless the photo export folder can be created.
-            if (!RecoDeatils.CreateRecoverExportPath(RecoveryDataEnum.Photos))
+            if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.Photos))
             {
                 return false;
             }
@@ -78,28 +78,28 @@ namespace RecoveryBLL.RecoveryData.Photos
                 // The extension comes from the raw name, not the corrected one, so the saved file
                 // keeps the photo's original extension.
                 string extension = ToolsBag.Tool.Tools.TryGetExtension(photo.Name);
-                string savePath = RecoDeatils.CommonSaveFilePath(fileName, extension, true);
+                string savePath = recoveryCaches.CommonSaveFilePath(fileName, extension, true);
 
                 string photoPathSourcePath = photo.BackupPath;
                 //图片类型
                 if (!string.IsNullOrEmpty(photoPathSourcePath) && photo.Type == PhotoType.File && iphone != null)
                 {
-                    int sftpCopyFileRet = -1;
+                    int copyFileRet = -1;
                     if (isKeepCreateDate)
                     {
-                        sftpCopyFileRet = TryCopyFileFromDeviceHoldCreateTime(iphone, photoPathSourcePath, savePath,photo.CreateDateTime);
+                        copyFileRet = TryCopyFileFromDeviceHoldCreateTime(iphone, photoPathSourcePath, savePath,photo.CreateDateTime);
                     }
                     else
                     {
-                        sftpCopyFileRet = TryCopyFileFromDevice(iphone, photoPathSourcePath, savePath);
+                        copyFileRet = TryCopyFileFromDevice(iphone, photoPathSourcePath, savePath);
                     }
 
                     //take ret msg
-                    if (sftpCopyFileRet == 0)
+                    if (copyFileRet == 0)
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
+                    else if (copyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
@@ -130,7 +130,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                             // the copied file in the recovery folder.
                             if (copyFile == 0 && extension.ToLower().Equals(".heic"))
                             {
-                                ToolsBag.PhotoTool.HEIFHelper.Heic2Jpg(extension, savePath, fileName, photo.CreateDateTime, RecoDeatils.SaveRecoveryPath);
+                                ToolsBag.PhotoTool.HEIFHelper.Heic2Jpg(extension, savePath, fileName, photo.CreateDateTime, recoveryCaches.SaveRecoveryPath);
                             }
                         }
                         else
@@ -138,7 +138,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                             copyFile = ToolsBag.Tool.Tools.TryCopyFile(photoPathSourcePath, savePath);
                             if (copyFile == 0 && extension.ToLower().Equals(".heic"))
                             {
-                                ToolsBag.PhotoTool.HEIFHelper.Heic2Jpg(extension, savePath, fileName, RecoDeatils.SaveRecoveryPath);
+                                ToolsBag.PhotoTool.HEIFHelper.Heic2Jpg(extension, savePath, fileName, recoveryCaches.SaveRecoveryPath);
                             }
                         }
                         if (copyFile == 0)
@@ -189,11 +189,11 @@ namespace RecoveryBLL.RecoveryData.Photos
             }
 
             this.CurrCount = 0.0;
-            this.TotalCount = photosList.FindAll((PhotoModel p) => !string.IsNullOrEmpty(p.BackupPath)).Count<PhotoModel>();
+            this.TotalCount = photosList.FindAll(p => !string.IsNullOrEmpty(p.BackupPath)).Count();
 
-            RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
+            RecoveryBLL.Utility.RecoveryCaches recoveryCaches = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
-            if (!RecoDeatils.CreateRecoverExportPath(RecoveryDataEnum.Photos))
+            if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.Photos))
             {
                 return false;
             }
@@ -212,7 +212,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     fileName = oldFileName;
                 }
                 string extension = ToolsBag.Tool.Tools.TryGetExtension(photo.Name);
-                string savePath = RecoDeatils.CommonSaveFilePath(fileName, extension, true);
+                string savePath = recoveryCaches.CommonSaveFilePath(fileName, extension, true);
 
                 string photoPathSourcePath = photo.BackupPath;
                 if (!string.IsNullOrEmpty(photoPathSourcePath))
@@ -275,9 +275,9 @@ namespace RecoveryBLL.RecoveryData.Photos
             // Every photo is counted here, so items with neither a thumbnail nor a usable device
             // path count as failures without advancing progress.
             this.TotalCount = photosList.Count;
-            RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
+            RecoveryBLL.Utility.RecoveryCaches recoveryCaches = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
-            if (!RecoDeatils.CreateRecoverExportPath(RecoveryDataEnum.Thumbnail))
+            if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.Thumbnail))
             {
                 return false;
             }
@@ -295,19 +295,19 @@ namespace RecoveryBLL.RecoveryData.Photos
                     fileName = oldFileName;
                 }
                 string extension = ToolsBag.Tool.Tools.TryGetExtension(photo.Name);
-                string savePath = RecoDeatils.CommonSaveFilePath(fileName, extension, true);
+                string savePath = recoveryCaches.CommonSaveFilePath(fileName, extension, true);
 
                 string photoPathSourcePath = photo.BackupThumbnailPath;
                 if (!string.IsNullOrEmpty(photoPathSourcePath) && System.IO.File.Exists(photoPathSourcePath))
                 {
                     //图片
-                    int sftpCopyFileRet = ToolsBag.Tool.Tools.TryCopyFile(photoPathSourcePath, savePath);
+                    int copyFileRet = ToolsBag.Tool.Tools.TryCopyFile(photoPathSourcePath, savePath);
                     //take ret msg
-                    if (sftpCopyFileRet == 0)
+                    if (copyFileRet == 0)
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
+                    else if (copyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
@@ -321,13 +321,13 @@ namespace RecoveryBLL.RecoveryData.Photos
                     photoPathSourcePath = photo.BackupPath;
                     if (!string.IsNullOrEmpty(photoPathSourcePath) && iphone != null)
                     {
-                        int sftpCopyFileRet = TryCopyFileFromDevice(iphone, photoPathSourcePath, savePath);
+                        int copyFileRet = TryCopyFileFromDevice(iphone, photoPathSourcePath, savePath);
                         //take ret msg
-                        if (sftpCopyFileRet == 0)
+                        if (copyFileRet == 0)
                         {
                             this.SuccessCount++;
                         }
-                        else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
+                        else if (copyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                         {
                             this.IsSkip = true;
                             this.OnDiskSpaceException();
@@ -359,9 +359,9 @@ namespace RecoveryBLL.RecoveryData.Photos
             this.TotalCount = photosList.Count;
 
             ToolsBag.SysLog.LogMessager.WriteInfo("Photo Video:" + this.TotalCount.ToString());
-            RecoveryBLL.Utility.RecoveryCaches RecoDeatils = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
+            RecoveryBLL.Utility.RecoveryCaches recoveryCaches = RecoveryBLL.Utility.RecoveryCaches.CreateInstence();
 
-            if (!RecoDeatils.CreateRecoverExportPath(RecoveryDataEnum.PhotoVideos))
+            if (!recoveryCaches.CreateRecoverExportPath(RecoveryDataEnum.PhotoVideos))
             {
                 return false;
             }
@@ -380,7 +380,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     fileName = oldFileName;
                 }
                 string extension = ToolsBag.Tool.Tools.TryGetExtension(photo.Name);
-                string savePath = RecoDeatils.CommonSaveFilePath(fileName, extension, true);
+                string savePath = recoveryCaches.CommonSaveFilePath(fileName, extension, true);
 
                 string photoPathSourcePath = photo.BackupPath;
                 if (string.IsNullOrEmpty(photoPathSourcePath) || !System.IO.File.Exists(photoPathSourcePath))
@@ -391,13 +391,13 @@ namespace RecoveryBLL.RecoveryData.Photos
 
                 if (!string.IsNullOrEmpty(photoPathSourcePath) && System.IO.File.Exists(photoPathSourcePath))
                 {
-                    int sftpCopyFileRet = ToolsBag.Tool.Tools.TryCopyFile(photoPathSourcePath, savePath);
+                    int copyFileRet = ToolsBag.Tool.Tools.TryCopyFile(photoPathSourcePath, savePath);
                     //take ret msg
-                    if (sftpCopyFileRet == 0)
+                    if (copyFileRet == 0)
                     {
                         this.SuccessCount++;
                     }
-                    else if (sftpCopyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
+                    else if (copyFileRet == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
