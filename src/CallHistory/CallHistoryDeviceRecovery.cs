@@ -33,9 +33,9 @@ namespace RecoveryBLL.RecoveryData.CallHistory
         /// Only the DAL is set here, so both backup paths stay empty and MergeInsertDataToDataBase
         /// and InsertDeletedDataToDataBase return false with this instance.
         /// </summary>
-        public CallHistoryDeviceRecovery(CallHistoryDataDAL noteDataDal)
+        public CallHistoryDeviceRecovery(CallHistoryDataDAL callDataDal)
         {
-            this._dataDal = noteDataDal;
+            this._dataDal = callDataDal;
         }
 
         /// <summary>
@@ -67,14 +67,14 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             {
                 // Picks only selected rows that are not deleted data; selected deleted rows go
                 // through GetRecoverDeletedDeviceData instead, so the two lists never overlap.
-                List<CallHistoryModel> noteList = this._dataDal.AddCallHistoryItems.FindAll(n => n.IsSelected && !(n.IsDeleteData));
-                if (null != noteList)
+                List<CallHistoryModel> callList = this._dataDal.AddCallHistoryItems.FindAll(n => n.IsSelected && !(n.IsDeleteData));
+                if (null != callList)
                 {
-                    foreach (CallHistoryModel note in noteList)
+                    foreach (CallHistoryModel call in callList)
                     {
                         // Only the row id is passed on; InsertRecoverData takes ids, not whole
                         // models.
-                        result.Add(note.RowId);
+                        result.Add(call.RowId);
                     }
                 }
             }
@@ -97,12 +97,12 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             {
                 // The complement of GetRecoverDeviceData's filter: selected rows marked as deleted
                 // data, passed on as whole models.
-                List<CallHistoryModel> noteList = this._dataDal.AddCallHistoryItems.FindAll(n => n.IsSelected && n.IsDeleteData);
-                if (null != noteList)
+                List<CallHistoryModel> callList = this._dataDal.AddCallHistoryItems.FindAll(n => n.IsSelected && n.IsDeleteData);
+                if (null != callList)
                 {
-                    foreach (CallHistoryModel note in noteList)
+                    foreach (CallHistoryModel call in callList)
                     {
-                        result.Add(note);
+                        result.Add(call);
                     }
                 }
             }

@@ -71,12 +71,12 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             //Common data
             if (_dataDal.AddVoiceMailItems != null)
             {
-                var callHistoryDataList = _dataDal.AddVoiceMailItems.FindAll(n =>
+                var voiceMailList = _dataDal.AddVoiceMailItems.FindAll(n =>
                                                                                     n.IsSelected == true &&
                                                                                     n.IsDeleteData == false);
-                if (callHistoryDataList != null)
+                if (voiceMailList != null)
                 {
-                    foreach (var item in callHistoryDataList)
+                    foreach (var item in voiceMailList)
                     {
                         recordIdList.Add(item.RowId);
                     }
@@ -107,12 +107,12 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             //Common data
             if (_dataDal.AddVoiceMailItems != null)
             {
-                var callHistoryDataList = _dataDal.AddVoiceMailItems.FindAll(n =>
+                var voiceMailList = _dataDal.AddVoiceMailItems.FindAll(n =>
                                                                                 n.IsSelected == true &&
                                                                                 n.IsDeleteData == true);
-                if (callHistoryDataList != null)
+                if (voiceMailList != null)
                 {
-                    foreach (var item in callHistoryDataList)
+                    foreach (var item in voiceMailList)
                     {
                         resultList.Add(item);
                     }
