@@ -1,4 +1,4 @@
-// Namespaces that the first commit's files import and that hold nothing they use.
+// Namespaces that the library's files import and that hold nothing they use.
 namespace RecoveryBLL.Model { }
 namespace RecoveryBLL.Utility.GeneratorReport { }
 namespace SqliteDAO.Model.DeviceModel { }
