@@ -242,8 +242,8 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     // layout; the two should agree for these paths to match.
                     if (infoHelper.BackupiOSVersion.Major >= 10)
                     {
-                        string temp = this._dataDal.dbKeyName.Substring(0, 2);
-                        sourceItemPath = Path.Combine(this._sourceBackupPath, temp);
+                        string keyFolder = this._dataDal.dbKeyName.Substring(0, 2);
+                        sourceItemPath = Path.Combine(this._sourceBackupPath, keyFolder);
                     }
                     else
                     {
@@ -264,17 +264,17 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                         this._dataDal.UpdateManifestDB(this._sourceBackupPath, this._dataDal.dbKeyName, dbFileSize, checkSum);
 
                         //update source manifest.
-                        long sourceDBFile;
-                        byte[] sourceCheckSum;
-                        string temp2 = this._dataDal.callContactDBKeyName.Substring(0, 2);
+                        long contactDBFileSize;
+                        byte[] contactCheckSum;
+                        string contactKeyFolder = this._dataDal.callContactDBKeyName.Substring(0, 2);
                         // The contact database entry is hashed from the source backup's subfolder,
                         // as the call database above is.
-                        string sourceItemPath2 = Path.Combine(this._sourceBackupPath, temp2);
-                        UpdateManifestDBFile(sourceItemPath2, this._dataDal.callContactDBKeyName, out sourceDBFile,
-                            out sourceCheckSum);
+                        string contactItemPath = Path.Combine(this._sourceBackupPath, contactKeyFolder);
+                        UpdateManifestDBFile(contactItemPath, this._dataDal.callContactDBKeyName, out contactDBFileSize,
+                            out contactCheckSum);
                         this._dataDal.UpdateManifestDB(this._sourceBackupPath, this._dataDal.callContactDBKeyName,
-                            sourceDBFile,
-                            sourceCheckSum);
+                            contactDBFileSize,
+                            contactCheckSum);
                     }
                     else
                     {
@@ -294,14 +294,14 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                         this._dataDal.UpdateManifestDB(this._currentBackupPath, this._dataDal.dbKeyName, dbFileSize,
                             checkSum);
 
-                        long sourceDBFile;
-                        byte[] sourceCheckSum;
-                        string temp2 = this._dataDal.callContactDBKeyName.Substring(0, 2);
-                        string sourceItemPath2 = Path.Combine(this._currentBackupPath, temp2);
-                        UpdateManifestDBFile(sourceItemPath2, this._dataDal.callContactDBKeyName, out sourceDBFile,
-                            out sourceCheckSum);
+                        long contactDBFileSize;
+                        byte[] contactCheckSum;
+                        string contactKeyFolder = this._dataDal.callContactDBKeyName.Substring(0, 2);
+                        string contactItemPath = Path.Combine(this._currentBackupPath, contactKeyFolder);
+                        UpdateManifestDBFile(contactItemPath, this._dataDal.callContactDBKeyName, out contactDBFileSize,
+                            out contactCheckSum);
                         this._dataDal.UpdateManifestDB(
-                            this._currentBackupPath, this._dataDal.callContactDBKeyName, sourceDBFile, sourceCheckSum);
+                            this._currentBackupPath, this._dataDal.callContactDBKeyName, contactDBFileSize, contactCheckSum);
                     }
                     else
                     {
@@ -416,14 +416,14 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                         this._dataDal.UpdateManifestDB(this._currentBackupPath, this._dataDal.dbKeyName, dbFileSize,
                             checkSum);
 
-                        long sourceDBFile;
-                        byte[] sourceCheckSum;
-                        string temp2 = this._dataDal.callContactDBKeyName.Substring(0, 2);
-                        string sourceItemPath2 = Path.Combine(this._currentBackupPath, temp2);
-                        UpdateManifestDBFile(sourceItemPath2, this._dataDal.callContactDBKeyName, out sourceDBFile,
-                            out sourceCheckSum);
+                        long contactDBFileSize;
+                        byte[] contactCheckSum;
+                        string contactKeyFolder = this._dataDal.callContactDBKeyName.Substring(0, 2);
+                        string contactItemPath = Path.Combine(this._currentBackupPath, contactKeyFolder);
+                        UpdateManifestDBFile(contactItemPath, this._dataDal.callContactDBKeyName, out contactDBFileSize,
+                            out contactCheckSum);
                         this._dataDal.UpdateManifestDB(
-                            this._currentBackupPath, this._dataDal.callContactDBKeyName, sourceDBFile, sourceCheckSum);
+                            this._currentBackupPath, this._dataDal.callContactDBKeyName, contactDBFileSize, contactCheckSum);
                     }
                     else
                     {
