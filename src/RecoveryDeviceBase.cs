@@ -33,8 +33,7 @@ namespace RecoveryBLL.RecoveryData
             uniquePathDict.Add(filePath);
             if (filePath.Contains('/'))
             {
-                int addIndex = -1;
-                addIndex = filePath.LastIndexOf('/');
+                int addIndex = filePath.LastIndexOf('/');
                 if (isNoteAttach)
                 {
                     filePath = filePath.Substring(0, addIndex);
@@ -129,16 +128,16 @@ namespace RecoveryBLL.RecoveryData
             hashStr = new byte[0];
 
             //get db file path
-            string notePath = Path.Combine(targetBackupPath, dbKey);
-            if (File.Exists(notePath) && File.Exists(notePath))
+            string dbFilePath = Path.Combine(targetBackupPath, dbKey);
+            if (File.Exists(dbFilePath))
             {
-                FileInfo fileInfo = new FileInfo(notePath);
+                FileInfo fileInfo = new FileInfo(dbFilePath);
                 long fileLength = fileInfo.Length;
                 sizeLength = fileLength;
                 try
                 {
                     SHA1CryptoServiceProvider oSHA1Hasher = new SHA1CryptoServiceProvider();
-                    FileStream fs = new FileStream(notePath, FileMode.Open, FileAccess.Read);
+                    FileStream fs = new FileStream(dbFilePath, FileMode.Open, FileAccess.Read);
                     Byte[] tmpHash = new Byte[fileLength];
                     BinaryReader br = new BinaryReader(fs);
                     // The whole file is read into memory at once, and the cast to int limits this
@@ -172,8 +171,7 @@ namespace RecoveryBLL.RecoveryData
                     string dbPath = Path.Combine(targetBackupPath, dbKey);
                     if (File.Exists(dbPath))
                     {
-                        string HashStr = mbdb.UpdateMBDBContentFileInfo(dbPath, mbFile);
-                        mbFile.DataHash = HashStr;
+                        mbFile.DataHash = mbdb.UpdateMBDBContentFileInfo(dbPath, mbFile);
                     }
 
                 }

@@ -60,8 +60,7 @@ namespace RecoveryBLL.RecoveryData.App
                         {
                             isRead = true;
                         }
-                        string filename = "";
-                        filename = strdate;
+                        string filename = strdate;
                         if (item.ZContentType == 0)//text
                         {
                             CreateMsgTextHtml(item.MsgText, isimessage, isRead);

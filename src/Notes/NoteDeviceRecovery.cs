@@ -557,10 +557,10 @@ namespace RecoveryBLL.RecoveryData.Notes
                                     {
                                         // The copied entry gets the current time for all three
                                         // timestamps, not the times recorded in the source.
-                                        int address = (int)ToolsBag.Tool.Tools.ConvertCurrentToLowTime();
-                                        distIn2.aTimeSpan = address;
-                                        distIn2.bTimeSpan = address;
-                                        distIn2.cTimeSpan = address;
+                                        int currentTime = (int)ToolsBag.Tool.Tools.ConvertCurrentToLowTime();
+                                        distIn2.aTimeSpan = currentTime;
+                                        distIn2.bTimeSpan = currentTime;
+                                        distIn2.cTimeSpan = currentTime;
                                         //更新manifest.db的索引
                                         byte[] _fileByte = _noteDataDal?.CreateNoteManifestFileBytes(distIn2, System.IO.File.Exists(sourcePath));
                                         if (_fileByte != null)
@@ -1351,10 +1351,10 @@ namespace RecoveryBLL.RecoveryData.Notes
                     record.inode = 213903;
                 }
                 // All three timestamps share one value taken at creation time.
-                int address = (int)ToolsBag.Tool.Tools.ConvertCurrentToLowTime();
-                record.aTimeSpan = address;
-                record.bTimeSpan = address;
-                record.cTimeSpan = address;
+                int currentTime = (int)ToolsBag.Tool.Tools.ConvertCurrentToLowTime();
+                record.aTimeSpan = currentTime;
+                record.bTimeSpan = currentTime;
+                record.cTimeSpan = currentTime;
                 // The metadata is built with the second argument false, because these entries are
                 // directories and have no backing file in the source.
                 byte[] _fileByte = _noteDataDal?.CreateNoteManifestFileBytes(record, false);
