@@ -316,37 +316,37 @@ namespace RecoveryBLL.RecoveryData.Notes
             }
 
             //7.循环路径
-            List<string> distListIn1List = itemAttrNewList.OrderBy(p => p).ToList<string>();
-            foreach (string distIn1 in distListIn1List)
+            List<string> itemPathList = itemAttrNewList.OrderBy(p => p).ToList<string>();
+            foreach (string itemPath in itemPathList)
             {
                 // Paths are matched exactly against the source index and only within the notes
                 // domain. Older-format backups store keys flat, so files sit directly under the
                 // backup folder.
-                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (distIn1 == p.Path) && ((p.Domain == _noteDomainName)));
+                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (itemPath == p.Path) && ((p.Domain == _noteDomainName)));
                 if ((list == null) || (list.Count == 0))
                 {
                     continue;
                 }
                 else
                 {
-                    foreach (ToolsBag.BackupTools.MBFileRecord distIn2 in list)
+                    foreach (ToolsBag.BackupTools.MBFileRecord fileRecord in list)
                     {
-                        if (distIn2 != null)
+                        if (fileRecord != null)
                         {
-                            string sourcePath = System.IO.Path.Combine(_sourceBackupPath, distIn2.key);
-                            string currentPath = System.IO.Path.Combine(_currentBackupPath, distIn2.key);
+                            string sourcePath = System.IO.Path.Combine(_sourceBackupPath, fileRecord.key);
+                            string currentPath = System.IO.Path.Combine(_currentBackupPath, fileRecord.key);
                             //目标备份目录不存在
                             if (!System.IO.File.Exists(currentPath))
                             {
                                 //将待添加数据加入列表
-                                if (!itemAttrs.Contains(distIn2.key))
+                                if (!itemAttrs.Contains(fileRecord.key))
                                 {
-                                    itemAttrs.Add(distIn2.key);
+                                    itemAttrs.Add(fileRecord.key);
                                 }
                                 //判读manifest.mbdb中是否存在此条记录
-                                if (targeBackupItemList.Find(t => (t.Path == distIn2.Path) && (t.Domain == distIn2.Domain)) == null)
+                                if (targeBackupItemList.Find(t => (t.Path == fileRecord.Path) && (t.Domain == fileRecord.Domain)) == null)
                                 {
-                                    targeBackupItemList.Add(distIn2);
+                                    targeBackupItemList.Add(fileRecord);
                                 }
                                 int resultFlag = ToolsBag.Tool.Tools.TryCopyFile(sourcePath, currentPath);
                                 if (resultFlag == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
@@ -516,9 +516,9 @@ namespace RecoveryBLL.RecoveryData.Notes
             }
 
             //9.循环路径处理
-            foreach (string distIn1 in itemAttrNewListSorted)
+            foreach (string itemPath in itemAttrNewListSorted)
             {
-                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (distIn1 == p.Path) && ((p.Domain == _noteDomainName)));
+                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (itemPath == p.Path) && ((p.Domain == _noteDomainName)));
                 if ((list == null) || (list.Count == 0))
                 {
                     continue;
@@ -526,12 +526,12 @@ namespace RecoveryBLL.RecoveryData.Notes
                 //文件存在，生成Guid
                 else
                 {
-                    foreach (ToolsBag.BackupTools.MBFileRecord distIn2 in list)
+                    foreach (ToolsBag.BackupTools.MBFileRecord fileRecord in list)
                     {
-                        if (distIn2 != null)
+                        if (fileRecord != null)
                         {
                             //1.先获取plist文件路径
-                            string plistFilePath = distIn1;
+                            string plistFilePath = itemPath;
                             // Older source paths are moved under Accounts/LocalAccount so that
                             // they match where a target of version 13 or later expects them.
                             if (isMoreThanVersion13)
@@ -539,10 +539,10 @@ namespace RecoveryBLL.RecoveryData.Notes
                                 plistFilePath = "Accounts/LocalAccount/" + plistFilePath;
                             }
                             //2.判断此路径是否在记录中
-                            string sourcePath = System.IO.Path.Combine(_sourceBackupPath, distIn2.key);
+                            string sourcePath = System.IO.Path.Combine(_sourceBackupPath, fileRecord.key);
                             bool addFlag = false;
                             //将待添加数据加入列表
-                            if (targeBackupItemList.Find(t => (t.Path == plistFilePath) && (t.Domain == distIn2.Domain)) == null)
+                            if (targeBackupItemList.Find(t => (t.Path == plistFilePath) && (t.Domain == fileRecord.Domain)) == null)
                             {
                                 addFlag = true;
                                 //13版备份，收录多余的Data中的文件不修改
@@ -553,19 +553,19 @@ namespace RecoveryBLL.RecoveryData.Notes
                                     // failure leaves the file copied but unindexed.
                                     addFlag = false;
                                     //更新为备忘录表中的路径 更新key值  已经更新Path
-                                    if (UpdateFileRecordValue_1(distIn2, plistFilePath))
+                                    if (UpdateFileRecordValue_1(fileRecord, plistFilePath))
                                     {
                                         // The copied entry gets the current time for all three
                                         // timestamps, not the times recorded in the source.
                                         int currentTime = (int)ToolsBag.Tool.Tools.ConvertCurrentToLowTime();
-                                        distIn2.aTimeSpan = currentTime;
-                                        distIn2.bTimeSpan = currentTime;
-                                        distIn2.cTimeSpan = currentTime;
+                                        fileRecord.aTimeSpan = currentTime;
+                                        fileRecord.bTimeSpan = currentTime;
+                                        fileRecord.cTimeSpan = currentTime;
                                         //更新manifest.db的索引
-                                        byte[] _fileByte = _noteDataDal?.CreateNoteManifestFileBytes(distIn2, System.IO.File.Exists(sourcePath));
+                                        byte[] _fileByte = _noteDataDal?.CreateNoteManifestFileBytes(fileRecord, System.IO.File.Exists(sourcePath));
                                         if (_fileByte != null)
                                         {
-                                            distIn2.fileByte = _fileByte;
+                                            fileRecord.fileByte = _fileByte;
                                             addFlag = true;
                                         }
                                     }
@@ -575,13 +575,13 @@ namespace RecoveryBLL.RecoveryData.Notes
                             // subfolder named by the first two characters of the key, e.g. key
                             // "ab12..." goes to "<target>/ab/ab12...". The source path above stays
                             // flat because the source is an older-format backup.
-                            string currentPath = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, distIn2.key.Substring(0, 2)), distIn2.key);
+                            string currentPath = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, fileRecord.key.Substring(0, 2)), fileRecord.key);
                             //目标备份目录不存在
                             if (!System.IO.File.Exists(currentPath))
                             {
                                 if (addFlag)
                                 {
-                                    manifestDBTrans.Add(distIn2);
+                                    manifestDBTrans.Add(fileRecord);
                                 }
                                 int resultFlag = ToolsBag.Tool.Tools.TryCopyFile(sourcePath, currentPath);
                                 if (resultFlag == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
@@ -673,48 +673,48 @@ namespace RecoveryBLL.RecoveryData.Notes
                 bool isFrom13ToLow = ToolsBag.Tool.InfoHelpSingle.CreateInstence().BackupiOSVersion.Major >= 13;
                 //遍历文件寻找满足条件的进行
                 List<string> itemAttrNewListSorted = itemAttrNewList.OrderBy(p => p).ToList<string>();
-                foreach (string distIn1 in itemAttrNewListSorted)
+                foreach (string itemPath in itemAttrNewListSorted)
                 {
                     //通过域名和文件名获取备份中的记录
-                    List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (!string.IsNullOrEmpty(p.Path)) && (p.Path.EndsWith(distIn1)) && ((p.Domain == _noteDomainName)));
+                    List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (!string.IsNullOrEmpty(p.Path)) && (p.Path.EndsWith(itemPath)) && ((p.Domain == _noteDomainName)));
                     if ((list == null) || (list.Count == 0))
                     {
                         continue;
                     }
                     else
                     {
-                        foreach (ToolsBag.BackupTools.MBFileRecord distIn2 in list)
+                        foreach (ToolsBag.BackupTools.MBFileRecord fileRecord in list)
                         {
-                            if (distIn2 != null)
+                            if (fileRecord != null)
                             {
                                 //1.获取文件路径
-                                string sourcePath = System.IO.Path.Combine(System.IO.Path.Combine(_sourceBackupPath, distIn2.key.Substring(0,2)), distIn2.key);
+                                string sourcePath = System.IO.Path.Combine(System.IO.Path.Combine(_sourceBackupPath, fileRecord.key.Substring(0,2)), fileRecord.key);
                                 //2.判断此路径是否在记录中
                                 bool addFlag = false;
                                 // Existence in the target is checked against the plain path, not
                                 // the source record's own path.
-                                if (targeBackupItemList.Find(t => (t.Path == distIn1) && (t.Domain == distIn2.Domain)) == null)
+                                if (targeBackupItemList.Find(t => (t.Path == itemPath) && (t.Domain == fileRecord.Domain)) == null)
                                 {
                                     addFlag = true;
                                     if (isFrom13ToLow)
                                     {
                                         addFlag = false;
                                         //将路径处理为高版本路径
-                                        if (UpdateFileRecordValue_1(distIn2, distIn1))
+                                        if (UpdateFileRecordValue_1(fileRecord, itemPath))
                                         {
                                             addFlag = true;
                                         }
                                     }
                                 }
                                 //3.文件路径
-                                string currentPath = System.IO.Path.Combine(_currentBackupPath, distIn2.key);
+                                string currentPath = System.IO.Path.Combine(_currentBackupPath, fileRecord.key);
                                 //目标备份目录中不存在
                                 if (!System.IO.File.Exists(currentPath))
                                 {
                                     //待添加到MB列表
                                     if (addFlag)
                                     {
-                                        targeBackupItemList.Add(distIn2);
+                                        targeBackupItemList.Add(fileRecord);
                                     }
                                     int resultFlag = ToolsBag.Tool.Tools.TryCopyFile(sourcePath, currentPath);
                                     if (resultFlag == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
@@ -905,10 +905,10 @@ namespace RecoveryBLL.RecoveryData.Notes
             }
 
             //7.循环路径寻找满足的条件进行替换
-            List<string> DistListIn1ListSorted = itemAttrNewList.OrderBy(p => p).ToList<string>();
-            foreach (string distIn1 in DistListIn1ListSorted)
+            List<string> itemPathListSorted = itemAttrNewList.OrderBy(p => p).ToList<string>();
+            foreach (string itemPath in itemPathListSorted)
             {
-                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (!string.IsNullOrEmpty(p.Path)) && (p.Path.EndsWith(distIn1)) && ((p.Domain == _noteDomainName)));
+                List<ToolsBag.BackupTools.MBFileRecord> list = backupItemList.FindAll(p => (!string.IsNullOrEmpty(p.Path)) && (p.Path.EndsWith(itemPath)) && ((p.Domain == _noteDomainName)));
                 if ((list == null) || (list.Count == 0))
                 {
                     continue;
@@ -916,27 +916,27 @@ namespace RecoveryBLL.RecoveryData.Notes
                 //文件存在，生成Guid
                 else
                 {
-                    foreach (ToolsBag.BackupTools.MBFileRecord distIn2 in list)
+                    foreach (ToolsBag.BackupTools.MBFileRecord fileRecord in list)
                     {
-                        if (distIn2 != null)
+                        if (fileRecord != null)
                         {
                             //1.先获取plist文件路径
-                            string plistFilePath = distIn1;
+                            string plistFilePath = itemPath;
                             if (!isFrom13To13 && isTo13)
                             {
-                                plistFilePath = "Accounts/LocalAccount/" + distIn1;
+                                plistFilePath = "Accounts/LocalAccount/" + itemPath;
                             }
                             else if (isFrom13To13 && isTo13)
                             {
                                 // When both sides are 13 or later, the source path is kept
                                 // unchanged because the layout already matches.
-                                plistFilePath = distIn2.Path;
+                                plistFilePath = fileRecord.Path;
                             }
                             //2.判断此路径是否在记录中
-                            string sourcePath = System.IO.Path.Combine(System.IO.Path.Combine(_sourceBackupPath, distIn2.key.Substring(0, 2)), distIn2.key);
+                            string sourcePath = System.IO.Path.Combine(System.IO.Path.Combine(_sourceBackupPath, fileRecord.key.Substring(0, 2)), fileRecord.key);
                             bool addFlag = false;
                             //将待添加数据加入列表
-                            if (targeBackupItemList.Find(t => (t.Path == plistFilePath) && (t.Domain == distIn2.Domain)) == null)
+                            if (targeBackupItemList.Find(t => (t.Path == plistFilePath) && (t.Domain == fileRecord.Domain)) == null)
                             {
                                 addFlag = true;
                                 // When the layout changes, both the key/path and the path stored
@@ -944,24 +944,24 @@ namespace RecoveryBLL.RecoveryData.Notes
                                 if (!(isFrom13To13 && isTo13))
                                 {
                                     addFlag = false;
-                                    string originalFilePath = distIn2.Path;
+                                    string originalFilePath = fileRecord.Path;
                                     //更新为备忘录表中的路径 更新key值  已经更新Path
-                                    if (UpdateFileRecordValue_1(distIn2, plistFilePath))
+                                    if (UpdateFileRecordValue_1(fileRecord, plistFilePath))
                                     {
-                                        if (UpdateFileRecordValue_2(distIn2, originalFilePath))
+                                        if (UpdateFileRecordValue_2(fileRecord, originalFilePath))
                                         {
                                                 addFlag = true;
                                         }
                                     }
                                 }
                             }
-                            string currentPath = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, distIn2.key.Substring(0, 2)), distIn2.key);
+                            string currentPath = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, fileRecord.key.Substring(0, 2)), fileRecord.key);
                             //目标备份目录不存在
                             if (!System.IO.File.Exists(currentPath))
                             {
                                 if (addFlag)
                                 {
-                                    manifestDBTrans.Add(distIn2);
+                                    manifestDBTrans.Add(fileRecord);
                                 }
                                 int resultFlag = ToolsBag.Tool.Tools.TryCopyFile(sourcePath, currentPath);
                                 if (resultFlag == (int)ToolsBag.Tool.Errors.kErrorDiskFull)
