@@ -67,7 +67,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             // is selected, while null means there is no DAL.
             List<int> recordIdList = new List<int>();
 
-            #region CallHistory add data
+            #region VoiceMail add data
             //Common data
             if (_dataDal.AddVoiceMailItems != null)
             {
@@ -88,7 +88,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
         }
 
         /// <summary>
-        /// Get selected recovery callhistory.
+        /// Get selected recovery voicemail.
         /// </summary>
         /// <returns></returns>
         public List<VoiceMailModel> GetRecoverDeletedDeviceData()
@@ -103,7 +103,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             // returned as whole models rather than ids. An empty list means nothing matched.
             List<VoiceMailModel> resultList = new List<VoiceMailModel>();
 
-            #region CallHistory Deleted data
+            #region VoiceMail Deleted data
             //Common data
             if (_dataDal.AddVoiceMailItems != null)
             {
